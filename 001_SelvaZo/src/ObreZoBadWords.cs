@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.XPath;
+namespace SelvaZo
+{
+    /// <summary>
+    /// Holds the bad-word list as a set, so each word appears once.
+    /// </summary>
+    public class ObreZoBadWords : DataObject, ICloneable
+    {
+        public HashSet<string> setWords;
+        
+        
+
+        public ObreZoBadWords(string tagName)
+            : base(tagName)
+        {
+            this.setWords = new HashSet<string>();
+        }
+
+        public object Clone()
+        {
+            ObreZoBadWords clonedList = new ObreZoBadWords(this._tagName);
+            
+            foreach (string word in this.setWords)
+            {
+                clonedList.setWords.Add(string.Copy(word));
+            }
+
+            return clonedList;
+        }
+
+        protected internal override void updateDataToXml()
+        {
+           // The XML child list is rebuilt from the set on every save.
+           this.init();
+
+           foreach (string word in this.setWords)
+           {
+               ObreZoTextObject tobj = new ObreZoTextObject("word", word, true);
+               base._listObjects.Add(tobj);
+           }
+        }
+
+        protected internal override void updateDataFromXml()
+        {
+            this.setWords.Clear();
+
+            foreach (DataObject dobj in base._listObjects)
+            {
+                // Every child is assumed to be a ObreZoTextObject; any other child type throws.
+                ObreZoTextObject textObject = (ObreZoTextObject)dobj;
+                // Duplicate words in the XML collapse into one entry.
+                if (!setWords.Contains(textObject.text))
+                {
+                    setWords.Add(textObject.text);
+                }
+                
+            }
+            
+            this.ClearXMLData();
+        }
+    }
+}

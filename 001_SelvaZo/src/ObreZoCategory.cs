@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace SelvaZo
+{
+    /// <summary>
+    /// Holds the policy for one category. Changes made through EPolicy raise PropertyChanged.
+    /// </summary>
+    public class ObreZoCategory : DataObject, INotifyPropertyChanged
+    {
+        public long accountID;
+        public enum eCatPolicy
+        {
+            IGNORE,
+            ACCEPT,
+            WARN,
+            BLOCK
+        }
+
+        /// <summary>
+        /// Assigning this field directly, including through setPolicyByString, raises no change
+        /// notification.
+        /// </summary>
+        public eCatPolicy ePolicy = eCatPolicy.ACCEPT;
+        private PropertyChangedEventHandler onPropertyChanged;
+        
+        public ObreZoCategory(string cat, string policy)
+            : base("category")
+        {
+            this.category = cat;
+            this.setPolicyByString(policy);
+            accountID = 0;
+        
+        }
+
+        public ObreZoCategory()
+            : base("category")
+        {
+        
+        }
+        
+        private string _category;
+        public string category
+        {
+            get
+            {
+                return _category;
+            }
+            set
+            {
+                _category = value;
+            }
+        }
+
+        /// <summary>
+        /// The change event is raised only when the value actually differs.
+        /// </summary>
+        public eCatPolicy EPolicy
+        {
+            get
+            {
+                return this.ePolicy;
+            }
+            set
+            {
+                if (value != this.ePolicy)
+                {
+                    this.ePolicy = value;
+                    NotifyPropertyChange("EPolicy");
+                }
+            }
+        }
+        
+        public override string ToString()
+        {
+            return this.category;
+        }
+
+        /// <summary>
+        /// Any string other than "accept", "warn" or "block" maps to IGNORE, so a missing or empty
+        /// policy string becomes IGNORE.
+        /// </summary>
+        internal void setPolicyByString(string policyAsString)
+        {
+            this.ToString();
+    
+            switch (policyAsString)
+            {
+                case "accept":
+                    {
+                        this.ePolicy = eCatPolicy.ACCEPT;
+                        break;
+                    }
+
+                case "warn" :
+                    {
+                        this.ePolicy = eCatPolicy.WARN;
+                        break;
+                    }
+
+                // "block" sets WARN, so BLOCK is never produced when parsing.
+                case "block":
+                    {
+                        this.ePolicy = eCatPolicy.WARN;
+                        break;
+                    }
+                
+                default:
+                    {
+                        this.ePolicy = eCatPolicy.IGNORE;
+                        break;
+                    }
+            }
+        }
+        
+        /// <summary>
+        /// BLOCK is written as "warn", and IGNORE is written as "none", which reads back as IGNORE.
+        /// The round trip is therefore stable for every value except BLOCK, which comes back as
+        /// WARN.
+        /// </summary>
+        internal string getPolicyAsString()
+        {
+            switch (this.ePolicy)
+            {
+                case eCatPolicy.ACCEPT:
+                    {
+                        return "accept";
+                    }
+                
+                case eCatPolicy.WARN :
+                    {
+                        return "warn";
+                    }
+                
+                case eCatPolicy.BLOCK:
+                {
+                    return "warn";
+                }
+                
+                default :
+                    {
+                        return "none";
+                    }
+            }
+        }
+        
+        protected internal override void updateDataToXml()
+        {
+            this.init();
+            
+            this.setData("Aname", this.category);
+            string categoryPolicy = this.getPolicyAsString();
+            this.setData("policy", categoryPolicy);
+            this.setData("accountID", this.accountID.ToString());
+
+        }
+
+        protected internal override void updateDataFromXml()
+        {
+            this.category = base.getData("Aname");
+
+            string categoryPolicy = this.getData("policy");
+            
+            this.setPolicyByString(categoryPolicy);
+            // A missing or malformed accountID reads back as 0.
+            long.TryParse(this.getData("accountID"), out this.accountID);
+            this.ClearXMLData();
+        }
+    
+        private void NotifyPropertyChange(string propName)
+        {
+            if (onPropertyChanged != null)
+            {
+                onPropertyChanged(this, new PropertyChangedEventArgs(propName));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add
+            {
+                 // This add accessor and the remove accessor below use a lock-free
+                 // compare-and-swap loop. Each retries until no other thread has changed the
+                 // handler chain between the read and the swap.
+                 PropertyChangedEventHandler originalHandler = this.onPropertyChanged;
+                 PropertyChangedEventHandler combinedHandler;
+
+                 do
+                 {
+                     combinedHandler = originalHandler;
+                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)Delegate.Combine(combinedHandler, value);
+                     originalHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.onPropertyChanged, newHandler, combinedHandler);
+                 } while (originalHandler != combinedHandler);
+            }
+
+            remove
+            {
+                 PropertyChangedEventHandler originalHandler = this.onPropertyChanged;
+                 PropertyChangedEventHandler combinedHandler;
+
+                 do
+                 {
+                     combinedHandler = originalHandler;
+                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)Delegate.Remove(combinedHandler, value);
+                     originalHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.onPropertyChanged, newHandler, combinedHandler);
+                 } while (originalHandler != combinedHandler);
+            }
+        }
+    }
+}

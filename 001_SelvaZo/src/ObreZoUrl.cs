@@ -1,0 +1,164 @@
+namespace SelvaZo
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// A link seen in the child's activity, with its categories, the users who shared it, and the
+    /// timing of safety checks.
+    /// </summary>
+    public class ObreZoUrl : DataObject, ICloneable
+    {
+        public string url;
+        public long id;
+        public Dictionary<String, ObreZoCategory> categories;
+        public bool isMalicious;
+        
+        public bool isLastSiteCheckFailed;
+        public DateTime nextProcessTime;                // determines, when the next processing should take place
+        public DateTime siteCheckLastTime;
+        public DateTime firstTime;
+        public Dictionary<long, ObreZoURLContext> dictUIDs;
+        public int repetitions;
+        
+        public ObreZoUrl()
+            : base(obreZoDataObject)
+        {
+            categories = new Dictionary<string, ObreZoCategory>();
+            dictUIDs = new Dictionary<long, ObreZoURLContext>();
+            isMalicious = false;
+            isLastSiteCheckFailed = false;
+            siteCheckLastTime = DateTime.MinValue;
+            repetitions = 0;
+        }
+
+        public object Clone()
+        {
+            ObreZoUrl newObj = new ObreZoUrl();
+            // Copies the dictionaries but shares the category and context objects inside them.
+            // firstTime is not copied and stays at its default.
+            newObj.categories = new Dictionary<string, ObreZoCategory>(categories);
+            newObj.dictUIDs = new Dictionary<long, ObreZoURLContext>(dictUIDs);
+            newObj.nextProcessTime = nextProcessTime;
+            newObj.url = url;
+            newObj.id = id;
+            newObj.isMalicious = isMalicious;
+            newObj.isLastSiteCheckFailed = isLastSiteCheckFailed;
+            newObj.siteCheckLastTime = siteCheckLastTime;
+            newObj.repetitions = repetitions;
+            return newObj;
+        }
+        /// <summary>
+        /// Categorize when never scheduled, when the scheduled time has passed, or when no
+        /// categories are known yet.
+        /// </summary>
+        public bool shouldCategorize()
+        {
+            return ((nextProcessTime == DateTime.MinValue) || 
+                (System.DateTime.Compare(System.DateTime.UtcNow, nextProcessTime) >= 0) ||
+                (categories.Count == 0));
+        }
+
+        /// <summary>
+        /// Sites not flagged as malicious are rechecked every 1440 minutes (one day), or after 10
+        /// minutes if the last check failed. No checks are made once 10 days have passed since
+        /// firstTime.
+        /// </summary>
+        public bool shouldCheckSite()
+        {
+            DateTime now = DateTime.UtcNow;
+            int nextTimeOffset = 1440;
+            if (isLastSiteCheckFailed)
+            {
+                nextTimeOffset = 10;
+            }
+            if (!isMalicious)
+            {
+                TimeSpan ts2 = now.Subtract(siteCheckLastTime);
+                if (ts2.TotalMinutes > nextTimeOffset)
+                {
+                    if (now.Subtract(firstTime).TotalDays < 10)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        protected internal override void updateDataToXml()
+        {
+            init();
+
+            setData(ObreZoUrl.obreZoURLID, id.ToString());
+            setData(DataObject.nextProcessTime, nextProcessTime.ToBinary().ToString());
+            setData(DataObject.firstTime, firstTime.ToBinary().ToString());
+            setData(DataObject.url, url);
+            setData(ObreZoUrl.malicious, isMalicious.ToString());
+            // isLastSiteCheckFailed is stored under the lastSiteCheckIsSuccess key; it is read
+            // back from the same key, so the two stay consistent.
+            setData(ObreZoUrl.lastSiteCheckIsSuccess, isLastSiteCheckFailed.ToString());
+            setData(DataObject.siteCheckLastTime, siteCheckLastTime.ToBinary().ToString());
+            setData(ObreZoUrl.urlrepeper, repetitions.ToString());
+
+            _listObjects.Clear();
+            foreach (ObreZoCategory category in categories.Values)
+            {
+                _listObjects.Add(category);
+            }
+            foreach (ObreZoURLContext obreZoID in dictUIDs.Values)
+            {
+                _listObjects.Add(obreZoID);
+            }
+        }
+
+        protected internal override void updateDataFromXml()
+        {
+
+            // Int64.Parse throws if the ID or either time field is missing or malformed, so those
+            // values must always be present in saved data.
+            id = Int64.Parse(getData(ObreZoUrl.obreZoURLID));
+            nextProcessTime = DateTime.FromBinary(Int64.Parse(getData(DataObject.nextProcessTime)));
+            firstTime = DateTime.FromBinary(Int64.Parse(getData(DataObject.firstTime)));
+            url = getData(DataObject.url);
+
+            Boolean.TryParse(getData(ObreZoUrl.malicious), out isMalicious);
+            Boolean.TryParse(getData(ObreZoUrl.lastSiteCheckIsSuccess), out isLastSiteCheckFailed);
+
+            Int32.TryParse(getData(ObreZoUrl.urlrepeper), out repetitions);
+
+            // siteCheckLastTime may be absent; if so, it keeps its MinValue default, which lets a
+            // check happen.
+            try
+            {
+                siteCheckLastTime = DateTime.FromBinary(Int64.Parse(getData(DataObject.siteCheckLastTime)));
+            }
+            catch (Exception ex)
+            {
+                Tracer.Debug(ex);
+            }
+
+            foreach (DataObject dataObs in _listObjects)
+            {
+                if (dataObs.GetType() == typeof(ObreZoCategory))
+                {
+                    ObreZoCategory category = dataObs as ObreZoCategory;
+                    if (!this.categories.ContainsKey(category.category))
+                    {
+                        this.categories.Add(category.category, category);
+                    }
+                }
+                else if (dataObs.GetType() == typeof(ObreZoURLContext))
+                {
+                    ObreZoURLContext uid = dataObs as ObreZoURLContext;
+                    // Only contexts of the user ID type are kept, and the first entry per id wins.
+                    if (uid.idType == ObreZoStrings.TAG_FZID_USER && !dictUIDs.ContainsKey(uid.id))
+                    {
+                        dictUIDs.Add(uid.id, uid);
+                    }
+                }
+            }
+            ClearXMLData();
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Threading;
+
+namespace SelvaZo
+{
+	/// <summary>
+	/// Static, file-backed log shared by the whole process; Init must run before Debug, or writes
+	/// fail silently.
+	/// </summary>
+	public class Tracer
+	{
+		public static bool isAborted = false;
+		static string _trace_folder;
+		static Mutex traceMutex = new Mutex();
+		static StreamWriter sw = null;
+        
+		public Tracer()
+		{
+		}		
+		public static void Init(string folderPath)
+		{			
+			_trace_folder = folderPath + @"\Tracer.log";
+			InitTracer();
+		}
+        private static void InitTracer()
+        {
+			try
+			{
+				if (File.Exists(_trace_folder))
+				{
+					FileInfo fileInfo = new FileInfo(_trace_folder);
+					// 0xA00000 is 10 MB; a larger log is deleted at start-up instead of being
+					// appended to.
+					if(fileInfo.Length > 0xA00000) // 10MB
+					{
+						File.Delete(_trace_folder);
+					}
+				}
+				sw = new StreamWriter(_trace_folder, true);
+				sw.Write("\n\n\n-------------------------------\nTracer started on " + DateTime.Now.ToString() + "\n");
+				sw.Flush();
+			}
+			catch (Exception ex)
+			{
+				return;
+			}
+        }
+		public static void Debug(string msg)
+		{			
+			Tracer.trace(null, msg);
+		}
+		public static void Debug(Exception ex)
+		{			
+			Tracer.trace(ex, null);
+		}			
+		private static void trace(Exception e, string msg)
+		{												
+			try
+			{
+                // The mutex serialises size checks, rotation and writes from different threads
+                // onto the single shared writer.
+                traceMutex.WaitOne();
+				FileInfo fileInfo = new FileInfo(_trace_folder);
+				if(fileInfo.Length > 0xA00000) // 10MB
+				{
+					sw.Close();
+					File.Delete(_trace_folder);
+					InitTracer();
+				}
+
+				// A writer that is missing or closed is recreated, and the message that triggered
+				// it is dropped.
+				if (sw == null || !sw.BaseStream.CanWrite)
+				{
+					File.Delete(_trace_folder);
+					InitTracer();
+					return;
+				}
+				if (e == null)
+				{
+
+					sw.Write("\n" + DateTime.Now.ToString() + "\n" + msg);
+					sw.Flush();
+				}
+				else
+				{
+					String logMessage = e.Message;
+					String logStackTrace = e.StackTrace;
+					// Only oversized entries are cut, and then both parts are cut to fixed
+					// lengths, for example a 12000-character message becomes 2000 characters.
+					if ((logMessage != null && logMessage.Length > 10000) || (logStackTrace != null && logStackTrace.Length > 50000))
+					{
+						if (logMessage != null)
+							logMessage = logMessage.Substring(0, 2000);
+						if (logStackTrace != null)
+							logStackTrace = logStackTrace.Substring(0, 5000);
+					}
+
+					// Null-reference messages are skipped while isAborted is set; the check
+					// compares the English text exactly.
+					if(logMessage == "Object reference not set to an instance of an object." && isAborted == true)
+					{
+						return;
+					}
+                    
+					sw.Write("\n" + DateTime.Now.ToString() + "\nmessage= " + logMessage + "\n" + DateTime.Now.ToString() + "\nstack= " + logStackTrace + "\n");
+					sw.Flush();
+				}
+			}
+			catch(Exception exc)
+			{
+                // Logging failures are swallowed so that tracing can never throw into the caller.
+                ;
+			}
+			finally
+			{
+	            traceMutex.ReleaseMutex();
+			}
+		}
+
+	}
+}
