@@ -304,7 +304,7 @@ namespace MelteDex
                             case SylaRix.PRODUCT_RUNNING_MODE.EXCEEDED:
                             case SylaRix.PRODUCT_RUNNING_MODE.WRONG_COMPUTER:
                             case SylaRix.PRODUCT_RUNNING_MODE.EXPIRED:
-                            case SylaRix.PRODUCT_RUNNING_MODE.INVALID:
+                            case SylaRix.PRODUCT_RUNNING_MODE.RM_INVALID:
                                 Environment.Exit(0);
                                 return;
                             default:

@@ -653,14 +653,15 @@ namespace LanneLorUpdater
             try
             {
                 if (!updInstaller.StartInfo.FileName.EndsWith("\\"))
+                {
                     updInstaller.Start();
+                    res = "set_ok";
+                }
             }
             catch (Exception ex)
             {
                 UpdTracer.Debug("Application start failed", ex);
             }
-
-            res = "set_ok";
 
             return res;
         }

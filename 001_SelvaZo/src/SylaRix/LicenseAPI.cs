@@ -14,6 +14,11 @@ namespace SylaRix
         RM_SUBSCRIPTION_EXPIRED = 32,
         RM_PIRATED = 83,
         RM_INVALID = int.MaxValue,
+        ONEDAY = 1,
+        DENIED = 2,
+        EXCEEDED = 3,
+        WRONG_COMPUTER = 4,
+        EXPIRED = 5,
     }
 
     public enum LICKEY_KIND
