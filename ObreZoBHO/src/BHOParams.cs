@@ -72,14 +72,10 @@ namespace BHO
         }
 
         /// <summary>
-        /// Clears what an earlier registration left, then registers the port afresh.
+        /// Registers the port afresh; the value an earlier registration left is overwritten.
         /// </summary>
         public static void registerBHO(int port, string company, string product)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyPath(company, product)))
-            {
-                key.DeleteValue(PortValue, false);
-            }
             RegisterPort(port, company, product);
         }
     }
