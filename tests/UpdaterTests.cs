@@ -23,6 +23,8 @@ public class UpdaterTests : IDisposable
     readonly TcpListener appPort = new TcpListener(IPAddress.Loopback, 0);
     readonly BlockingCollection<string> received = new BlockingCollection<string>();
     readonly Process app;
+    readonly int oldPort;
+    readonly object oldStatus;
 
     public UpdaterTests()
     {
@@ -30,7 +32,11 @@ public class UpdaterTests : IDisposable
         Directory.CreateDirectory(catalogFolder);
         // what the product's installer writes
         using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\" + Resources.CompanyNameShort + "\\" + Resources.ProductNameShort))
+        {
+            oldStatus = key.GetValue("Status");
             key.SetValue("Status", "Configured");
+        }
+        BHO.BHOParams.GetPort(out oldPort, Resources.CompanyNameShort, Resources.ProductNameShort);
 
         server = new Stubs.UpdateServer(folder, 0);
         server.Start();
@@ -50,6 +56,15 @@ public class UpdaterTests : IDisposable
         appPort.Stop();
         server.Stop();
         Directory.Delete(folder, true);
+        // puts back the user's registry as it was
+        BHO.BHOParams.RegisterPort(oldPort, Resources.CompanyNameShort, Resources.ProductNameShort);
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\" + Resources.CompanyNameShort + "\\" + Resources.ProductNameShort))
+        {
+            if (oldStatus == null)
+                key.DeleteValue("Status", false);
+            else
+                key.SetValue("Status", oldStatus);
+        }
     }
 
     void Listen()

@@ -329,8 +329,22 @@ namespace SelvaZo
                 set.Add(alert);
             }
 
-            // The user index is refreshed so that a newly deleted alert leaves it. The bad-word
-            // index is not touched on update.
+            // The e-mail queue and the bad-word index hold the instance stored before, so they
+            // take the new one too: a deleted alert leaves the queue and is filtered from the words.
+            if (m_AlertsForEmail.Remove(alert))
+            {
+                QueueAlertForEmail(alert);
+            }
+            foreach (List<ObreZoAlert> list in m_AlertsByBadWords.Values)
+            {
+                int index = list.FindIndex(a => a.key == alert.key);
+                if (index >= 0)
+                {
+                    list[index] = alert;
+                }
+            }
+
+            // The user index is refreshed so that a newly deleted alert leaves it.
             AddAlertByUser(alert);
         }
 
@@ -387,7 +401,7 @@ namespace SelvaZo
                         deletedUsers.Add(alert.uid);
                     }
 
-                    m_UsersWarnings.RemoveAlertFromUser(alert);
+                    m_UsersWarnings.removeWarning(alert);
                 }
             }
 
@@ -525,12 +539,12 @@ namespace SelvaZo
 
             // The warnings store gets every alert that passes through here, deleted or not,
             // including each update.
-            m_UsersWarnings.AddAlertToUser(alert);
+            m_UsersWarnings.addWarning(alert);
         }
 
         internal UserWarnings GetUserWarnings(long uid)
         {
-            return m_UsersWarnings.GetWarningsFromUser(uid);
+            return m_UsersWarnings.getUserWarnings(uid);
         }
 
         internal List<UserWarnings> GetAllUsersWarnings()

@@ -18,7 +18,7 @@ namespace SelvaZo
                 userWarnings = allWarnings[friendID];
 
             if (userWarnings != null)
-                userWarnings.removeWarning(wrn);
+                userWarnings.removeGlobalAlert(wrn);
         }
         internal void addWarning(ObreZoAlert wrn)
         {
@@ -41,7 +41,7 @@ namespace SelvaZo
 
             //we try to add an alert if one exists
             if (userWarnings != null)
-                userWarnings.addWarning(wrn);
+                userWarnings.addLocalAlert(wrn);
         }
         internal UserWarnings getUserWarnings(long uid)         
         {

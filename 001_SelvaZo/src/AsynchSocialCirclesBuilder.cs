@@ -172,7 +172,7 @@ namespace SelvaZo
             //build social graph here
             SafeScanClusters(accountID);
 
-            UIPopulator.UpdateSocialGraph();
+            UIPopulator.InvokeSocialCircleCalculated();
 
             //Get age restriction for this account
             if (allFriends.Count >= 20)
@@ -230,7 +230,7 @@ namespace SelvaZo
                         {
                             //if the user is a "Friendly Adult" (user is our age like & cluster friend is adult like)
                             if (!clusterMember.familiarityInfo.ContainsKey(this.accountID)
-                                        || !clusterMember.familiarityInfo[this.accountID].kv)
+                                        || !clusterMember.familiarityInfo[this.accountID].haveEstimatedAge)
                             {
                                 if (clusterMember.ageInfo.age > 30 && clusterMember.ageInfo.estimatedAge > 18)
                                 {
@@ -244,7 +244,7 @@ namespace SelvaZo
 
                                     //Age restriction is already set for an existing friend
                                     if (clusterMember.familiarityInfo.ContainsKey(this.accountID))
-                                        clusterMember.familiarityInfo[this.accountID].kv = true;
+                                        clusterMember.familiarityInfo[this.accountID].haveEstimatedAge = true;
                                 }
 
                                 //Inspect profile age for current user

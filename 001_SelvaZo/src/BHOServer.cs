@@ -117,9 +117,10 @@ namespace SelvaZo
             int nReceiveSize = 0;
             while (!stopServer)
             {
+                TcpClient client = null;
                 try 
                 {
-                    TcpClient client = server.AcceptTcpClient();
+                    client = server.AcceptTcpClient();
                     if (client != null && client.Client != null)
                     {
                         client.Client.RemoteEndPoint.Serialize(); //may throw error 
@@ -236,7 +237,7 @@ namespace SelvaZo
                             long sessionID = getLongFromData(message, BHOParams.sessionIDParam);
                             long userName = getLongFromData(message, BHOParams.theUIDParam);
 
-                            uiActions.CallForOpenUI(userName,sessionID);
+                            uiActions.CallForOpenUI(sessionID, userName);
                         }
                     }
 
@@ -247,6 +248,8 @@ namespace SelvaZo
                 }
                 catch (Exception e)
                 {
+                    if (client != null)
+                        client.Close();
                     if (!this.stopServer)
                     {
                         Tracer.Debug(e);
@@ -269,7 +272,7 @@ namespace SelvaZo
                 updMutex = null;
 
                 Updater up = new Updater();
-                up.UpdateNow(TextUtils.upgradingPage);
+                up.UpdateNow(ScanningState.FINISHED);
                 return;
             }
 

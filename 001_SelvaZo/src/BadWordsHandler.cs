@@ -29,8 +29,8 @@ namespace SelvaZo
             this.goodWordsCustomized = new ObreZoBadWords("");
             this.removedDefaultWords = new HashSet<String>();
 
-            this.badwordsFile = AppGeneralInfo.DataFolder() + "badwordsen.txt";
-            this.badwordsJPFile = AppGeneralInfo.DataFolder() + "badwordsjp.txt";
+            this.badwordsFile = AppGeneralInfo.DataFolder() + "BadWords.txt";
+            this.badwordsJPFile = AppGeneralInfo.DataFolder() + "BadWords.ja.txt";
 
             this.allBadWords = new HashSet<string>();
             this.allBadWordsJP = new HashSet<string>();

@@ -50,8 +50,48 @@ namespace SelvaZo
 
             this._error = string.Empty;
             this._textNode = string.Empty;
-            DataAttribute dataAttrib = new DataAttribute("type", this.GetType().Name);
+            DataAttribute dataAttrib = new DataAttribute("type", TypeTag(this.GetType().Name));
             this._dictAttributes.Add("type", dataAttrib);
+        }
+
+        /// <summary>
+        /// The type tag that load switches on: the class name without "ObreZo", or the older
+        /// tag listed here. For example ObreZoID gives "ID" and ObreZoTextObject gives "Chat".
+        /// </summary>
+        private static readonly Dictionary<string, string> typeTags = new Dictionary<string, string> {
+            { "ObreZoFriendship", "FriendshipAction" }, { "ObreZoPolicyAction", "Policy" }, { "ObreZoUserActivity", "Activity" },
+            { "BlockedThread", "OwnerStats" }, { "ObreZoTextList", "Comment" }, { "ObreZoUserAffiliation", "Affiliation" },
+            { "ObreZoUserLocation", "PersonalNote" }, { "ObreZoUserAge", "Age" }, { "ObreZoFamiliarity", "FriendshipInfo" },
+            { "ObreZoTextObject", "Chat" }, { "ObreZoUrlID", "URLID" }, { "DataChange", "Change" } };
+
+        internal static string TypeTag(string className)
+        {
+            string tag;
+            if (typeTags.TryGetValue(className, out tag))
+                return tag;
+            return className.StartsWith("ObreZo") ? className.Substring(6) : className;
+        }
+
+        // Attribute and element names shared by the data classes.
+        public const string nextProcessTime = "next_process_time";
+        public const string firstTime = "first_time";
+        public const string url = "url";
+        public const string siteCheckLastTime = "site_check_last_time";
+        protected const string obreZoDataObject = "url_data";
+        protected const string obreZoUser = "user";
+        // load creates a location only under these two names.
+        protected const string obreZoLocationCurrent = "CompanyName";
+        protected const string obreZoLocationHometown = "CollegeName";
+        protected const string obreZoUserData_company = "companies";
+        protected const string obreZoUser_education = "education";
+
+        /// <summary>
+        /// The element text of this object.
+        /// </summary>
+        protected internal string xmlValue
+        {
+            get { return _textNode; }
+            set { _textNode = value; }
         }
 
         /// <summary>
@@ -261,7 +301,7 @@ namespace SelvaZo
             }
             foreach (var item in textObjects)
             {
-                item.parseText();
+                item.evaluateBadWords();
                 if (item.badWordsDict.Count > 0)
                 {
                     badTextAttributes.Add(item);
@@ -536,7 +576,8 @@ namespace SelvaZo
                     switch (node.Attributes["type"].Value)
                     {
                         case "AccountPolicy":
-                            string strAge = node.Attributes["Age"].Value;
+                            // the policy's account ID, which its constructor takes
+                            string strAge = node.Attributes[j.bv(-2096851163)].Value;
                             long age = Int64.Parse(strAge);
                             obj = new ObreZoAccountPolicy(age);
                             obj.load(doc, node);
@@ -639,7 +680,7 @@ namespace SelvaZo
                                 continue;
                             }
                             obj = new ObreZoTextObject(node.Name, node.InnerText, false);
-                            if ((node.Name == "UID") || (node.Name == "isOffFacebook"))
+                            if ((node.Name == "UID") || (node.Name == "isOffFacebook") || (this is ObreZoTextList))
                             {
                                 obj.load(doc, node);
                                 _listObjects.Add(obj);

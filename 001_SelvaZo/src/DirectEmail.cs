@@ -27,7 +27,7 @@ namespace SelvaZo
         private static string ENTERPRISE_SERVER =
             "http://mail.service.example";
         private static string ENTERPRISE_POSTTYPE =
-            "enterprise/dispatcher.php";
+            "/enterprise/dispatcher.php";
         private static string POST_HTTP_METHOD =
             "POST";
         private static string POST_CONTENT_TYPE =

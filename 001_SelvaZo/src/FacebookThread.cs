@@ -28,7 +28,7 @@ namespace SelvaZo
         private bool isLoginCancelled = false;
         private static System.Threading.Timer timer = null;
         private static Thread mainThread = null;
-        private static TimeSpan runTime;
+        private static TimeSpan runTime = new TimeSpan(3, 0, 0);
         private static Dictionary<long, FacebookThread> mFbThreads;
         private static string _path;
 
@@ -450,6 +450,9 @@ namespace SelvaZo
         {
             try
             {
+                // A poller that already runs is not started a second time.
+                if (currentThread != null && currentThread.IsAlive)
+                    return true;
                 facebookResults = new FacebookResults();
                 facebookResults.setStatus(SelvaZo.Properties.Resources.ProductNameUI + " Now Scanning...");
 
@@ -542,6 +545,8 @@ namespace SelvaZo
                 case SylaRix.PRODUCT_RUNNING_MODE.RM_PIRATED:
                 case SylaRix.PRODUCT_RUNNING_MODE.RM_INVALID:
                     facebookResults.setStatus("Please go to your control panel to purchase ObreZo" + Environment.NewLine + "or upgrade your current license.");
+                    // The poller waits a whole interval before it checks the licence again.
+                    upTime = scanInterval;
                     break;
                 default:
                     if (!FacebookUtils.checkFBConnectivity())
@@ -600,6 +605,7 @@ namespace SelvaZo
                     catch (Exception e)
                     {
                         Tracer.Debug(e);
+                        upTime = scanInterval;
                     }
                     break;
             }

@@ -247,9 +247,8 @@ null, actionLinks, accountId.ToString(), accountId);
                     }
                     using (Stream responseStream = response.GetResponseStream())
                     {
-                        // OpenOrCreate does not truncate, so a shorter download over a longer
-                        // existing file leaves old bytes at the end.
-                        using (FileStream imageFileStream = new FileStream(filenameFullPath, FileMode.OpenOrCreate, FileAccess.Write))
+                        // Create truncates an existing file, so no old bytes stay at the end.
+                        using (FileStream imageFileStream = new FileStream(filenameFullPath, FileMode.Create, FileAccess.Write))
                         {
                             byte[] buffer = new byte[4096];
                             while (0 < (bytesRead = responseStream.Read(buffer, 0, buffer.Length)))
@@ -1066,7 +1065,7 @@ null, actionLinks, accountId.ToString(), accountId);
                             {
                                 continue;
                             }
-                            if (info.start_date == string.Empty)
+                            if (string.IsNullOrEmpty(info.start_date))
                             {
                                 continue;
                             }
@@ -1164,8 +1163,8 @@ null, actionLinks, accountId.ToString(), accountId);
             try
             {
                 fzAge.birthdayDate = birthdayDate;
-                // Strings of 5 chars or fewer, such as "MM/DD" with no year, give MinValue, so the
-                // computed age equals the current year.
+                // Strings of 5 chars or fewer, such as "MM/DD" with no year, give MinValue, which
+                // is an unknown age like a birthday in the current year.
                 if (birthdayDate.Length <= 5)
                 {
                     fzAge.birthday = DateTime.MinValue;
@@ -1176,7 +1175,7 @@ null, actionLinks, accountId.ToString(), accountId);
                     fzAge.birthday =
                    DateTime.Parse(birthdayDate, new System.Globalization.CultureInfo("en-US"));
                 }
-                if (fzAge.birthday.Year == DateTime.Today.Year)
+                if (fzAge.birthday.Year == DateTime.Today.Year || fzAge.birthday == DateTime.MinValue)
                 {
                     fzAge.age = -1;
                 }

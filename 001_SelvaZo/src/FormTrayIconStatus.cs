@@ -128,25 +128,25 @@ namespace SelvaZo
 			{
 				this.pbLoader.Visible = false;
 			}
-			// The group line and bar appear only while it is above zero and ir is below iu.
-			if (progressInfo != null && progressInfo.it > 0 && progressInfo.ir < progressInfo.iu)
+			// The group line and bar appear only while it is above zero and channelId is below downloads.
+			if (progressInfo != null && progressInfo.progress > 0 && progressInfo.channelId < progressInfo.downloads)
 			{
-				this.lblAddInfo.Visible = !string.IsNullOrEmpty(progressInfo.iv);
+				this.lblAddInfo.Visible = !string.IsNullOrEmpty(progressInfo.currentDownload);
 				Label label = this.lblAddInfo;
 				string[] parts = new string[7];
 				parts[0] = "Analyzing group ";
-				parts[1] = progressInfo.it.ToString();
+				parts[1] = progressInfo.progress.ToString();
 				parts[2] = " of ";
-				parts[3] = progressInfo.iu.ToString();
+				parts[3] = progressInfo.downloads.ToString();
 				parts[4] = " (";
-				parts[5] = progressInfo.iv;
+				parts[5] = progressInfo.currentDownload;
 				parts[6] = ")...";
 				label.Text = string.Concat(parts);
 				this.progressBar.Style = ProgressBarStyle.Continuous;
 				// Maximum is set before Value because ProgressBar rejects a Value above its
 				// current Maximum.
-				this.progressBar.Maximum = progressInfo.iu;
-				this.progressBar.Value = progressInfo.it;
+				this.progressBar.Maximum = progressInfo.downloads;
+				this.progressBar.Value = progressInfo.progress;
 				this.progressBar.Visible = true;
 				return;
 			}

@@ -87,8 +87,8 @@ namespace SelvaZo
 		private void attachFamilyToCluster()
 		{
 			ObreZoCluster obreZoCluster = null;
-			// A cluster qualifies with more than two potential family members. The last qualifying
-			// cluster wins, since the threshold never rises.
+			// A cluster qualifies with more than two potential family members; the one with the
+			// most wins.
 			int num = 2;
 			foreach (ObreZoCluster current in this.clusters.Values)
 			{
@@ -102,6 +102,7 @@ namespace SelvaZo
 				}
 				if (num < num2)
 				{
+					num = num2;
 					obreZoCluster = current;
 				}
 			}
@@ -176,16 +177,22 @@ namespace SelvaZo
 						if (validateNew)
 						{
 							// Share of the cluster that are mutual friends: 3 of 4 members gives
-							// 0.75. Below the rate, the user loses its mapping and becomes
-							// unassigned.
+							// 0.75. Below the rate, the user leaves its cluster and becomes
+							// unassigned; at the rate, it joins the cluster.
 							float num3 = (float)num / (float)obreZoCluster3.members.Count;
 							if (num3 < this.attachmentRate)
 							{
 								if (this.userClusters.ContainsKey(current2))
 								{
+									this.userClusters[current2].members.Remove(current2);
 									this.userClusters.Remove(current2);
 								}
 								this.unassignedUsers.Add(current2);
+							}
+							else if (!this.userClusters.ContainsKey(current2))
+							{
+								obreZoCluster3.append(current2);
+								this.userClusters.Add(current2, obreZoCluster3);
 							}
 						}
 						else if (num > 1 || (num > 0 && hashSet3.Count > 1))

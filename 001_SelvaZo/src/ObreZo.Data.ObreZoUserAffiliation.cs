@@ -14,6 +14,7 @@ namespace SelvaZo
             workplace = new ObreZoTextObject("affiliation_workplace");
             highSchool = new ObreZoTextObject("affiliation_high_school");
             higherEducation = new ObreZoTextObject("affiliation_higher_education");
+            network = new ObreZoTextObject("affiliation_network");
         }
 
         #region ICloneable Members
@@ -31,6 +32,7 @@ namespace SelvaZo
 
             result.highSchool = (ObreZoTextObject)this.highSchool.Clone();
             result.higherEducation = (ObreZoTextObject)this.higherEducation.Clone();
+            result.network = (ObreZoTextObject)this.network.Clone();
             return result;
         }
 
@@ -40,6 +42,7 @@ namespace SelvaZo
         internal int numberOfTeenyBoppers;
         internal ObreZoTextObject highSchool;
         internal ObreZoTextObject higherEducation;
+        internal ObreZoTextObject network;
 
         protected internal override void updateDataToXml()
         {
@@ -48,6 +51,7 @@ namespace SelvaZo
             setData("number_of_friends_under_18", this.numberOfTeenyBoppers.ToString());
             setData(this.highSchool);
             setData(this.higherEducation);
+            setData(this.network);
         }
 
         protected internal override void updateDataFromXml()
@@ -59,6 +63,7 @@ namespace SelvaZo
             getData(ref this.highSchool);
 
             getData(ref this.higherEducation);
+            getData(ref this.network);
 
             ClearXMLData();
         }

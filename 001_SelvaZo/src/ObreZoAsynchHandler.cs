@@ -33,10 +33,6 @@ namespace SelvaZo
                 // body from that object.
                 using (Stream requestStream = thisObject.request.EndGetRequestStream(asyncResult))
                 {
-
-                    // This blocks the callback until a line is read from the console.
-                    Console.ReadLine();
-                   
                     byte[] payloadBytes = System.Text.Encoding.UTF8.GetBytes(thisObject.body);
                     requestStream.Write(payloadBytes, 0, payloadBytes.Length);
 

@@ -37,7 +37,10 @@ namespace SelvaZo
 
            foreach (string word in this.setWords)
            {
-               ObreZoTextObject tobj = new ObreZoTextObject("word", word, true);
+               // Simple texts reload into the child list (text objects of one tag name would
+               // reload as one keyed child, keeping a single word).
+               ObreZoSimpleText tobj = new ObreZoSimpleText("word");
+               tobj.text = word;
                base._listObjects.Add(tobj);
            }
         }
@@ -48,8 +51,8 @@ namespace SelvaZo
 
             foreach (DataObject dobj in base._listObjects)
             {
-                // Every child is assumed to be a ObreZoTextObject; any other child type throws.
-                ObreZoTextObject textObject = (ObreZoTextObject)dobj;
+                // Every child is assumed to be a ObreZoSimpleText; any other child type throws.
+                ObreZoSimpleText textObject = (ObreZoSimpleText)dobj;
                 // Duplicate words in the XML collapse into one entry.
                 if (!setWords.Contains(textObject.text))
                 {

@@ -15,7 +15,8 @@ namespace SelvaZo
             IGNORE,
             ACCEPT,
             WARN,
-            BLOCK
+            BLOCK,
+            UNINITIALIZED
         }
 
         /// <summary>
@@ -99,10 +100,9 @@ namespace SelvaZo
                         break;
                     }
 
-                // "block" sets WARN, so BLOCK is never produced when parsing.
                 case "block":
                     {
-                        this.ePolicy = eCatPolicy.WARN;
+                        this.ePolicy = eCatPolicy.BLOCK;
                         break;
                     }
                 
@@ -115,9 +115,7 @@ namespace SelvaZo
         }
         
         /// <summary>
-        /// BLOCK is written as "warn", and IGNORE is written as "none", which reads back as IGNORE.
-        /// The round trip is therefore stable for every value except BLOCK, which comes back as
-        /// WARN.
+        /// IGNORE is written as "none", which reads back as IGNORE, so the round trip is stable.
         /// </summary>
         internal string getPolicyAsString()
         {
@@ -135,7 +133,7 @@ namespace SelvaZo
                 
                 case eCatPolicy.BLOCK:
                 {
-                    return "warn";
+                    return "block";
                 }
                 
                 default :

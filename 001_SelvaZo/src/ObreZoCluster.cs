@@ -15,6 +15,7 @@ namespace SelvaZo
         /// Members are keyed by uid, so a uid appears at most once in a cluster.
         /// </summary>
         public Dictionary<long, ObreZoID> members;
+        public const string CLUSTERNAME_NOT_FRIENDS = "Not friends";
         public enum eClusterType
         {
             CLIQUE,

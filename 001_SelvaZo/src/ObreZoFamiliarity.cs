@@ -59,6 +59,13 @@ namespace SelvaZo
         // this field used to indicate that the ObreZoFamiliarity doesnt contain recent results
         // of the friends of friends heads check and should be ignored 
         internal bool hasRecentAnalysisValues;
+
+        // Profile update time of the last scan, set to 0 to force a new fetch.
+        internal long updateTime;
+        internal bool isFriendlyAdult;
+        internal bool haveEstimatedAge;
+        // -1: never counted, -2: stale, otherwise the number of mutual friends.
+        internal int cachedNumOfMutualFriends = -1;
           
         public ObreZoFamiliarity()
             : base("familiarity")
@@ -86,6 +93,10 @@ namespace SelvaZo
             cloned.strRecentCheckResults = this.strRecentCheckResults;
             cloned.isInvited = this.isInvited;
             cloned.hasRecentAnalysisValues = this.hasRecentAnalysisValues;
+            cloned.updateTime = this.updateTime;
+            cloned.isFriendlyAdult = this.isFriendlyAdult;
+            cloned.haveEstimatedAge = this.haveEstimatedAge;
+            cloned.cachedNumOfMutualFriends = this.cachedNumOfMutualFriends;
             
             return cloned;
         }
@@ -101,6 +112,10 @@ namespace SelvaZo
             this.setData("strRecentCheckResults", this.strRecentCheckResults.ToString());
             this.setData("isInvited",this.isInvited.ToString());
             this.setData("hasRecentAnalysis", this.hasRecentAnalysisValues.ToString());
+            this.setData("updateTime", this.updateTime.ToString());
+            this.setData("isFriendlyAdult", this.isFriendlyAdult.ToString());
+            this.setData("haveEstimatedAge", this.haveEstimatedAge.ToString());
+            this.setData("numOfMutualFriends", this.cachedNumOfMutualFriends.ToString());
 
             // The nested activity is serialized first and then attached as a child element.
             this._activity.updateDataToXml();
@@ -141,6 +156,11 @@ namespace SelvaZo
             {
                 bool.TryParse(hasRecentAnalysisAsString, out this.hasRecentAnalysisValues);
             }
+            long.TryParse(getData("updateTime"), out this.updateTime);
+            bool.TryParse(getData("isFriendlyAdult"), out this.isFriendlyAdult);
+            bool.TryParse(getData("haveEstimatedAge"), out this.haveEstimatedAge);
+            if (!int.TryParse(getData("numOfMutualFriends"), out this.cachedNumOfMutualFriends))
+                this.cachedNumOfMutualFriends = -1;
 
             ClearXMLData();
         }

@@ -3,7 +3,7 @@ using System.Xml.XPath;
 namespace SelvaZo
 {
     /// <summary>
-    /// Pairs a text with a frequency; the text is stored through dz.
+    /// Pairs a text with a frequency; the text is stored through xmlValue.
     /// </summary>
     public class ObreZoFreqText : DataObject
     {
@@ -19,13 +19,13 @@ namespace SelvaZo
         protected internal override void updateDataToXml()
         {
             init();
-            dz = text;
+            xmlValue = text;
             setData("freq", freq.ToString());
         }
 
         protected internal override void updateDataFromXml()
         {
-            text = dz;
+            text = xmlValue;
             // A missing or bad freq reads as 0.
             int.TryParse(getData("freq"), out freq);
             ClearXMLData();

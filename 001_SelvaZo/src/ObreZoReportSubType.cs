@@ -35,5 +35,9 @@ namespace SelvaZo
         INTERACTION_WITH_STRANGERS = 0x04,
         VERBAL_ABUSE = 0x08,
         AGE = 0x10,
+        // a type that nothing raises yet; AlertsRepository leaves it out of its type index
+        FACE_TAG = 0x20,
+        // the stats' name for the NONE placeholder
+        WARNING_NULL = NONE,
     }
 }

@@ -59,10 +59,6 @@ namespace SelvaZo
                 firstStatTodayTime = DateTime.UtcNow;
             }
             String str = String.Empty;
-            if (bAction)
-            {
-                dictActionCounters[eStatActions.SHOW_UI] = 0;
-            }
             foreach (KeyValuePair<eStatActions, int> pair in dictActionCounters)
             {
                 int iSize = pair.Value;
@@ -77,16 +73,21 @@ namespace SelvaZo
             }
             foreach (ObreZoWarningStats warningStats in dictWarningStats.Values)
             {
-                if (bAction)
-                {
-                    warningStats.impressionCounter = 0;
-                }
                 String typeStr = Enum.GetName(typeof(ObreZoAlertType), warningStats.alertType);
                 // Each alert type adds its current count, the count seen at the first scan, and
                 // the impressions shown in the current day window.
                 str += ";" + typeStr.ToLower() + "=" + warningStats.counter + ";" +
                     typeStr.ToLower() + "_first=" + warningStats.firstScanCounter + ";" +
                     typeStr.ToLower() + "_impression=" + warningStats.impressionCounter;
+            }
+            // the day's counters are reset once reported, so the ended window's values are sent
+            if (bAction)
+            {
+                dictActionCounters[eStatActions.SHOW_UI] = 0;
+                foreach (ObreZoWarningStats warningStats in dictWarningStats.Values)
+                {
+                    warningStats.impressionCounter = 0;
+                }
             }
             return str;
         }

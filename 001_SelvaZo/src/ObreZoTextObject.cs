@@ -9,6 +9,8 @@ namespace SelvaZo
     /// </summary>
     public class ObreZoTextObject : ObreZoSimpleText
     {
+        public const string EDUCATION = "school";
+        public const string JOB = "job";
         public Dictionary<string, int> badWordsDict;
         private Boolean logicalWord;
 

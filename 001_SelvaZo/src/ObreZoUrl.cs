@@ -20,6 +20,28 @@ namespace SelvaZo
         public DateTime firstTime;
         public Dictionary<long, ObreZoURLContext> dictUIDs;
         public int repetitions;
+
+        // Attribute and element names of links, their contexts, users and stats.
+        public const string obreZoURLID = "url_id";
+        public const string obreZoURLIDObj = "url_id_obj";
+        public const string malicious = "malicious";
+        public const string lastSiteCheckIsSuccess = "last_site_check_failed";
+        public const string urlrepeper = "repetitions";
+        public const string creationTime = "creation_time";
+        public const string sourceUrl = "source_url";
+        public const string accountID = "account_id";
+        public const string originalUrl = "original_url";
+        public const string msg = "msg";
+        public const string tag_freqText = "freq_text";
+        public const string tag_isLogicalWord = "is_logical_word";
+        public const string obreZoUserName = "name";
+        public const string obreZoUserFirstName = "first_name";
+        public const string obreZoUserUID = "uid";
+        public const string obreZoUserGender = "Gender";
+        public const string obreZoUserProfilePic = "profile_pic";
+        public const string obreZoUserIsNew = "is_new";
+        public const string obreZoStats = "stats";
+        public const string firstStatTodayTime = "first_stat_today_time";
         
         public ObreZoUrl()
             : base(obreZoDataObject)

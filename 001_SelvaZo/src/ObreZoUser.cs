@@ -55,7 +55,7 @@ public class ObreZoUser : DataObject, ICloneable
                 {
                     return;
                 }
-                familyName = String.IsNullOrEmpty(firstName) ? _name : _name.Replace(firstName, String.Empty);
+                familyName = String.IsNullOrEmpty(firstName) || !_name.Contains(firstName) ? _name : _name.Remove(_name.IndexOf(firstName), firstName.Length);
                 familyName = familyName.Trim();
             }
         }
@@ -135,7 +135,7 @@ public class ObreZoUser : DataObject, ICloneable
         {
             if (familiarityInfo != null && 
                 familiarityInfo.ContainsKey(accountID) && 
-                (familiarityInfo[accountID].familiarity == ObreZoFamiliarity.eFamiliartity.FRIEND))
+                (familiarityInfo[accountID].eFamiliartityStatus == ObreZoFamiliarity.eFamiliartity.FRIEND))
             {
                 return true;
             }
@@ -152,7 +152,7 @@ public class ObreZoUser : DataObject, ICloneable
         {
             if (familiarityInfo != null
                 && familiarityInfo.ContainsKey(accountID)
-                && (familiarityInfo[accountID].familiarity == ObreZoFamiliarity.eFamiliartity.FORMER_FRIEND))
+                && (familiarityInfo[accountID].eFamiliartityStatus == ObreZoFamiliarity.eFamiliartity.FORMER_FRIEND))
             {
                 return true;
             }
@@ -291,17 +291,17 @@ public class ObreZoUser : DataObject, ICloneable
                 {
                     // For an account present in both users, activities are added together and the
                     // later updateTime is kept.
-                    if (destinationUser.familiarityInfo.ContainsKey(fam.accountID))
+                    if (destinationUser.familiarityInfo.ContainsKey(fam.loggedInUID))
                     {
-                        ObreZoFamiliarity tfam = destinationUser.familiarityInfo[fam.accountID];
-                        tfam.activities.AddActivity(fam.activities);
+                        ObreZoFamiliarity tfam = destinationUser.familiarityInfo[fam.loggedInUID];
+                        tfam._activity.AddActivity(fam._activity);
                         if (fam.updateTime.CompareTo(tfam.updateTime) > 0)
                         {
                             tfam.updateTime = fam.updateTime;
                         }
                         continue;
                     }
-                    destinationUser.familiarityInfo[fam.accountID] = fam;
+                    destinationUser.familiarityInfo[fam.loggedInUID] = fam;
                 }
             }
         }
@@ -388,12 +388,12 @@ public class ObreZoUser : DataObject, ICloneable
 
         public Boolean isPrivateDirect(long accountID)
         {
-            return this.familiarityInfo.ContainsKey(accountID) && this.familiarityInfo[accountID].activities.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PRIVATE_DIRECT) > 0;
+            return this.familiarityInfo.ContainsKey(accountID) && this.familiarityInfo[accountID]._activity.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PRIVATE_DIRECT) > 0;
         }
 
         public Boolean isPublicDirect(long accountID)
         {
-            return this.familiarityInfo.ContainsKey(accountID) && this.familiarityInfo[accountID].activities.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PUBLIC_DIRECT) > 0;
+            return this.familiarityInfo.ContainsKey(accountID) && this.familiarityInfo[accountID]._activity.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PUBLIC_DIRECT) > 0;
         }
 
         public Boolean isPublic(long accountID)
@@ -401,7 +401,7 @@ public class ObreZoUser : DataObject, ICloneable
             if (this.familiarityInfo.ContainsKey(accountID))
             {
                 ObreZoFamiliarity fam = this.familiarityInfo[accountID];
-                return ((fam.activities.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PUBLIC) > 0) || (fam.activities.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PUBLIC_DIRECT) > 0));
+                return ((fam._activity.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PUBLIC) > 0) || (fam._activity.ActivityRate(ObreZoUserActivity.eIntimacyLevel.PUBLIC_DIRECT) > 0));
             }
             return false;
         }
@@ -534,7 +534,7 @@ public class ObreZoUser : DataObject, ICloneable
                 if (dataObject.GetType() == typeof(ObreZoFamiliarity))
                 {
                     ObreZoFamiliarity familiarity = dataObject as ObreZoFamiliarity;
-                    this.familiarityInfo.Add(familiarity.accountID, familiarity);
+                    this.familiarityInfo.Add(familiarity.loggedInUID, familiarity);
                 }
 	        }
 			ClearXMLData();
@@ -544,13 +544,13 @@ public class ObreZoUser : DataObject, ICloneable
         {
             if (familiarityInfo.ContainsKey(accountID))
             {
-                this.familiarityInfo[accountID].familiarity = familiarity;
+                this.familiarityInfo[accountID].eFamiliartityStatus = familiarity;
             }
             else
             {
                 ObreZoFamiliarity fam = new ObreZoFamiliarity();
-                fam.accountID = accountID;
-                fam.familiarity = familiarity;
+                fam.loggedInUID = accountID;
+                fam.eFamiliartityStatus = familiarity;
                 this.familiarityInfo[accountID] = fam;
             }
         }

@@ -195,7 +195,7 @@ namespace SelvaZo
                                 else
                                 {
                                     string urlToUserPic = string.Empty;
-                                    FacebookThread.repository.getImageAndURL(lastUser.uid, Facebook.eObjectType.USER, false, out urlToUserPic);
+                                    FacebookThread.repository.getImageAndURL(lastUser.uid, eObjectType.USER, false, out urlToUserPic);
 
                                     fzUserAttr = docToReturn.CreateAttribute(Tags.UserPicTag);
                                     fzUserAttr.Value = urlToUserPic;
@@ -320,7 +320,7 @@ namespace SelvaZo
                 // With the defaults, this asks for at most 5 recent high-severity alerts newer
                 // than timeThreshold. The toolbar passes DateTime.MinValue, which means no lower
                 // time bound.
-                if (!m_alertRepository.GetTimedNHighSeverityAlerts(latestAlertsCount, timeThreshold, out alerts, out numWarnings) )
+                if (!m_alertRepository.GetTopCreatedAlerts(latestAlertsCount, timeThreshold, out alerts, out numWarnings) )
                 {
                     m_documentAccessLock.ReleaseReaderLock();
                     return string.Empty;
@@ -426,7 +426,7 @@ namespace SelvaZo
             try
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
-                retVal = m_alertRepository.GetAllWarnings();
+                retVal = m_alertRepository.GetAllUsersWarnings();
             }
             catch (Exception e)
             {
@@ -557,9 +557,9 @@ namespace SelvaZo
                 if (m_accountPolicies.policyByAccount.ContainsKey(accountID))
                 {
                     ObreZoAccountPolicy policy = m_accountPolicies.policyByAccount[accountID];
-                    if (policy.policyByAlert.ContainsKey(type))
+                    if (policy.actions.ContainsKey(type))
                     {
-                        policy.policyByAlert[type].isScanning = isScanning;
+                        policy.actions[type].isScanning = isScanning;
                     }
 
                     // check if we are still running the first one day scan
@@ -568,7 +568,7 @@ namespace SelvaZo
                         // One alert type that is still scanning is enough to hold back the
                         // results.
                         bool shouldWait = false;
-                        foreach (ObreZoPolicyAction action in policy.policyByAlert.Values)
+                        foreach (ObreZoPolicyAction action in policy.actions.Values)
                         {
                             if (action.isScanning)
                             {
@@ -579,7 +579,7 @@ namespace SelvaZo
 
                         if (!shouldWait)
                         {
-                            UIPopulator.SetOneDayScanResults();
+                            UIPopulator.InvokeFirstScanCompleted();
                             m_shouldUpdateStats = false;
                         }
                     }
@@ -605,9 +605,9 @@ namespace SelvaZo
                 if (m_accountPolicies.policyByAccount.ContainsKey(accountID))
                 {
                     ObreZoAccountPolicy policy = m_accountPolicies.policyByAccount[accountID];
-                    if (policy.policyByAlert.ContainsKey(type))
+                    if (policy.actions.ContainsKey(type))
                     {
-                        retVal = policy.policyByAlert[type].isScanning;
+                        retVal = policy.actions[type].isScanning;
                     }
                 }
             }
@@ -645,7 +645,7 @@ namespace SelvaZo
             try
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
-                retVal = m_alertRepository.getDetectedBadWords();
+                retVal = m_alertRepository.GetAllBadWords();
             }
             catch (Exception e)
             {
@@ -997,7 +997,7 @@ namespace SelvaZo
             try
             {
                 m_documentAccessLock.AcquireWriterLock(LockTimeout);
-                isNewAlert = !m_alertRepository.IsExistsAlert(alert, fullScanTime);
+                isNewAlert = !m_alertRepository.TouchAlert(alert, fullScanTime);
             }
             catch (Exception e)
             {
@@ -1030,7 +1030,7 @@ namespace SelvaZo
                     {
                         // Each call assigns uids again, so after the loop only the last scanned
                         // account's uids remain for the UI refresh.
-                        m_alertRepository.IsExistsAlert(accountID, fullScanTime, out uids);
+                        m_alertRepository.DeleteAllAlertsOfAccountFrom(accountID, fullScanTime, out uids);
                     }
                 }
             }
@@ -1048,7 +1048,7 @@ namespace SelvaZo
                 foreach (ObreZoUser user in users)
                 {
                     UIUser tmpUser = new UIUser(user);
-                    UIPopulator.updateUserInTab(tmpUser, OperationType.Edit);
+                    UIPopulator.InvokeUserDetailsChanged(tmpUser, OperationType.Edit);
                 }
             }
 
@@ -1068,7 +1068,7 @@ namespace SelvaZo
 
             // A prompt to delete is needed when at least one warning falls into the delete list.
             shouldDelete = deleteWarnings.Count > 0;
-            retVal = TextUtils.GetFullScanResults((uint)warnings.Count, (uint)parentWarnings.Count, (uint)deleteWarnings.Count);
+            retVal = TextUtils.GetFullScanResults(warnings.Count, parentWarnings.Count, deleteWarnings.Count);
 
             // The result is a text summary of the three counts. It is empty when collecting the
             // data failed.
@@ -1095,7 +1095,7 @@ namespace SelvaZo
                     // jan 1, 0001 is the initial value in full scan finished time in db
                     if (fullScanTime != DateTime.MinValue)
                     {
-                        m_alertRepository.IsExistsAlert(accountID, fullScanTime, ref warnings, ref deleteWarnings, ref parentWarnings);
+                        m_alertRepository.GetAlertsFrom(accountID, fullScanTime, ref warnings, ref deleteWarnings, ref parentWarnings);
                     }
                 }                
             }
@@ -1144,9 +1144,9 @@ namespace SelvaZo
                 if (m_accountPolicies.policyByAccount.ContainsKey(alert.accountID))
                 {
                     ObreZoAccountPolicy policy = m_accountPolicies.policyByAccount[alert.accountID];
-                    if (policy.policyBySubType.ContainsKey(alert.alertSubType))
+                    if (policy.actionsClient.ContainsKey(alert.alertSubType))
                     {
-                        ObreZoPolicyAction action = policy.policyBySubType[alert.alertSubType];
+                        ObreZoPolicyAction action = policy.actionsClient[alert.alertSubType];
                         // The forward flag is set only when the account ID is also present in the
                         // per-user policy map. Otherwise the alert keeps whatever forwardEmail
                         // value it arrived with.
@@ -1176,7 +1176,7 @@ namespace SelvaZo
             if (user != null)
             {
                 UIUser uiUser = new UIUser(user);
-                UIPopulator.AddAlert(uiUser, OperationType.Add);
+                UIPopulator.InvokeUserWarningsChanged(uiUser, OperationType.Add);
             }
         }
 
@@ -1372,10 +1372,10 @@ namespace SelvaZo
                 List<KeyValuePair<string, string>> productFields = new List<KeyValuePair<string, string>>();
                 DirectEmail.GetProductInfoFields(productFields);
 
-                // trySend: true is passed when fetching the parent fields for the email body.
-                List<KeyValuePair<string, string>> parentFields = DirectEmail.GetFields(trySend: true);
+                // isForwardWarnings: true is passed when fetching the parent fields for the email body.
+                List<KeyValuePair<string, string>> parentFields = DirectEmail.GetFields(isForwardWarnings: true);
 
-                string retVal = GetDataMainAsXML(alerts, false, additionalMessage, parentName, parentFields, productFields);
+                string retVal = GetDataMainAsXML(alerts, false, parentName, additionalMessage, productFields, parentFields);
 
                 return retVal;
             }
@@ -1403,7 +1403,7 @@ namespace SelvaZo
                     // release.
                     m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                    alertsToEmail = m_alertRepository.GetAccountUnemailedWarnings(accountID, false);
+                    alertsToEmail = m_alertRepository.GetUserAlerts(accountID, false);
 
                     // Direct-to-parent forwarding for mobile needs both a recipient address and
                     // the mobile flag.
@@ -1412,7 +1412,7 @@ namespace SelvaZo
                         // get parent notification for direct sent to mobile devices
                         if (m_shoudlForwardMobile)
                         {
-                            Dictionary<ObreZoAlertType, List<ObreZoAlert>> forwardAllToParent = m_alertRepository.GetAccountUnemailedWarnings(accountID, true);
+                            Dictionary<ObreZoAlertType, List<ObreZoAlert>> forwardAllToParent = m_alertRepository.GetUserAlerts(accountID, true);
                             foreach (List<ObreZoAlert> allAlertsToParent in forwardAllToParent.Values)
                             {
                                 pureParentForward.AddRange(allAlertsToParent);
@@ -1451,7 +1451,7 @@ namespace SelvaZo
                         {
                             m_documentAccessLock.AcquireWriterLock(LockTimeout);
 
-                            m_alertRepository.UpdateUnemailedAlerts(pureParentForward, false, true);
+                            m_alertRepository.MarkAlertsAsForwarded(pureParentForward, false, true);
                         }
                         catch (Exception e)
                         {
@@ -1505,9 +1505,7 @@ namespace SelvaZo
                     {
                         string data2 = GetDataAsXMLForEmail(null, emailToAdultSubject, allEmailsToAdult);
 
-                        FacebookUtils.ForwardWarnings(accountID, p, data2);
-
-                        shouldMarkEmailSent = true;
+                        shouldMarkEmailSent = FacebookUtils.ForwardWarnings(accountID, p, data2);
                     }
 
                     if (!string.IsNullOrEmpty(emailToChildData))
@@ -1523,7 +1521,7 @@ namespace SelvaZo
                         {
                             m_documentAccessLock.AcquireWriterLock(LockTimeout);
 
-                            m_alertRepository.UpdateUnemailedAlerts(list, true, false);
+                            m_alertRepository.MarkAlertsAsForwarded(list, true, false);
                         }
                         catch (Exception e)
                         {
@@ -1609,7 +1607,7 @@ namespace SelvaZo
                     try
                     {
                         m_documentAccessLock.AcquireWriterLock(LockTimeout);
-                        m_alertRepository.MarkAlertEmailed(alert);
+                        m_alertRepository.MarkAlertAsSentByEmail(alert);
                     }
                     catch (Exception e)
                     {
@@ -1641,7 +1639,7 @@ namespace SelvaZo
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                UserWarnings warningsForUserInfo = m_alertRepository.GetWarningsForUserInfo(uid);
+                UserWarnings warningsForUserInfo = m_alertRepository.GetUserWarnings(uid);
                 if (warningsForUserInfo != null)
                 {
                     retVal = (UserWarnings)warningsForUserInfo.Clone();
@@ -1671,7 +1669,7 @@ namespace SelvaZo
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                clonedList = m_alertRepository.GetAlertsForUser(uid);
+                clonedList = m_alertRepository.GetUserAlerts(uid);
             }
             catch (Exception e)
             {
@@ -1695,7 +1693,7 @@ namespace SelvaZo
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                clonedList = m_alertRepository.GetAlertsForBadWord(badWord);
+                clonedList = m_alertRepository.GetAlertsByBadWord(badWord);
             }
             catch (Exception e)
             {
@@ -1715,7 +1713,7 @@ namespace SelvaZo
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                result = m_alertRepository.GetAlertCount(alertType, true, false);
+                result = m_alertRepository.GetNumAlerts(alertType, true, false);
             }
             catch (Exception e)
             {
@@ -1734,7 +1732,7 @@ namespace SelvaZo
             try
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
-                result = m_alertRepository.GetAlertCount();
+                result = m_alertRepository.GetNumAlerts();
             }
             catch (Exception e)
             {
@@ -1782,7 +1780,7 @@ namespace SelvaZo
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                CopyOfArray = m_alertRepository.GetAlertsByType(type);
+                CopyOfArray = m_alertRepository.GetAllAlertsByType(type);
             }
             catch (Exception e)
             {
@@ -1800,13 +1798,9 @@ namespace SelvaZo
 
         private bool FixUserPolicy(ObreZoUserPolicy policy, bool shouldLock)
         {
-            string urlToBlock = string.Empty;
-            // The profile URL is needed only for blocking. Fetching it before taking the lock
+            // The profile URL keys both blocking and unblocking. Fetching it before taking the lock
             // keeps the repository call outside the lock.
-            if (policy.shouldBlock)
-            {
-                urlToBlock = FacebookThread.repository.GetUserProfileUrl(policy.entityID);
-            }
+            string urlToBlock = FacebookThread.repository.GetUserProfileUrl(policy.entityID);
 
             ObreZoUser fzUser;
             FacebookThread.repository.getUser(policy.entityID, out fzUser);
@@ -1831,8 +1825,8 @@ namespace SelvaZo
                     m_usersPolicies.byUser[policy.entityID] = policy;
                 }
 
-                // With no URL there is nothing for the blacklist. This covers non-blocking
-                // policies, and blocking ones whose profile URL could not be found.
+                // With no URL there is nothing for the blacklist: the profile URL could not be
+                // found.
                 if (urlToBlock == string.Empty)
                 {
                     if (shouldLock)
@@ -1861,9 +1855,7 @@ namespace SelvaZo
                 }
                 else
                 {
-                    // Unblocking uses the profile URL too. Because urlToBlock is empty when
-                    // shouldBlock is false, this branch is reached only if a non-empty URL was
-                    // found.
+                    // Unblocking uses the profile URL too.
                     if (m_usersPolicies.byUrl.ContainsKey(urlToBlock))
                     {
                         m_usersPolicies.byUrl.Remove(urlToBlock);
@@ -1911,7 +1903,7 @@ namespace SelvaZo
                     m_accountPolicies.policyByAccount.Remove(accountID);
                 }
 
-                m_alertRepository.DeleteAccountAlerts(accountID);
+                m_alertRepository.DeleteAllAlertsOfAccount(accountID);
             }
             catch(Exception e)
             {
@@ -2373,7 +2365,7 @@ namespace SelvaZo
                 foreach (ObreZoUserPolicy ua in m_usersPolicies.byUser.Values)
                 {
                     XmlNode userNode = null;
-                    if (ua.save(m_document, out userNode) && userPoliciesRoot != null)
+                    if (ua.save(m_document, out userNode) && userNode != null)
                     {
                         userPoliciesRoot.AppendChild(userNode);
                     }
@@ -2724,9 +2716,9 @@ namespace SelvaZo
                         {
                             ObreZoAccountPolicy policy = m_accountPolicies.policyByAccount[accountID];
                             // warnings are counter only for accounts that were not full scanned
-                            if (policy.policyByAlert.ContainsKey(type) && !policy.policyByAlert[type].isScanning)
+                            if (policy.actions.ContainsKey(type) && !policy.actions[type].isScanning)
                             {
-                                int num = m_alertRepository.GetAlertCount(type, false, true);
+                                int num = m_alertRepository.GetNumAlerts(type, false, true);
                                 m_stats.UpdateCounter(type, num);
                             }
                         }

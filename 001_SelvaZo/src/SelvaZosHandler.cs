@@ -75,8 +75,8 @@ namespace SelvaZo
                 Dictionary<string, Dictionary<string, string>> results;
 
                 // Results are keyed by app_id, so an app matched only by canvas name is found only
-                // after its id is known.
-                if (!FacebookUtils.loadResultsByKey(strResults, "app_id", "app_id", relevantKeys, out results))
+                // after its id is known. Each row is an "application" element.
+                if (!FacebookUtils.loadResultsByKey(strResults, "application", "app_id", relevantKeys, out results))
                 {
                     return;
                 }

@@ -1030,7 +1030,7 @@ namespace SelvaZo
                 return string.Empty;
             }
 
-            string sentence_description = GetActivityDescription(victim.familiarityInfo[suspect.uid].activity);
+            string sentence_description = GetActivityDescription(victim.familiarityInfo[suspect.uid]._activity);
             sentence_description = sentence_description + Environment.NewLine + Environment.NewLine;
 
             switch (victim.gender)
@@ -1149,7 +1149,7 @@ namespace SelvaZo
             // always replaces it. If every count is zero, it stays 20 and the switch adds text
             // only if 20 is a listed member.
             int activityCount = 0;
-            foreach (KeyValuePair<ObreZoUserActivity.eActivitySource, int> kvp in activity.activityCount)
+            foreach (KeyValuePair<ObreZoUserActivity.eActivitySource, int> kvp in activity.antActivity)
             {
                 if (kvp.Value != 0)
                 {

@@ -466,7 +466,7 @@ namespace SelvaZo
             userWarnings = FacebookThread.policyManager.getUserWarnings(fzUser.uid);
             if (userWarnings == null)
                 return;
-            foreach (var alertType in userWarnings.warnings)
+            foreach (var alertType in userWarnings.byTypeDictionary)
                 foreach (var alert in alertType.Value)
                 {
                     
@@ -476,7 +476,7 @@ namespace SelvaZo
                     
                 }
 
-            foreach (var alertType in userWarnings.sub_warnings)
+            foreach (var alertType in userWarnings.byRestrictionSubTypeDictionary)
                 foreach (var alert in alertType.Value)
                 {
                     if (alert.creationTime.CompareTo(this.latestWarningTime) > 0)

@@ -342,6 +342,15 @@ namespace SelvaZo.Properties
         }
         
         /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string BlockedCategory {
+            get {
+                return ResourceManager.GetString(ProductManifest.Decode(-2096810006), resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         public static System.Drawing.Bitmap bullet {
@@ -366,6 +375,15 @@ namespace SelvaZo.Properties
         public static string Cat_Alcohol {
             get {
                 return ResourceManager.GetString(ProductManifest.Decode(-2096826323), resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Cat_Alcohol_Wikipedia {
+            get {
+                return ResourceManager.GetString(ProductManifest.Decode(-2096810001), resourceCulture);
             }
         }
         
@@ -435,9 +453,27 @@ namespace SelvaZo.Properties
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string Cat_Hate_Wikipedia {
+            get {
+                return ResourceManager.GetString(ProductManifest.Decode(-2096810002), resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string Cat_Illegal_Drugs {
             get {
                 return ResourceManager.GetString(ProductManifest.Decode(-2096825399), resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Cat_Illegal_Drugs_Wikipedia {
+            get {
+                return ResourceManager.GetString(ProductManifest.Decode(-2096810003), resourceCulture);
             }
         }
         
@@ -678,6 +714,15 @@ namespace SelvaZo.Properties
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string EmailingReportMessage {
+            get {
+                return ResourceManager.GetString(ProductManifest.Decode(-2096810005), resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string EnumerationLogic_And {
             get {
                 return ResourceManager.GetString(ProductManifest.Decode(-2096824993), resourceCulture);
@@ -884,6 +929,15 @@ namespace SelvaZo.Properties
             get {
                 object obj = ResourceManager.GetObject(ProductManifest.Decode(-2096824661), resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string NotificationSubject1 {
+            get {
+                return ResourceManager.GetString(ProductManifest.Decode(-2096810004), resourceCulture);
             }
         }
         

@@ -94,7 +94,7 @@ namespace MelteDex.FirstTime
             }
             // An account that signed in but never finished age confirmation is deleted on close,
             // so the next run starts login again.
-            if (state == FirstTimeHandler.eFirstTimeState.STATE_NO_USER_INFO_IN_HAND)
+            if (state == FirstTimeHandler.eFirstTimeState.AGE_CONFIRMATION)
             {
                 FacebookThread.repository.DeleteAccount(_accountID);
             }
@@ -102,7 +102,7 @@ namespace MelteDex.FirstTime
             // None covers closing through the window's [x] button, where no result was set.
             if ((DialogResult == DialogResult.Abort) || (DialogResult == DialogResult.Cancel) || (DialogResult == DialogResult.None))
             {
-                if (state == FirstTimeHandler.eFirstTimeState.STATE_NO_WEB_UI_ASSETS)
+                if (state == FirstTimeHandler.eFirstTimeState.LOGIN)
                 {
                     var form = (FormFirstTime)sender;
                     form.labelHeader.Text = "";
@@ -202,7 +202,7 @@ namespace MelteDex.FirstTime
                 Visible = true;
 
                 // This state makes the next panel1 removal handle the age confirmation.
-                FacebookThread.repository.SetFirstTimeState(_accountID, FirstTimeHandler.eFirstTimeState.STATE_NO_USER_INFO_IN_HAND);
+                FacebookThread.repository.SetFirstTimeState(_accountID, FirstTimeHandler.eFirstTimeState.AGE_CONFIRMATION);
 
                 return true;
             }
@@ -338,21 +338,21 @@ namespace MelteDex.FirstTime
             else
             {
                 // With no account yet (_accountID 0), the default state restarts login.
-                FirstTimeHandler.eFirstTimeState accountState = FirstTimeHandler.eFirstTimeState.STATE_NO_WEB_UI_ASSETS;
+                FirstTimeHandler.eFirstTimeState accountState = FirstTimeHandler.eFirstTimeState.LOGIN;
                 if (_accountID > 0)
                 {
                     accountState = FacebookThread.repository.GetFirstTimeState(_accountID);
                 }
                 switch (accountState)
                 {
-                    case FirstTimeHandler.eFirstTimeState.STATE_NO_WEB_UI_ASSETS:
+                    case FirstTimeHandler.eFirstTimeState.LOGIN:
                         if (performLogin())
                         {
                             performAgeConfirmation();
                         }
                         break;
 
-                    case FirstTimeHandler.eFirstTimeState.STATE_NO_USER_INFO_IN_HAND:
+                    case FirstTimeHandler.eFirstTimeState.AGE_CONFIRMATION:
                         if (e.Control is UserControlAgeConfirmation)
                         {                         
                             UserControlAgeConfirmation ag = (e.Control as UserControlAgeConfirmation);
@@ -390,11 +390,11 @@ namespace MelteDex.FirstTime
                         // When the form is shown modally, setting DialogResult closes it only
                         // after this handler returns. The state is therefore already stored when
                         // FormClosing reads it, and the account is kept.
-                        FacebookThread.repository.SetFirstTimeState(_accountID, FirstTimeHandler.eFirstTimeState.STATE_USER_INFO_IN_HAND);
+                        FacebookThread.repository.SetFirstTimeState(_accountID, FirstTimeHandler.eFirstTimeState.DONE);
                         break;
 
-                    case FirstTimeHandler.eFirstTimeState.STATE_USER_INFO_IN_HAND:
-                    case FirstTimeHandler.eFirstTimeState.STATE_USER_INFO_CONFIRMED_BY_USER:
+                    case FirstTimeHandler.eFirstTimeState.DONE:
+                    default:
                         if (_accountID > 0)
                         {
                             FacebookThread thread = FacebookThread.Instance(_accountID);
@@ -421,9 +421,9 @@ namespace MelteDex.FirstTime
             FirstTimeHandler.eFirstTimeState accountState = FacebookThread.repository.GetFirstTimeState(_accountID);
             switch (accountState)
             {
-                case FirstTimeHandler.eFirstTimeState.STATE_UNINITIALIZED:
-                case FirstTimeHandler.eFirstTimeState.STATE_NO_WEB_UI_ASSETS:     
-                case FirstTimeHandler.eFirstTimeState.STATE_NO_USER_INFO_IN_HAND:     
+                case FirstTimeHandler.eFirstTimeState.NONE:
+                case FirstTimeHandler.eFirstTimeState.LOGIN:     
+                case FirstTimeHandler.eFirstTimeState.AGE_CONFIRMATION:     
                     // A half-finished setup, including a signed-in account without age
                     // confirmation, repeats login and age confirmation from the start.
                     if (performLogin())
@@ -433,8 +433,8 @@ namespace MelteDex.FirstTime
                     else
                         DialogResult = DialogResult.Abort;
                     break;
-                case FirstTimeHandler.eFirstTimeState.STATE_USER_INFO_IN_HAND:
-                case FirstTimeHandler.eFirstTimeState.STATE_USER_INFO_CONFIRMED_BY_USER:
+                case FirstTimeHandler.eFirstTimeState.DONE:
+                default:
                      if (IsPassProtected())
                     {// called because protection usage has been turned ON
                         performPasswordValidation();

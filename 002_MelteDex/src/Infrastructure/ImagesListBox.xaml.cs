@@ -181,7 +181,7 @@ namespace MelteDex.Infrastructure
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public event UIUserEventHandler UserDoubleClicked;
+        public event UserEventHandler UserDoubleClicked;
 
         void InvokePropertyChanged(string property)
         {

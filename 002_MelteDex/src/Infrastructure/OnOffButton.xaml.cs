@@ -106,13 +106,14 @@ namespace MelteDex.Infrastructure
                 {// switch from on to off.
                     // Setting the opposite value first forces a real change, so SetThumb runs and
                     // re-animates the thumb from where it was dropped even if IsOn already held
-                    // the target.
-                    IsOn = true;
+                    // the target. That first value is set without raising Checked, so listeners
+                    // hear only the final one.
+                    SetValue(IsOnProperty, true);
                     IsOn = false;
                 }
                 else
                 {  //switch off to on.
-                    IsOn = false;
+                    SetValue(IsOnProperty, false);
                     IsOn = true;
                 }
 

@@ -85,8 +85,8 @@ namespace MelteDex.Panels
         private double lastHight;
 
         /// <summary>
-        /// Wired to Expander.Expanded in XAML despite its name: it slides the help border down so
-        /// that only a 65-pixel strip stays at the bottom of the grid cell.
+        /// Wired to Expander.Collapsed in XAML: it slides the help border down so that only a
+        /// 65-pixel strip stays at the bottom of the grid cell.
         /// </summary>
         private void Border_Collapsed(object sender, RoutedEventArgs e)
         {
@@ -103,7 +103,7 @@ namespace MelteDex.Panels
         }
 
         /// <summary>
-        /// Wired to Expander.Collapsed in XAML: animates the margin back to 5 on all sides.
+        /// Wired to Expander.Expanded in XAML: animates the margin back to 5 on all sides.
         /// </summary>
         private void Border_Expanded(object sender, RoutedEventArgs e)
         {
@@ -160,7 +160,7 @@ namespace MelteDex.Panels
             {
                 // Counts the click before the browser opens, so the counter goes up even if the
                 // launch fails.
-                FacebookThread.policyManager.IncrementCounter(ObreZoStats.eStatActions.ShareClicked);
+                FacebookThread.policyManager.IncrementCounter(ObreZoStats.eStatActions.SHARE);
 
                 Process process = new Process();
                 process.StartInfo.UseShellExecute = true;
@@ -221,7 +221,7 @@ namespace MelteDex.Panels
             (sender as FrameworkElement).DataContext = HelpManager.Instance;
         }
 
-        private void HelpLink_MouseDown(object sender, MouseButtonEventArgs e)
+        internal void HelpLink_MouseDown(object sender, MouseButtonEventArgs e)
         {
             try
             {

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using SelvaZo;
 using MelteDex.Infrastructure;
-using Utils;
 using MelteDex.Managers;
 using System.ComponentModel;
 using System.Threading;
@@ -109,7 +108,7 @@ namespace MelteDex.Panels
 
         public static readonly DependencyProperty AlertTypeProperty
             = DependencyProperty.Register("AlertType", typeof(SelvaZo.ObreZoAlertType), typeof(OverviewItem),
-                                          new UIPropertyMetadata(ObreZoAlertType.VisiblePhoneNumber));
+                                          new UIPropertyMetadata(ObreZoAlertType.NONE));
 
         public static readonly DependencyProperty IsOnProperty
             = DependencyProperty.Register("IsOn", typeof(bool), typeof(OverviewItem),
@@ -170,7 +169,7 @@ namespace MelteDex.Panels
 
         /// <summary>
         /// A null policy is stored and nothing else changes, so IsOn keeps its old value.
-        /// LEAVE_AS_IS turns the switch off, HIDE and UNSHARE turn it on, and any other action
+        /// DISABLE turns the switch off, DETECT and BLOCK turn it on, and any other action
         /// leaves it unchanged.
         /// </summary>
         public void Refresh(ObreZoAccountPolicy policy, ObreZoAlertType alertType)
@@ -183,13 +182,13 @@ namespace MelteDex.Panels
             }
 
             // Refresh UI
-            ObreZoPolicyAction obreZoAction = m_Policy.getActionForUI(alertType, ObreZoAlertSubType.Content);
+            ObreZoPolicyAction obreZoAction = m_Policy.getActionForUI(alertType, ObreZoAlertSubType.NONE);
 
             switch (obreZoAction.policyAction)
             {
-                case ObreZoAccountPolicy.ePolicyAction.LEAVE_AS_IS: IsOn = false; break;
-                case ObreZoAccountPolicy.ePolicyAction.HIDE: IsOn = true; break;
-                case ObreZoAccountPolicy.ePolicyAction.UNSHARE: IsOn = true; break;
+                case ObreZoAccountPolicy.ePolicyAction.DISABLE: IsOn = false; break;
+                case ObreZoAccountPolicy.ePolicyAction.DETECT: IsOn = true; break;
+                case ObreZoAccountPolicy.ePolicyAction.BLOCK: IsOn = true; break;
                 default: break;
             }
         }
@@ -466,7 +465,7 @@ namespace MelteDex.Panels
             else
             {
                 // Any other sender gets the tooltip for this alert type's content.
-                message += ObreZoAlert.getTypeTooltip(AlertType, ObreZoAlertSubType.Content);
+                message += ObreZoAlert.getTypeTooltip(AlertType, ObreZoAlertSubType.NONE);
             }
 
             HelpManager.Instance.ActiveHelp = message;
@@ -596,16 +595,16 @@ namespace MelteDex.Panels
                 ObreZoAccountPolicy.ePolicyAction policyAction = new ObreZoAccountPolicy.ePolicyAction();
                 if (value)
                 {
-                    policyAction = ObreZoAccountPolicy.ePolicyAction.HIDE;
+                    policyAction = ObreZoAccountPolicy.ePolicyAction.DETECT;
                 }
                 else
                 {
-                    policyAction = ObreZoAccountPolicy.ePolicyAction.LEAVE_AS_IS;
+                    policyAction = ObreZoAccountPolicy.ePolicyAction.DISABLE;
                 }
 
                 // The setting is written through the action returned by getActionForUI. The whole
                 // policy is then set and saved.
-                m_Policy.getActionForUI(AlertType, ObreZoAlertSubType.Content).policyAction = policyAction;
+                m_Policy.getActionForUI(AlertType, ObreZoAlertSubType.NONE).policyAction = policyAction;
 
                 FacebookThread.policyManager.SetPolicyForAccount(m_Policy);
                 // The save runs after SetPolicyForAccount so that it persists the updated policy.

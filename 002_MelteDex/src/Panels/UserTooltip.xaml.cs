@@ -13,7 +13,6 @@ namespace MelteDex.Panels
     using SelvaZo;
 
     using MelteDex.Infrastructure;
-    using MelteDex.Windows;
 
     /// <summary>
     /// Interaction logic for UserTooltip.xaml

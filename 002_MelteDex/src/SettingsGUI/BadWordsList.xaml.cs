@@ -18,7 +18,7 @@ namespace MelteDex.SettingsGUI
             private Boolean _isBad;
             public Boolean isBad     {
                 get { return _isBad; }
-                set { if (value != _isBad) { _isBad = value; InvokePropertyChanged("IsBad"); } }
+                set { if (value != _isBad) { _isBad = value; InvokePropertyChanged("isBad"); } }
             }
             public Boolean isReadOnly{ get; set; }
 
@@ -57,7 +57,7 @@ namespace MelteDex.SettingsGUI
             // Empty or whitespace-only words are ignored. New entries are stored trimmed.
             if (!String.IsNullOrEmpty(word.Trim()))
             {
-                var item = (AllWords.FirstOrDefault(p => p.word == word));
+                var item = (AllWords.FirstOrDefault(p => p.word == word.Trim()));
                 if (item != null)
                     item.isBad = isBad;
                 else

@@ -44,10 +44,9 @@ namespace MelteDex.SettingsGUI
                     return false;
                 }
             }
-            else
+
             {
-                // The e-mail format is checked only when password protection is off; with it on,
-                // any text is saved unchanged.
+                // The e-mail format is checked whether or not password protection is on.
                 if (!String.IsNullOrEmpty(EMail.Text.Trim()) &&
                     !Regex.IsMatch(EMail.Text, @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$"))
 	            {

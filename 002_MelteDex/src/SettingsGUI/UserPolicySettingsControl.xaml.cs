@@ -43,8 +43,8 @@ namespace MelteDex.SettingsGUI
 
             foreach (ObreZoAlertType type in values)
             {
-                // Spam alerts get no rows in this editor.
-                if (type == ObreZoAlertType.Spam)
+                // The NONE placeholder gets no rows in this editor.
+                if (type == ObreZoAlertType.NONE)
                     continue;
                 var subTypes = GetSubTypes(type);
 
@@ -55,26 +55,26 @@ namespace MelteDex.SettingsGUI
                     // row's index: with 3 rows present, the control goes in row 3.
                     Grid.SetRow(subTypeGui, subTypeSettingsGrid.RowDefinitions.Count);
                     subTypeSettingsGrid.RowDefinitions.Add(new RowDefinition { MinHeight = 50 });
-                    // ExplicitMedia is yielded first for every type. When the type also has its
+                    // NONE (the type row) is yielded first for every type. When the type also has its
                     // own sub types, that row is initialized with false instead of true.
-                    if (subTypes.Count() > 1 && subType == ObreZoAlertSubType.ExplicitMedia)
+                    if (subTypes.Count() > 1 && subType == ObreZoAlertSubType.NONE)
                         subTypeGui.Initialize(m_Policy, type, subType, false);
                     else
                         subTypeGui.Initialize(m_Policy, type, subType, true);
                     subTypeGui.PropertyChanged += new PropertyChangedEventHandler(SettingsControl_PropertyChanged);
                     subTypeSettingsGrid.Children.Add(subTypeGui);
 
-                    if (type == ObreZoAlertType.PrivacySpamSoftware
-                        && subType == ObreZoAlertSubType.ExplicitMedia)
+                    if (type == ObreZoAlertType.URLS
+                        && subType == ObreZoAlertSubType.NONE)
                     {
-                        // The categories list is enabled only while the PrivacySpamSoftware
-                        // ExplicitMedia row is on.
+                        // The categories list is enabled only while the URLS
+                        // type row is on.
                         categoriesList.SetBinding(IsEnabledProperty, new Binding{ Source = subTypeGui, Path = new PropertyPath("IsOn")});
                     }
                 }
 
-                // PrivacySpamSoftware gets no separator after its rows.
-                if (type != ObreZoAlertType.PrivacySpamSoftware)
+                // URLS gets no separator after its rows.
+                if (type != ObreZoAlertType.URLS)
                 {
                     Separator s = new Separator { Margin = new Thickness(0, 10, 0, 10) };
                     Grid.SetRow(s, subTypeSettingsGrid.RowDefinitions.Count);
@@ -91,9 +91,9 @@ namespace MelteDex.SettingsGUI
                 if (child is PolicySubTypeSettingsControl)
                 {
                     PolicySubTypeSettingsControl subTypeControl = child as PolicySubTypeSettingsControl;
-                    // Every row is refreshed from the shared policy, except the FriendsAgeUnder13
+                    // Every row is refreshed from the shared policy, except the AGE_LIMIT
                     // row on a "Years Old" change.
-                    if (e.PropertyName != "Years Old" || subTypeControl.SubType != ObreZoAlertSubType.FriendsAgeUnder13)
+                    if (e.PropertyName != "Years Old" || subTypeControl.SubType != ObreZoAlertSubType.AGE_LIMIT)
                         subTypeControl.Refresh();
                 }
             }
@@ -106,7 +106,7 @@ namespace MelteDex.SettingsGUI
         /// </summary>
         private IEnumerable<ObreZoAlertSubType> GetSubTypes(ObreZoAlertType alertType)
         {
-            yield return ObreZoAlertSubType.ExplicitMedia;
+            yield return ObreZoAlertSubType.NONE;
 
             foreach (var subType in Enum.GetValues(typeof(ObreZoAlertSubType)))
             {

@@ -1,0 +1,10 @@
+namespace SelvaZo
+{
+    /// <summary>
+    /// Names used by the update containers.
+    /// </summary>
+    public static class ObreZoUpdatesCache
+    {
+        public const string lastDate = "last_date";
+    }
+}

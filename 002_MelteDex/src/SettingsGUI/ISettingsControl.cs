@@ -1,0 +1,15 @@
+using System;
+
+namespace MelteDex.SettingsGUI
+{
+    /// <summary>
+    /// A settings tab: Save returns false when the input is not valid and nothing was stored.
+    /// </summary>
+    public interface ISettingsControl
+    {
+        void Initialize();
+        bool Save();
+        void Reset();
+        event EventHandler SettingChanged;
+    }
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml;
+using SelvaZo;
+using Xunit;
+
+// Alerts, policies and e-mail: Inspector, PolicyManager's policy file and its e-mails to the mail
+// service stand-in (Stubs.UpdateServer). PolicyManager.Notify names UIUser (a WPF type), so under
+// Mono an alert enters the store the way a restart brings it in: from the policy file.
+public class AlertTests : IDisposable
+{
+    const long Account = 7001, Friend = 7002;
+    readonly string policyFile = AppGeneralInfo.DataFolder() + Tags.PolicyFile;
+    readonly ObreZoAccountPolicy policy = new ObreZoAccountPolicy(Account);
+    HashSet<string> oldBadWords, oldGoodWords;
+
+    public AlertTests()
+    {
+        LicenseHelper.Start();
+        Directory.CreateDirectory(AppGeneralInfo.DataFolder());
+        FacebookThread.repository.SetFirstTimeState(Account, FirstTimeHandler.eFirstTimeState.DONE);
+        FacebookThread.repository.GetUserOrCreateNew(Account, Friend).profileUrl = "http://www.facebook.com/profile.php?id=7002";
+        FacebookThread.policyManager.loadWords(out oldBadWords, out oldGoodWords);
+
+        policy.setPolicy(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.NONE, ObreZoAlertSeverity.NONE, ObreZoAccountPolicy.ePolicyAction.DETECT, true, false);
+        policy.setPolicy(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, ObreZoAlertSeverity.HIGH, ObreZoAccountPolicy.ePolicyAction.DETECT, true, false);
+        policy.setPolicy(ObreZoAlertType.AGE, ObreZoAlertSubType.NONE, ObreZoAlertSeverity.NONE, ObreZoAccountPolicy.ePolicyAction.DISABLE, true, true);
+    }
+
+    public void Dispose()
+    {
+        FacebookThread.policyManager.setWords(oldBadWords, oldGoodWords);
+        FacebookThread.policyManager.DeleteAccountAndUserPolicies(Account, new List<long> { Friend });
+        FacebookThread.repository.DeleteAccount(Account);
+        File.Delete(policyFile);
+    }
+
+    static ObreZoTextObject Text(string text)
+    {
+        ObreZoTextObject textObject = (ObreZoTextObject)new ObreZoAlert(Account).details.Clone();
+        textObject.text = text;
+        return textObject;
+    }
+
+    [Fact]
+    public void A_friends_text_holding_a_listed_bad_word_is_detected_and_one_without_is_not()
+    {
+        FacebookThread.policyManager.setWords(new HashSet<string> { "meanword" }, new HashSet<string>());
+        Inspector inspector = new Inspector(Account);
+
+        Assert.True(inspector.inspectText(Friend, Text("you are such a meanword!"), ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, string.Empty));
+        Assert.False(inspector.inspectText(Friend, Text("see you at school"), ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, string.Empty));
+    }
+
+    [Fact]
+    public void Inspector_builds_the_alert_the_policy_asks_for_with_one_key_per_finding_and_none_for_a_disabled_type()
+    {
+        Inspector inspector = new Inspector(Account);
+        ObreZoAlert alert = inspector.createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
+
+        Assert.Equal(Friend, alert.uid);
+        Assert.Equal(ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, alert.alertSubType);
+        Assert.Equal(ObreZoAlertSeverity.HIGH, alert.severity);
+        Assert.True(alert.forwardEmail);
+        Assert.Equal(alert.key, inspector.createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy).key);
+        Assert.NotEqual(alert.key, inspector.createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "another meanword", policy).key);
+        Assert.Null(inspector.createAlert(Friend, ObreZoAlertType.AGE, ObreZoAlertSubType.AGE_LIMIT, string.Empty, policy));
+    }
+
+    [Fact]
+    public void A_saved_policy_reloads_with_its_actions_a_blocked_friend_and_a_custom_bad_word()
+    {
+        PolicyManager saved = new PolicyManager();
+        saved.SetPolicyForAccount(policy);
+        saved.blockUser(Friend, true, false, string.Empty);
+        saved.setWords(new HashSet<string> { "meanword" }, new HashSet<string>());
+        Assert.True(saved.save());
+
+        PolicyManager loaded = new PolicyManager();
+        Assert.True(loaded.load());
+        ObreZoAccountPolicy reloaded = loaded.GetAccountPolicy(Account);
+        Assert.Equal(ObreZoAccountPolicy.ePolicyAction.DISABLE, reloaded.getActionForUI(ObreZoAlertType.AGE, ObreZoAlertSubType.NONE).policyAction);
+        ObreZoPolicyAction wall = reloaded.getActionForUI(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL);
+        Assert.Equal(ObreZoAccountPolicy.ePolicyAction.DETECT, wall.policyAction);
+        Assert.Equal(ObreZoAlertSeverity.HIGH, wall.severity);
+        Assert.Contains(loaded.getBlockedUsers(), blocked => blocked.id == Friend);
+        HashSet<string> badWords, goodWords;
+        loaded.loadWords(out badWords, out goodWords);
+        Assert.Contains("meanword", badWords);
+    }
+
+    [Fact]
+    public void An_unblocked_friend_leaves_the_blocked_list()
+    {
+        PolicyManager manager = new PolicyManager();
+        manager.blockUser(Friend, true, false, string.Empty);
+        manager.blockUser(Friend, false, false, string.Empty);
+
+        Assert.DoesNotContain(manager.getBlockedUsers(), blocked => blocked.id == Friend);
+    }
+
+    [Fact]
+    public void emailAlerts_sends_the_unsent_alerts_to_the_parent_through_the_mail_service()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Stubs.UpdateServer server = new Stubs.UpdateServer(folder, 0);
+        server.Start();
+        IWebProxy oldProxy = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+        try
+        {
+            // DirectEmail reads the parent's address from the engine's policy manager
+            FacebookThread.policyManager.SetPolicyForAccount(policy);
+            FacebookThread.policyManager.SetEmail(true, "parent@example.com");
+            Assert.True(FacebookThread.policyManager.save());
+
+            ObreZoAlert alert = new Inspector(Account).createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
+            alert.details.text = "you meanword";
+            using (XmlSecureDocument document = new XmlSecureDocument())
+            {
+                document.Load(policyFile);
+                XmlNode alertNode;
+                Assert.True(alert.save(document, out alertNode));
+                document.DocumentElement.AppendChild(alertNode);
+                document.Save(policyFile);
+            }
+            PolicyManager manager = new PolicyManager();
+            Assert.True(manager.load());
+
+            manager.emailAlerts(Account);
+            string[] mails = ForwardedWarnings(folder);
+            Assert.NotEmpty(mails);
+            Assert.All(mails, mail => Assert.Contains("parent@example.com", mail));
+            Assert.Contains(mails, mail => mail.Contains("you meanword"));
+
+            manager.emailAlerts(Account);
+            Assert.Equal(mails.Length, ForwardedWarnings(folder).Length);
+        }
+        finally
+        {
+            WebRequest.DefaultWebProxy = oldProxy;
+            FacebookThread.policyManager.SetEmail(false, string.Empty);
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+    }
+
+    static string[] ForwardedWarnings(string folder)
+    {
+        string mailFolder = Path.Combine(folder, "mail");
+        if (!Directory.Exists(mailFolder))
+            return new string[0];
+        return Directory.GetFiles(mailFolder).Select(File.ReadAllText).Where(mail => mail.Contains("forward_warnings.php")).ToArray();
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using SelvaZo;
+using Xunit;
+
+public class DataTests
+{
+    const long Acc1 = 1001, Acc2 = 1002;
+    static readonly string file = FacebookThread.Path + "repository.xml";
+
+    public DataTests()
+    {
+        LicenseHelper.Start();
+        File.Delete(file);
+        File.Delete(file + Tags.BackupPostFix);
+    }
+
+    static DataRepository SavedRepository()
+    {
+        DataRepository repo = new DataRepository();
+        foreach (long acc in new[] { Acc1, Acc2 })
+        {
+            repo.SetMyUserSession(acc, "token" + acc);
+            repo.SetFirstTimeState(acc, FirstTimeHandler.eFirstTimeState.DONE);
+            repo.GetUserOrCreateNew(acc, acc + 1000).SetFamiliairty(acc, ObreZoFamiliarity.eFamiliartity.FRIEND);
+        }
+        repo.GetMyUser(Acc1).firstName = "Ann";
+        repo.GetMyUser(Acc1).name = "Ann Lee";
+        repo.AddFriendshipRelations(Acc1, 2001, new HashSet<string> { "2001->2002" });
+        ObreZoCluster cluster = new ObreZoCluster { name = "school", clusterType = ObreZoCluster.eClusterType.CONNECTED };
+        cluster.append(2001);
+        repo.SetClusters(Acc1, new Dictionary<string, ObreZoCluster> { { cluster.name, cluster } }, cluster.clusterType);
+        repo.appendApp(new SelvaZolication { appID = 77 });
+        ObreZoUrl link = new ObreZoUrl { url = "http://example.org/a", isMalicious = true, firstTime = DateTime.UtcNow };
+        link.dictUIDs[2001] = new ObreZoURLContext { id = 2001, accountID = Acc1, idType = StringEnum.GetStringValue(EN_STRINGS.STRING_UID) };
+        repo.urlRepository.AppendSampleUrl(link);
+        Assert.True(repo.save());
+        return repo;
+    }
+
+    [Fact]
+    public void A_saved_repository_reloads_whole()
+    {
+        SavedRepository();
+        DataRepository repo = new DataRepository();
+        Assert.True(repo.load());
+
+        Assert.Equal(new List<long> { Acc1, Acc2 }, repo.GetAccountsID());
+        string token;
+        repo.GetMyUserSession(Acc2, out token);
+        Assert.Equal("token" + Acc2, token);
+        Assert.Equal("Lee", repo.GetMyUser(Acc1).familyName);
+        Assert.Equal(FirstTimeHandler.eFirstTimeState.DONE, repo.GetFirstTimeState(Acc1));
+        Assert.Single(repo.GetUsers(Acc1, false));
+        Assert.Equal(2001, repo.GetUsers(Acc1, false)[0].uid);
+        Assert.Equal(2002, repo.GetUsers(Acc2, false)[0].uid);
+        Assert.Equal(new HashSet<long> { 2002 }, repo.GetFriends(Acc1)[2001]);
+        Assert.True(repo.GetClusters(Acc1, ObreZoCluster.eClusterType.CONNECTED)["school"].members.ContainsKey(2001));
+        Assert.Equal(77, repo.getApps(false)[0].appID);
+        Assert.True(repo.urlRepository.isMalicousUrl("http://example.org/a"));
+    }
+
+    [Fact]
+    public void Nested_objects_reload_by_their_type_tags()
+    {
+        ObreZoCluster cluster = new ObreZoCluster { name = "team" };
+        cluster.append(7);
+        ObreZoUser user = new ObreZoUser { uid = 5 };
+        user.SetFamiliairty(Acc1, ObreZoFamiliarity.eFamiliartity.FORMER_FRIEND);
+        XmlDocument doc = new XmlDocument();
+        XmlNode clusterNode, userNode;
+        Assert.True(cluster.save(doc, out clusterNode));
+        Assert.True(user.save(doc, out userNode));
+
+        ObreZoCluster loadedCluster = new ObreZoCluster();
+        ObreZoUser loadedUser = new ObreZoUser();
+        Assert.True(loadedCluster.load(doc, clusterNode), loadedCluster.getError());
+        Assert.True(loadedUser.load(doc, userNode), loadedUser.getError());
+        Assert.True(loadedCluster.members.ContainsKey(7));
+        Assert.True(loadedUser.IsFormerFriend(Acc1));
+    }
+
+    [Fact]
+    public void A_damaged_file_is_replaced_by_its_backup()
+    {
+        SavedRepository();
+        File.WriteAllText(file, "damaged");
+        DataRepository repo = new DataRepository();
+        Assert.True(repo.load());
+        Assert.Equal(2, repo.CountAccounts());
+        Assert.True(repo.IsProtectedAccount(Acc2));
+    }
+
+    [Fact]
+    public void Friendship_relations_keep_only_the_current_mutual_friends()
+    {
+        DataRepository repo = new DataRepository();
+        repo.AddFriendshipRelations(Acc1, 1, new HashSet<string> { "1->2", "1->3" });
+        Assert.Equal(new HashSet<long> { 1 }, repo.GetFriends(Acc1)[2]);
+        Assert.Equal(2, repo.NumOfMutualFriends(Acc1, 1));
+
+        repo.RemoveFormerFriends(Acc1, new Dictionary<long, HashSet<long>> { { 1, new HashSet<long> { 3 } } });
+        Assert.Equal(new HashSet<long> { 3 }, repo.GetFriends(Acc1)[1]);
+        Assert.Empty(repo.GetFriends(Acc1)[2]);
+    }
+}
