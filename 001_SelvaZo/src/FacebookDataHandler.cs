@@ -43,14 +43,13 @@ namespace SelvaZo
             try
             {
                 long accountID = owner.accountID;
-                Api api = new Api(owner.getSession());
-                foreach (KeyValuePair<Dictionary<string, string>, user> row in queryUsers(api, new long[] { accountID }))
-                {
-                    ObreZoMyUser myUser = repository.GetMyUser(accountID);
-                    updateUser(myUser, row.Key, row.Value, isBig);
-                    myUser.SetFamiliairty(accountID, ObreZoFamiliarity.eFamiliartity.SELF);
-                    return true;
-                }
+                List<KeyValuePair<Dictionary<string, string>, user>> rows = queryUsers(new Api(owner.getSession()), new long[] { accountID });
+                if (rows.Count == 0)
+                    return false;
+                ObreZoMyUser myUser = repository.GetMyUser(accountID);
+                updateUser(myUser, rows[0].Key, rows[0].Value, isBig);
+                myUser.SetFamiliairty(accountID, ObreZoFamiliarity.eFamiliartity.SELF);
+                return true;
             }
             catch (Exception ex)
             {
@@ -161,13 +160,13 @@ namespace SelvaZo
                 {
                     DateTime time = getTime(row, "time", ref newest);
                     addActivity(accountID, getLong(row, "uid_from"), ObreZoUserActivity.eActivitySource.FRIEND_REQUEST, time, usersFound, contacts);
+                    repository.appendFriendRequest(accountID, new ObreZoFriendRequest { strangerUid = getLong(row, "uid_from"), isIncoming = true });
                 }
                 handleGroups(api, accountID, usersFound, contacts);
                 SelvaZosHandler.handleApps(api);
 
                 // People who are not friends: the new ones are stored with what they did
                 contacts.ExceptWith(friends);
-                contacts.Remove(accountID);
                 foreach (ObreZoUser stranger in storeUsers(api, new List<long>(usersFound.Keys), accountID, ObreZoFamiliarity.eFamiliartity.STRANGER, null))
                 {
                     stranger.familiarityInfo[accountID]._activity.AddActivity(usersFound[stranger.uid]);
@@ -235,6 +234,7 @@ namespace SelvaZo
                     repository.urlRepository.appendUrl(accountID, url, eObjectType.GROUP, group.gid, group.updateTime, string.Empty, string.Empty, out urlID);
                 }
                 FacebookUtils.handleImage(group.gid, eObjectType.GROUP, false, group.smallImageUrl);
+                repository.appendGroup(accountID, group);
                 if (group.updateTime > lastDate)
                     addActivity(accountID, group.creatorUid, ObreZoUserActivity.eActivitySource.GROUP_CREATOR, group.updateTime, usersFound, contacts);
             }
