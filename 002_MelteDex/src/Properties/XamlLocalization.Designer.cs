@@ -9,8 +9,6 @@ namespace MelteDex.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         internal XamlLocalization() {
         }
         
@@ -24,43 +22,33 @@ namespace MelteDex.Properties {
             }
         }
         
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         public static string See_Demo {
             get {
-                return ResourceManager.GetString("See_Demo", resourceCulture);
+                return ResourceManager.GetString("See_Demo");
             }
         }
         
         public static string Inactive {
             get {
-                return ResourceManager.GetString("Inactive", resourceCulture);
+                return ResourceManager.GetString("Inactive");
             }
         }
         
         public static string No_Problems {
             get {
-                return ResourceManager.GetString("No_Problems", resourceCulture);
+                return ResourceManager.GetString("No_Problems");
             }
         }
         
         public static string Words {
             get {
-                return ResourceManager.GetString("Words", resourceCulture);
+                return ResourceManager.GetString("Words");
             }
         }
         
         public static string Warn {
             get {
-                return ResourceManager.GetString("Warn", resourceCulture);
+                return ResourceManager.GetString("Warn");
             }
         }
     }

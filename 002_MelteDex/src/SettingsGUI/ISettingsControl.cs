@@ -7,7 +7,6 @@ namespace MelteDex.SettingsGUI
     /// </summary>
     public interface ISettingsControl
     {
-        void Initialize();
         bool Save();
         void Reset();
         event EventHandler SettingChanged;

@@ -8,7 +8,6 @@ namespace Facebook.Schema
 {
     public class user
     {
-        public long uid;
         public string birthday_date;
         public string locale;
         public location current_location;
