@@ -15,12 +15,14 @@ public class AlertTests : IDisposable
     const long Account = 7001, Friend = 7002;
     readonly string policyFile = AppGeneralInfo.DataFolder() + Tags.PolicyFile;
     readonly ObreZoAccountPolicy policy = new ObreZoAccountPolicy(Account);
+    readonly byte[] oldPolicyFile;
     HashSet<string> oldBadWords, oldGoodWords;
 
     public AlertTests()
     {
         LicenseHelper.Start();
         Directory.CreateDirectory(AppGeneralInfo.DataFolder());
+        oldPolicyFile = File.Exists(policyFile) ? File.ReadAllBytes(policyFile) : null;
         FacebookThread.repository.SetFirstTimeState(Account, FirstTimeHandler.eFirstTimeState.DONE);
         FacebookThread.repository.GetUserOrCreateNew(Account, Friend).profileUrl = "http://www.facebook.com/profile.php?id=7002";
         FacebookThread.policyManager.loadWords(out oldBadWords, out oldGoodWords);
@@ -35,7 +37,12 @@ public class AlertTests : IDisposable
         FacebookThread.policyManager.setWords(oldBadWords, oldGoodWords);
         FacebookThread.policyManager.DeleteAccountAndUserPolicies(Account, new List<long> { Friend });
         FacebookThread.repository.DeleteAccount(Account);
-        File.Delete(policyFile);
+        ObreZoCategories.instance.resetCategoriesToDefault();
+        // the user's policy file is put back as it was
+        if (oldPolicyFile == null)
+            File.Delete(policyFile);
+        else
+            File.WriteAllBytes(policyFile, oldPolicyFile);
     }
 
     static ObreZoTextObject Text(string text)
@@ -71,13 +78,18 @@ public class AlertTests : IDisposable
     }
 
     [Fact]
-    public void A_saved_policy_reloads_with_its_actions_a_blocked_friend_and_a_custom_bad_word()
+    public void A_saved_policy_reloads_with_its_actions_a_blocked_friend_a_custom_bad_word_and_a_blocked_category()
     {
         PolicyManager saved = new PolicyManager();
         saved.SetPolicyForAccount(policy);
+        ObreZoCategory gambling = new ObreZoCategory("Gambling", "block");
+        gambling.accountID = Account;
+        saved.SetPolicy(gambling);
         saved.blockUser(Friend, true, false, string.Empty);
         saved.setWords(new HashSet<string> { "meanword" }, new HashSet<string>());
         Assert.True(saved.save());
+        // the category store is one instance: only the file brings the block back
+        ObreZoCategories.instance.resetCategoriesToDefault();
 
         PolicyManager loaded = new PolicyManager();
         Assert.True(loaded.load());
@@ -90,6 +102,7 @@ public class AlertTests : IDisposable
         HashSet<string> badWords, goodWords;
         loaded.loadWords(out badWords, out goodWords);
         Assert.Contains("meanword", badWords);
+        Assert.Equal(ObreZoCategory.eCatPolicy.BLOCK, loaded.GetPolicy(Account, "Gambling"));
     }
 
     [Fact]
