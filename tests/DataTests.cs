@@ -5,16 +5,32 @@ using System.Xml;
 using SelvaZo;
 using Xunit;
 
-public class DataTests
+public class DataTests : IDisposable
 {
     const long Acc1 = 1001, Acc2 = 1002;
     static readonly string file = FacebookThread.Path + "repository.xml";
+    readonly Dictionary<string, byte[]> oldFiles = new Dictionary<string, byte[]>();
 
     public DataTests()
     {
         LicenseHelper.Start();
-        File.Delete(file);
-        File.Delete(file + Tags.BackupPostFix);
+        foreach (string name in new[] { file, file + Tags.BackupPostFix })
+        {
+            oldFiles[name] = File.Exists(name) ? File.ReadAllBytes(name) : null;
+            File.Delete(name);
+        }
+    }
+
+    // the user's store is put back as it was
+    public void Dispose()
+    {
+        foreach (KeyValuePair<string, byte[]> old in oldFiles)
+        {
+            if (old.Value == null)
+                File.Delete(old.Key);
+            else
+                File.WriteAllBytes(old.Key, old.Value);
+        }
     }
 
     static DataRepository SavedRepository()
