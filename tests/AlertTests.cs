@@ -63,6 +63,19 @@ public class AlertTests : IDisposable
     }
 
     [Fact]
+    public void A_custom_word_matches_in_any_case_and_a_custom_phrase_taken_off_the_list_no_longer_matches()
+    {
+        PolicyManager manager = new PolicyManager();
+        Dictionary<string, int> found;
+        manager.setWords(new HashSet<string> { "MeanWord", "go away now" }, new HashSet<string>());
+        Assert.True(manager.isBadString("what a meanword", out found));
+        Assert.True(manager.isBadString("just go away now", out found));
+
+        manager.setWords(new HashSet<string> { "MeanWord" }, new HashSet<string>());
+        Assert.False(manager.isBadString("just go away now", out found));
+    }
+
+    [Fact]
     public void Inspector_builds_the_alert_the_policy_asks_for_with_one_key_per_finding_and_none_for_a_disabled_type()
     {
         Inspector inspector = new Inspector(Account);

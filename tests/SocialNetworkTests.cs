@@ -68,7 +68,7 @@ public class SocialNetworkTests : IDisposable
     {
         Dictionary<long, DateTime> times;
         FacebookUtils.loadUsersProfileUpdateTime(api.Fql.Query(
-            "SELECT uid, profile_update_time FROM user WHERE uid IN (SELECT uid2 FROM friend WHERE uid1 = me())"), out times);
+            "SELECT uid, profile_update_time FROM user WHERE uid IN (SELECT uid2 FROM friend WHERE uid1 = " + Emma + ")"), out times);
         Assert.Equal(22, times.Count);
         Assert.Equal(FacebookUtils.getTime(1796904000), times[1023]);
     }

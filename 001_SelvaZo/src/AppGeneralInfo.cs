@@ -69,7 +69,7 @@ namespace SelvaZo
         {
             if (updaterMutex == String.Empty)
             {
-                updaterMutex = @"Global\"+Properties.Resources.ProductNameUIShort+@"\";
+                updaterMutex = @"Global\"+Properties.Resources.ProductNameUIShort;
             }
 
             return updaterMutex;

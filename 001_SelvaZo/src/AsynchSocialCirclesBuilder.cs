@@ -28,9 +28,10 @@ namespace SelvaZo
         {
             this.startTime = DateTime.UtcNow;
 
-            FacebookThread.repository.MarkMutualCalcInit(this.accountID, this.recentlyDetectedUsers.Count);
-
             List<ObreZoUser> users = FacebookThread.repository.GetUsers(recentlyDetectedUsers);
+
+            // One request is sent per stored user other than the account itself.
+            FacebookThread.repository.MarkMutualCalcInit(this.accountID, users.Count(u => u.uid != this.accountID));
 
             Api rest = new Api(FacebookThread.Instance(accountID).getSession());
             rest.Batch.BeginBatch();
@@ -66,7 +67,7 @@ namespace SelvaZo
             {
                 if (exception != null && !String.IsNullOrEmpty(exception.Message))
                 {
-                    FacebookThread.repository.MarkMutualCalcError(this.accountID);
+                    if (FacebookThread.repository.MarkMutualCalcError(this.accountID)) Done(this.accountID);
                     Tracer.Debug(exception);
                     return;
                 }
@@ -78,7 +79,7 @@ namespace SelvaZo
 
                 if (state == null)
                 {
-                    FacebookThread.repository.MarkMutualCalcError(this.accountID);
+                    if (FacebookThread.repository.MarkMutualCalcError(this.accountID)) Done(this.accountID);
                     return;
                 }
 
@@ -88,7 +89,7 @@ namespace SelvaZo
 
                 if (mutualUIDs == null)
                 {
-                    FacebookThread.repository.MarkMutualCalcError(this.accountID);
+                    if (FacebookThread.repository.MarkMutualCalcError(this.accountID)) Done(this.accountID);
                     return;
                 }
 
@@ -135,7 +136,7 @@ namespace SelvaZo
             }
             catch (Exception e)
             {
-                FacebookThread.repository.MarkMutualCalcError(this.accountID);
+                if (FacebookThread.repository.MarkMutualCalcError(this.accountID)) Done(this.accountID);
                 Tracer.Debug(e);
                 return;
             }

@@ -91,6 +91,11 @@ namespace SelvaZo
         {
             this.badWordsCustomized = (ObreZoBadWords)setBadWordsCustomized.Clone();
             this.goodWordsCustomized = (ObreZoBadWords)setGoodWordsCustomized.Clone();
+            // the text is lower-cased before matching, so the custom words are too
+            this.badWordsCustomized.setWords = new HashSet<String>(this.badWordsCustomized.setWords.Select(w => w.ToLower()));
+            this.goodWordsCustomized.setWords = new HashSet<String>(this.goodWordsCustomized.setWords.Select(w => w.ToLower()));
+            // the phrases start again from the built-in ones, so a custom phrase removed since leaves them
+            this.removedDefaultWords = new HashSet<String>(this.allBadWords.Where(w => w.Contains(" ")));
 
             foreach (String word in badWordsCustomized.setWords)
             {

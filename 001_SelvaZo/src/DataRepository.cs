@@ -759,11 +759,11 @@ namespace SelvaZo
         }
 
         /// <summary>
-        /// A failed request counts as finished.
+        /// A failed request counts as finished; true when it was the last outstanding one.
         /// </summary>
-        public void MarkMutualCalcError(long acc)
+        public bool MarkMutualCalcError(long acc)
         {
-            MarkMutualCalcEnd(acc);
+            return MarkMutualCalcEnd(acc);
         }
 
         /// <summary>

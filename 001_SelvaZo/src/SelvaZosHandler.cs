@@ -31,7 +31,7 @@ namespace SelvaZo
                     "display_name", "description", "iphone_icon", "logo_url", "monthly_active_users", "category",
                     "subcategory", "company_name"});
                 string queryPart1 = @"SELECT app_id, iphone_icon, canvas_name, display_name, description, company_name, " +
-                                    "monthly_active_users, category, subcategory" + Environment.NewLine + " FROM application WHERE ";
+                                    "monthly_active_users, category, subcategory, logo_url" + Environment.NewLine + " FROM application WHERE ";
 
                 string whereCondition = string.Empty;
                 int cnt = 0;

@@ -120,7 +120,8 @@ namespace MelteDex
             ObreZoAccountPolicy policy = FacebookThread.policyManager.GetAccountPolicy(FacebookThread.CurrentAccount, true);
             foreach (ObreZoAlertType alertType in Enum.GetValues(typeof(ObreZoAlertType)))
             {
-                if (alertType == ObreZoAlertType.NONE)
+                // FACE_TAG is raised by nothing and has no policy entry, as in AlertsRepository.
+                if (alertType == ObreZoAlertType.NONE || alertType == ObreZoAlertType.FACE_TAG)
                     continue;
                 OverviewItem tile = new OverviewItem();
                 tile.Initialize(policy, alertType);

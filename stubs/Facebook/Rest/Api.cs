@@ -79,7 +79,7 @@ namespace Facebook.Rest
             {
                 throw new NotSupportedException("The social-network stand-in answers FQL in XML only.");
             }
-            return FqlQuery.Answer(api.Open("fql.query"), api.session.UserId, query);
+            return FqlQuery.Answer(api.Open("fql.query"), query);
         }
     }
 

@@ -1,8 +1,8 @@
 // Stand-in for the social network's FQL server: evaluates
-//   SELECT col, ... | * FROM table [WHERE condition] [ORDER BY col [ASC|DESC]] [LIMIT n]
-// over the stand-in's data (see SocialNetwork). Conditions: =, !=, <>, <, >, <=, >=, IN (values),
-// IN (SELECT ...), NOT, AND, OR, parentheses; values in '...' or "..." (backslash escapes), numbers,
-// me() (the session's account) and now(). Numbers compare as numbers, other values as text.
+//   SELECT col, ... FROM table [WHERE condition]
+// over the stand-in's data (see SocialNetwork): the syntax the engine's queries use. Conditions: =, >,
+// IN (values), IN (SELECT ...), AND, OR, parentheses; values in '...' or "..." (backslash escapes) and
+// whole numbers. Numbers compare as numbers, other values as text.
 // The answer is <fql_query_response> holding one element per row, named after the table, with one
 // child element per selected column the row has.
 using System;
@@ -18,23 +18,21 @@ namespace Facebook.Rest
     internal class FqlQuery
     {
         private static readonly Regex tokenPattern = new Regex(
-            @"'(?:\\.|[^'\\])*'|""(?:\\.|[^""\\])*""|-?\d+(?:\.\d+)?|\w+|<=|>=|<>|!=|\S");
+            @"'(?:\\.|[^'\\])*'|""(?:\\.|[^""\\])*""|-?\d+|\w+|\S");
 
         private readonly XElement root;
-        private readonly long me;
         private readonly List<string> tokens;
         private int position;
 
-        private FqlQuery(XElement root, long me, string query)
+        private FqlQuery(XElement root, string query)
         {
             this.root = root;
-            this.me = me;
             tokens = tokenPattern.Matches(query).Cast<Match>().Select(m => m.Value).ToList();
         }
 
-        public static string Answer(XElement root, long me, string query)
+        public static string Answer(XElement root, string query)
         {
-            FqlQuery parser = new FqlQuery(root, me, query);
+            FqlQuery parser = new FqlQuery(root, query);
             string table;
             List<string> columns;
             List<XElement> rows = parser.Select(out table, out columns);
@@ -45,29 +43,22 @@ namespace Facebook.Rest
             XElement answer = new XElement("fql_query_response", new XAttribute("list", "true"));
             foreach (XElement row in rows)
             {
-                IEnumerable<string> names = columns ?? row.Attributes().Select(a => a.Name.LocalName)
-                    .Concat(row.Elements().Select(e => e.Name.LocalName)).Distinct();
-                answer.Add(new XElement(table, names.Select(n => SocialNetwork.Answer(row, n))));
+                answer.Add(new XElement(table, columns.Select(n => SocialNetwork.Answer(row, n))));
             }
             return answer.ToString();
         }
 
-        // columns is null for "*".
         private List<XElement> Select(out string table, out List<string> columns)
         {
             Expect("SELECT");
-            columns = null;
-            if (!Accept("*"))
+            columns = new List<string>();
+            while (!IsKeyword(Peek(), "FROM"))
             {
-                columns = new List<string>();
-                while (!IsKeyword(Peek(), "FROM"))
+                if (columns.Count > 0)
                 {
-                    if (columns.Count > 0)
-                    {
-                        Expect(",");
-                    }
-                    columns.Add(Name());
+                    Expect(",");
                 }
+                columns.Add(Name());
             }
             Expect("FROM");
             table = Name();
@@ -76,23 +67,7 @@ namespace Facebook.Rest
             {
                 condition = Or();
             }
-            List<XElement> rows = SocialNetwork.Rows(root, table).Where(condition).ToList();
-            if (Accept("ORDER"))
-            {
-                Expect("BY");
-                string column = Name();
-                bool descending = Accept("DESC");
-                if (!descending)
-                {
-                    Accept("ASC");
-                }
-                rows.Sort((a, b) => (descending ? -1 : 1) * Compare(SocialNetwork.Column(a, column), SocialNetwork.Column(b, column)));
-            }
-            if (Accept("LIMIT"))
-            {
-                rows = rows.Take(int.Parse(Next())).ToList();
-            }
-            return rows;
+            return SocialNetwork.Rows(root, table).Where(condition).ToList();
         }
 
         private Func<XElement, bool> Or()
@@ -108,22 +83,17 @@ namespace Facebook.Rest
 
         private Func<XElement, bool> And()
         {
-            Func<XElement, bool> left = Not();
+            Func<XElement, bool> left = Condition();
             while (Accept("AND"))
             {
-                Func<XElement, bool> first = left, second = Not();
+                Func<XElement, bool> first = left, second = Condition();
                 left = r => first(r) && second(r);
             }
             return left;
         }
 
-        private Func<XElement, bool> Not()
+        private Func<XElement, bool> Condition()
         {
-            if (Accept("NOT"))
-            {
-                Func<XElement, bool> inner = Not();
-                return r => !inner(r);
-            }
             if (Accept("("))
             {
                 Func<XElement, bool> inner = Or();
@@ -131,31 +101,18 @@ namespace Facebook.Rest
                 return inner;
             }
             Func<XElement, string> left = Value();
-            bool negate = Accept("NOT");
-            if (negate || Accept("IN"))
+            if (Accept("IN"))
             {
-                if (negate)
-                {
-                    Expect("IN");
-                }
                 HashSet<string> values = InList();
-                return r => left(r) != null && values.Contains(left(r)) != negate;
+                return r => left(r) != null && values.Contains(left(r));
             }
-            string op = Next();
-            Func<XElement, string> right = Value();
-            Func<int, bool> test;
-            switch (op)
+            bool greater = Accept(">");
+            if (!greater)
             {
-                case "=": test = c => c == 0; break;
-                case "!=":
-                case "<>": test = c => c != 0; break;
-                case "<": test = c => c < 0; break;
-                case ">": test = c => c > 0; break;
-                case "<=": test = c => c <= 0; break;
-                case ">=": test = c => c >= 0; break;
-                default: throw Error();
+                Expect("=");
             }
-            return r => left(r) != null && right(r) != null && test(Compare(left(r), right(r)));
+            Func<XElement, string> right = Value();
+            return r => left(r) != null && right(r) != null && (greater ? Compare(left(r), right(r)) > 0 : Compare(left(r), right(r)) == 0);
         }
 
         // The values of "(v1, v2, ...)" or of the first column of "(SELECT ...)".
@@ -168,7 +125,7 @@ namespace Facebook.Rest
                 string table;
                 List<string> columns;
                 List<XElement> rows = Select(out table, out columns);
-                if (columns == null || columns.Count != 1)
+                if (columns.Count != 1)
                 {
                     throw Error();
                 }
@@ -198,16 +155,6 @@ namespace Facebook.Rest
             if (char.IsDigit(token[0]) || token[0] == '-')
             {
                 return r => token;
-            }
-            if (Accept("("))
-            {
-                Expect(")");
-                string result = IsKeyword(token, "me") ? me.ToString() : IsKeyword(token, "now") ? SocialNetwork.Now().ToString() : null;
-                if (result == null)
-                {
-                    throw Error();
-                }
-                return r => result;
             }
             CheckName(token);
             return r => SocialNetwork.Column(r, token);
