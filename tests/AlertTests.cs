@@ -118,6 +118,46 @@ public class AlertTests : IDisposable
         Assert.Equal(ObreZoCategory.eCatPolicy.BLOCK, loaded.GetPolicy(Account, "Gambling"));
     }
 
+    // a policy manager that loads the alerts from the policy file, as after a restart
+    PolicyManager Stored(params ObreZoAlert[] alerts)
+    {
+        using (XmlSecureDocument document = new XmlSecureDocument())
+        {
+            document.Load(policyFile);
+            foreach (ObreZoAlert alert in alerts)
+            {
+                XmlNode alertNode;
+                Assert.True(alert.save(document, out alertNode));
+                document.DocumentElement.AppendChild(alertNode);
+            }
+            document.Save(policyFile);
+        }
+        PolicyManager manager = new PolicyManager();
+        Assert.True(manager.load());
+        return manager;
+    }
+
+    [Fact]
+    public void After_a_full_scan_the_alerts_not_found_again_are_offered_for_deletion()
+    {
+        FacebookThread.policyManager.SetPolicyForAccount(policy);
+        Assert.True(FacebookThread.policyManager.save());
+        Inspector inspector = new Inspector(Account);
+        ObreZoAlert foundAgain = inspector.createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
+        ObreZoAlert notFound = inspector.createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "another meanword", policy);
+        PolicyManager manager = Stored(foundAgain, notFound);
+
+        FacebookThread.repository.SignalFullScanStart(Account);
+        Assert.False(manager.isNewAlert(foundAgain));
+        bool shouldDelete;
+        manager.GetFullScanResults(out shouldDelete);
+        Assert.True(shouldDelete);
+
+        Assert.False(manager.isNewAlert(notFound));
+        manager.GetFullScanResults(out shouldDelete);
+        Assert.False(shouldDelete);
+    }
+
     [Fact]
     public void An_unblocked_friend_leaves_the_blocked_list()
     {
@@ -146,16 +186,7 @@ public class AlertTests : IDisposable
 
             ObreZoAlert alert = new Inspector(Account).createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
             alert.details.text = "you meanword";
-            using (XmlSecureDocument document = new XmlSecureDocument())
-            {
-                document.Load(policyFile);
-                XmlNode alertNode;
-                Assert.True(alert.save(document, out alertNode));
-                document.DocumentElement.AppendChild(alertNode);
-                document.Save(policyFile);
-            }
-            PolicyManager manager = new PolicyManager();
-            Assert.True(manager.load());
+            PolicyManager manager = Stored(alert);
 
             manager.emailAlerts(Account);
             string[] mails = ForwardedWarnings(folder);

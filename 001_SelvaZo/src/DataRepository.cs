@@ -444,8 +444,20 @@ namespace SelvaZo
         }
 
         /// <summary>
-        /// Records the end of a full scan. A scan that ended logged out did not complete: its time
-        /// is not recorded and the rescan stays requested.
+        /// Records the start of a full scan as the account's scan time: the alerts found again
+        /// during it are touched at that time (PolicyManager.isNewAlert), so the ones touched
+        /// before it were not found again.
+        /// </summary>
+        public void SignalFullScanStart(long acc)
+        {
+            lock (_lock)
+                accountOrCreate(acc).scanTime = DateTime.UtcNow;
+        }
+
+        /// <summary>
+        /// Records the end of a full scan and tells the interface, which reports the scan's
+        /// results and offers to delete the alerts not found again. A scan that ended logged out
+        /// did not complete: the rescan stays requested.
         /// </summary>
         public void SignalFullScanCompletion(long acc, bool stillLoggedOut)
         {
@@ -454,8 +466,15 @@ namespace SelvaZo
                 ObreZoMyUser myUser = account(acc);
                 if (myUser == null || stillLoggedOut)
                     return;
-                myUser.scanTime = DateTime.UtcNow;
                 myUser.reScan = false;
+            }
+            try
+            {
+                UIPopulator.InvokeFullScanCompleted(true);
+            }
+            catch (Exception e)
+            {
+                Tracer.Debug(e);
             }
         }
 

@@ -69,6 +69,8 @@ namespace SelvaZo
                 FacebookThread.facebookResults.setStatus("Retrieving news and profile data.");
                 if (!getMyUserInfo(false))
                     return false;
+                if (isReScan)
+                    repository.SignalFullScanStart(accountID);
 
                 Api api = new Api(owner.getSession());
                 ObreZoAccountPolicy accountPolicy = FacebookThread.policyManager.GetAccountPolicy(accountID, true);

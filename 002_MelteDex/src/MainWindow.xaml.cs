@@ -67,6 +67,7 @@ namespace MelteDex
             }
 
             ObreZoStarter.Start(this);
+            UIPopulator.FullScanCompleted += FullScanCompleted;
             BuildTabs();
             CreateTrayIcon();
             m_UpdateTimer = new DispatcherTimer(TimeSpan.FromDays(1), DispatcherPriority.Normal, (s, e) => GetUpdate(), Dispatcher);
@@ -215,7 +216,30 @@ namespace MelteDex
         {
             FacebookThread thread = FacebookThread.Instance(FacebookThread.CurrentAccount);
             if (thread != null)
+            {
+                thread.facebookDataHandler.isReScan = true;
                 thread.TriggerFullScanNow();
+            }
+        }
+
+        /// <summary>
+        /// Reports what a full scan found; when alerts were not found again, the report asks
+        /// whether to delete them.
+        /// </summary>
+        private static void FullScanCompleted(object sender, EventArgs e)
+        {
+            bool shouldDelete;
+            string results = FacebookThread.policyManager.GetFullScanResults(out shouldDelete);
+            if (!shouldDelete)
+            {
+                if (results.Length > 0)
+                    LanneLorMessageBox.Show(results);
+            }
+            else if (LanneLorMessageBox.Show(results, MessageBoxButton.YesNo, MessageBoxResult.Yes,
+                         Properties.Resources.Yes, Properties.Resources.No) == MessageBoxResult.Yes)
+            {
+                FacebookThread.policyManager.DeleteOldWarningsOfFullScan();
+            }
         }
 
         /// <summary>
