@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SelvaZo.Properties;
 
 namespace SelvaZo
@@ -47,9 +48,9 @@ namespace SelvaZo
         }
 
         /// <summary>
-        /// Inspects a text of a user for bad words; a text holding any raises a VERBAL_ABUSE alert
-        /// of the given subtype (wall, inbox, comment or other). Returns whether bad words were
-        /// found.
+        /// Inspects a text of a user for bad words; a text holding more than the parent allows
+        /// ("fewer alerts" allows one) raises a VERBAL_ABUSE alert of the given subtype (wall,
+        /// inbox, comment or other). Returns whether bad words were found.
         /// </summary>
         public bool inspectText(long uid, ObreZoTextObject textObject, ObreZoAlertSubType subType, string sourceUrl)
         {
@@ -58,6 +59,11 @@ namespace SelvaZo
                 !FacebookThread.policyManager.isBadString(textObject.text, out foundBadWords))
             {
                 return false;
+            }
+
+            if (foundBadWords.Values.Sum() <= FacebookThread.policyManager.GetMaxAllowedBadWords())
+            {
+                return true;
             }
 
             ObreZoAlert alert = createAlert(uid, ObreZoAlertType.VERBAL_ABUSE, subType, textObject.text,
