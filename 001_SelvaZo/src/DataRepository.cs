@@ -213,12 +213,7 @@ namespace SelvaZo
                         XmlElement root = doc.CreateElement("repository");
                         doc.AppendChild(root);
                         foreach (KeyValuePair<long, ObreZoMyUser> account in accounts)
-                        {
-                            XmlElement accountNode = doc.CreateElement(AccountTag);
-                            accountNode.SetAttribute("id", account.Key.ToString());
-                            root.AppendChild(accountNode);
-                            appendObject(doc, accountNode, account.Value);
-                        }
+                            appendObject(doc, accountElement(doc, root, account.Key), account.Value);
                         foreach (KeyValuePair<long, ObreZoFriendshipList> friends in friendships)
                             appendObject(doc, accountElement(doc, root, friends.Key), friends.Value);
                         foreach (var byAccount in clusters)
@@ -724,7 +719,8 @@ namespace SelvaZo
                     bool isNew;
                     list.Add(long.Parse(pair[0]), long.Parse(pair[1]), out isNew);
                 }
-                staleMutualCounts(acc);
+                foreach (ObreZoUser user in users.Values)
+                    user.CleanCacheNumOfMutualFriends();
             }
         }
 
@@ -744,17 +740,8 @@ namespace SelvaZo
                     foreach (long former in connected.Where(f => !entry.Value.Contains(f)).ToList())
                         list.Remove(entry.Key, former);
                 }
-                staleMutualCounts(acc);
-            }
-        }
-
-        private void staleMutualCounts(long acc)
-        {
-            foreach (ObreZoUser user in users.Values)
-            {
-                ObreZoFamiliarity fam;
-                if (user.familiarityInfo.TryGetValue(acc, out fam) && fam.cachedNumOfMutualFriends != -1)
-                    fam.cachedNumOfMutualFriends = -2;
+                foreach (ObreZoUser user in users.Values)
+                    user.CleanCacheNumOfMutualFriends();
             }
         }
 
