@@ -14,7 +14,7 @@ public class DataTests : IDisposable
     public DataTests()
     {
         LicenseHelper.Start();
-        foreach (string name in new[] { file, file + Tags.BackupPostFix })
+        foreach (string name in new[] { file, file + Tags.BackupPostFix, AppGeneralInfo.DataFolder() + Tags.PolicyFile })
         {
             oldFiles[name] = File.Exists(name) ? File.ReadAllBytes(name) : null;
             File.Delete(name);
@@ -120,5 +120,40 @@ public class DataTests : IDisposable
         repo.RemoveFormerFriends(Acc1, new Dictionary<long, HashSet<long>> { { 1, new HashSet<long> { 3 } } });
         Assert.Equal(new HashSet<long> { 3 }, repo.GetFriends(Acc1)[1]);
         Assert.Empty(repo.GetFriends(Acc1)[2]);
+    }
+
+    // The demo's data, as MainWindow opens it. Its alerts go through PolicyManager.Notify, which
+    // names UIUser (WPF), so under Mono they are not stored and are not checked here.
+    [Fact]
+    public void The_demo_creates_the_sample_account_once_with_its_contacts_pictures_policy_and_link()
+    {
+        const long sample = -2000;
+        try
+        {
+            SampleAccount.CreateOnce();
+            FacebookThread.repository.GetMyUser(sample).firstName = "kept";
+            SampleAccount.CreateOnce();
+            Assert.Equal("kept", FacebookThread.repository.GetMyUser(sample).firstName);
+
+            DataRepository repo = new DataRepository();
+            Assert.True(repo.load());
+            Assert.InRange(repo.GetMyUser(sample).ageInfo.realAge, 1, 17);
+            Assert.Equal(4, repo.GetUsers(sample, true).Count);
+            Assert.Equal(3, repo.GetUsers(sample, false).Count);
+            Assert.Single(repo.GetFriends(sample, sample - 2));
+            Assert.Equal(ObreZoImage.ImagesFolder + "sample_account_large.png", repo.getImagePath(sample, eObjectType.USER_FEMALE, true));
+            Assert.Equal(ObreZoImage.ImagesFolder + "sample_male_2_square.png", repo.getImagePath(sample - 4, eObjectType.USER, false));
+            Assert.True(repo.urlRepository.isMalicousUrl("http://sample.example/free-gift"));
+
+            // a minor's policy, with no type left scanning
+            ObreZoAccountPolicy policy = FacebookThread.policyManager.GetAccountPolicy(sample);
+            Assert.Equal(ObreZoAccountPolicy.ePolicyAction.DETECT, policy.getAction(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.NONE).policyAction);
+            Assert.False(FacebookThread.policyManager.IsScanningState(sample, ObreZoAlertType.VERBAL_ABUSE));
+        }
+        finally
+        {
+            FacebookThread.policyManager.DeleteAccountAndUserPolicies(sample, new List<long>());
+            FacebookThread.repository.DeleteAccount(sample);
+        }
     }
 }

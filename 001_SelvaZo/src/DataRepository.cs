@@ -314,12 +314,12 @@ namespace SelvaZo
         }
 
         /// <summary>
-        /// The first stored account, or 0 when there is none.
+        /// The first stored real account, else the sample account, or 0 when there is none.
         /// </summary>
         public long GetMainUserUid()
         {
             lock (_lock)
-                return accounts.Count > 0 ? accounts.Keys.First() : 0;
+                return accounts.Keys.OrderBy(acc => acc < 0).FirstOrDefault();
         }
 
         public bool IsProtectedAccount(long uid)
@@ -533,6 +533,15 @@ namespace SelvaZo
                 }
                 return user;
             }
+        }
+
+        /// <summary>
+        /// Stores a contact as it is, also one with an id that GetUserOrCreateNew refuses.
+        /// </summary>
+        internal void appendUser(ObreZoUser user)
+        {
+            lock (_lock)
+                users[user.uid] = user;
         }
 
         /// <summary>

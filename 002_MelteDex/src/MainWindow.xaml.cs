@@ -47,6 +47,8 @@ namespace MelteDex
             // window or a message box can come first; the panels look this window up there.
             Application.Current.MainWindow = this;
             Title = Properties.Resources.ProductNameUI;
+            sampleBandText.Text = Properties.Resources.UI_Sample_Red_Band;
+            addAccountButton.Content = Properties.Resources.UI_Sample_Add_Account_Button_Label;
             FacebookThread.SetBanner(typeof(UserControlProductBanner));
         }
 
@@ -69,6 +71,7 @@ namespace MelteDex
             ObreZoStarter.Start(this);
             UIPopulator.FullScanCompleted += FullScanCompleted;
             BuildTabs();
+            ShowSampleBand();
             CreateTrayIcon();
             m_UpdateTimer = new DispatcherTimer(TimeSpan.FromDays(1), DispatcherPriority.Normal, (s, e) => GetUpdate(), Dispatcher);
 
@@ -89,28 +92,59 @@ namespace MelteDex
                     // Closing it other than by its buttons ends the process.
                     welcome.ShowDialog();
                     if (welcome.welcomeResult == WelcomeWindow.WelcomeWindowResult.DEMO)
-                    {
-                        FacebookThread.CurrentAccount = ObreZoUser.SAMPLE_ACCOUNT_UID;
-                        return true;
-                    }
+                        return OpenSampleAccount();
                 }
 
-                using (FormFirstTime firstTime = new FormFirstTime())
-                {
-                    // Retry is the "see demo" answer to the set-up's abort question.
-                    WinForms.DialogResult result = firstTime.ShowDialog();
-                    if (result == WinForms.DialogResult.Retry)
-                    {
-                        FacebookThread.CurrentAccount = ObreZoUser.SAMPLE_ACCOUNT_UID;
-                        return true;
-                    }
-                    if (result != WinForms.DialogResult.OK)
-                        return false;
-                }
+                WinForms.DialogResult result = RunFirstTimeSetup();
+                // Retry is the "see demo" answer to the set-up's abort question.
+                if (result == WinForms.DialogResult.Retry)
+                    return OpenSampleAccount();
+                if (result != WinForms.DialogResult.OK)
+                    return false;
             }
 
+            // The sample account is chosen only while it is the only one.
             FacebookThread.CurrentAccount = FacebookThread.repository.GetMainUserUid();
             return true;
+        }
+
+        private static WinForms.DialogResult RunFirstTimeSetup()
+        {
+            using (FormFirstTime firstTime = new FormFirstTime())
+                return firstTime.ShowDialog();
+        }
+
+        private static bool OpenSampleAccount()
+        {
+            SampleAccount.CreateOnce();
+            FacebookThread.CurrentAccount = ObreZoUser.SAMPLE_ACCOUNT_UID;
+            return true;
+        }
+
+        private void ShowSampleBand()
+        {
+            sampleBand.Visibility = FacebookThread.CurrentAccount == ObreZoUser.SAMPLE_ACCOUNT_UID ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// The band's button adds a real account through the first-run set-up, which then becomes
+        /// the current one; "see demo" stays in the sample, and the set-up's other ends close the
+        /// program as they do at start-up.
+        /// </summary>
+        private void addAccountButton_Click(object sender, RoutedEventArgs e)
+        {
+            WinForms.DialogResult result = RunFirstTimeSetup();
+            if (result == WinForms.DialogResult.OK)
+            {
+                FacebookThread.CurrentAccount = FacebookThread.repository.GetMainUserUid();
+                mainPanel.Tabs.Clear();
+                BuildTabs();
+                ShowSampleBand();
+            }
+            else if (result != WinForms.DialogResult.Retry)
+            {
+                Exit();
+            }
         }
 
         private void BuildTabs()
