@@ -35,6 +35,7 @@ public class ScanTests : IDisposable
 
     public void Dispose()
     {
+        FacebookThread.AbortThread(Emma);
         // the mutual friends of a scan are read in the background until the clusters are made
         Clusters();
         repository.DeleteAccount(Emma);
@@ -53,12 +54,15 @@ public class ScanTests : IDisposable
     Dictionary<string, ObreZoCluster> Clusters()
     {
         Dictionary<string, ObreZoCluster> clusters = null;
-        for (int i = 0; i < 300 && (clusters == null || clusters.Count == 0); ++i)
-        {
-            Thread.Sleep(100);
-            clusters = repository.GetClusters(Emma, ObreZoCluster.eClusterType.CONNECTED);
-        }
+        Wait(() => (clusters = repository.GetClusters(Emma, ObreZoCluster.eClusterType.CONNECTED)).Count > 0);
         return clusters;
+    }
+
+    static bool Wait(Func<bool> condition)
+    {
+        for (int i = 0; i < 300 && !condition(); ++i)
+            Thread.Sleep(100);
+        return condition();
     }
 
     ObreZoUser User(long uid)
@@ -107,6 +111,22 @@ public class ScanTests : IDisposable
 
         Assert.Equal("Olivia Brown", User(1002).name);
         Assert.Equal("Liam Jones", User(1003).name);
+    }
+
+    // The tray's full scan, as MainWindow.FullScan asks for it while the account's poller waits.
+    [Fact]
+    public void A_full_scan_request_wakes_the_poller_for_a_full_scan()
+    {
+        // started as the first-run set-up starts it; a new account starts with a full scan
+        FacebookThread poller = FacebookThread.Instance(Emma);
+        poller.start();
+        Assert.True(Wait(() => !repository.GetReScan(Emma)));
+        DateTime firstScan = repository.GetScanTime(Emma);
+
+        repository.SetReScan(Emma);
+        poller.TriggerFullScanNow();
+
+        Assert.True(Wait(() => repository.GetScanTime(Emma) > firstScan && !repository.GetReScan(Emma)));
     }
 
     [Fact]

@@ -439,6 +439,20 @@ namespace SelvaZo
         }
 
         /// <summary>
+        /// Asks for a full scan of the account, which its poller makes at its next pass, or right
+        /// after the pass that is running.
+        /// </summary>
+        public void SetReScan(long acc)
+        {
+            lock (_lock)
+            {
+                ObreZoMyUser myUser = account(acc);
+                if (myUser != null)
+                    myUser.reScan = true;
+            }
+        }
+
+        /// <summary>
         /// Records the start of a full scan as the account's scan time: the alerts found again
         /// during it are touched at that time (PolicyManager.isNewAlert), so the ones touched
         /// before it were not found again.

@@ -167,15 +167,15 @@ namespace MelteDex
             UserPolicySettingsControl policySettings = new UserPolicySettingsControl();
             policySettings.Initialize();
             m_GeneralSettings = new GeneralSettingsControl();
-            m_GeneralSettingsTab = new TabItem { Header = "General Settings", Content = m_GeneralSettings };
+            m_GeneralSettingsTab = new TabItem { Header = Properties.Resources.UI_Tab_GeneralSettings, Content = m_GeneralSettings };
 
             // Subscribed after Initialize, whose own changes are not the user's.
             foreach (ISettingsControl settings in new ISettingsControl[] { policySettings, m_GeneralSettings })
                 settings.SettingChanged += (s, e) => m_ChangedSettings.Add((ISettingsControl)s);
 
-            mainPanel.Tabs.Add(new TabItem { Header = "Overview", Content = tiles });
-            mainPanel.Tabs.Add(new TabItem { Header = "Warnings", Content = m_WarningsPanel });
-            mainPanel.Tabs.Add(new TabItem { Header = "Account Options", Content = policySettings });
+            mainPanel.Tabs.Add(new TabItem { Header = Properties.Resources.UI_Tab_Overview, Content = tiles });
+            mainPanel.Tabs.Add(new TabItem { Header = Properties.Resources.UI_Tab_Warnings, Content = m_WarningsPanel });
+            mainPanel.Tabs.Add(new TabItem { Header = Properties.Resources.UI_Tab_AccountOptions, Content = policySettings });
             mainPanel.Tabs.Add(m_GeneralSettingsTab);
         }
 
@@ -248,12 +248,10 @@ namespace MelteDex
 
         private static void FullScan()
         {
+            FacebookThread.repository.SetReScan(FacebookThread.CurrentAccount);
             FacebookThread thread = FacebookThread.Instance(FacebookThread.CurrentAccount);
             if (thread != null)
-            {
-                thread.facebookDataHandler.isReScan = true;
                 thread.TriggerFullScanNow();
-            }
         }
 
         /// <summary>

@@ -303,6 +303,14 @@ namespace MelteDex.Infrastructure
                 ClickableTooltipPopup.MouseEnter += new MouseEventHandler(ClickableTooltipPopup_MouseEnter);
                 ClickableTooltipPopup.Opened += new EventHandler(ClickableTooltipPopup_Opening);
                 ClickableTooltipPopup.Closed += new EventHandler(ClickableTooltipPopup_Opening);
+                // A wrapper taken off screen (its list refilled, its tab left) drops a pending show
+                // and closes its pop-ups.
+                Unloaded += (sender, e) =>
+                {
+                    if (ClickableTooltipTimer != null)
+                        ClickableTooltipTimer.Dispose();
+                    ClickableTooltipPopup.IsOpen = false;
+                };
             }
 
             if (Arrow != null && ArrowPopup == null)
@@ -358,7 +366,9 @@ namespace MelteDex.Infrastructure
         void ClickableTooltipPopup_Opening(object sender, EventArgs e)
         {
             IsPopupOpen = (sender as Popup).IsOpen;
-
+            // The arrow closes with the card, also when the card closes itself (UserTooltip's jump).
+            if (!IsPopupOpen && ArrowPopup != null)
+                ArrowPopup.IsOpen = false;
         }
 
         void ClickableTooltipPopup_MouseEnter(object sender, MouseEventArgs e)

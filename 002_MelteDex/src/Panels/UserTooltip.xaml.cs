@@ -50,6 +50,8 @@ namespace MelteDex.Panels
         public UserTooltip()
         {
             InitializeComponent();
+            this.facebookLink.Content = Properties.Resources.UI_User_Tooltip_FB_Link;
+            this.warningsButton.Content = Properties.Resources.UI_Tab_Warnings;
 
             // The jump button is pointless while the warnings panel is already on screen, so it is
             // hidden.

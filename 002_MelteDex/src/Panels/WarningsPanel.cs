@@ -14,6 +14,7 @@ namespace MelteDex.Panels
     {
         private readonly ListBox m_Users = new ListBox { Width = 200 };
         private readonly ListBox m_Warnings = new ListBox();
+        private long? m_SelectedUid;
 
         public WarningsPanel()
         {
@@ -25,7 +26,17 @@ namespace MelteDex.Panels
             m_Users.SelectionChanged += (s, e) =>
             {
                 UIUser user = m_Users.SelectedItem as UIUser;
+                if (user != null)
+                    m_SelectedUid = user.FzUser.uid;
                 m_Warnings.ItemsSource = user == null || user.UserWarnings == null ? null : user.CurrentUserWarnings.Select(WarningText).ToList();
+            };
+            // UsersHolder refills the list with new UIUser objects on every batch, which drops the
+            // selection; the contact with the same uid is selected again.
+            UsersHolder.BatchUserDetailsOrWarningsChanged += () =>
+            {
+                UIUser user = m_Users.Items.Cast<UIUser>().FirstOrDefault(u => u.FzUser.uid == m_SelectedUid);
+                if (user != null)
+                    m_Users.SelectedItem = user;
             };
 
             DockPanel panel = new DockPanel();
@@ -52,11 +63,12 @@ namespace MelteDex.Panels
         }
 
         /// <summary>
-        /// One line per warning: its local time and the summary of its alert type.
+        /// One entry per warning: its local time and the summary of its alert type, then on the
+        /// next line its details (for a bad word, with the quoted text).
         /// </summary>
         public static string WarningText(ObreZoAlert alert)
         {
-            return alert.creationTime.ToLocalTime() + "  " + TextUtils.GetWarningStringByType(alert.alertType, true);
+            return alert.creationTime.ToLocalTime() + "  " + TextUtils.GetWarningStringByType(alert.alertType, true) + Environment.NewLine + alert.details.text;
         }
     }
 }

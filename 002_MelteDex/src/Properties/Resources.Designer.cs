@@ -1743,6 +1743,15 @@ namespace MelteDex.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        internal static string UI_Settings_Years_Old {
+            get {
+                return ResourceManager.GetString("UI_Settings_Years_Old", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         internal static string UI_Share_Caption {
             get {
                 return ResourceManager.GetString("UI_Share_Caption", resourceCulture);
@@ -1809,6 +1818,42 @@ namespace MelteDex.Properties {
         internal static string UI_Unsupported_ScreenResolution {
             get {
                 return ResourceManager.GetString("UI_Unsupported_ScreenResolution", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        internal static string UI_Tab_AccountOptions {
+            get {
+                return ResourceManager.GetString("UI_Tab_AccountOptions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        internal static string UI_Tab_GeneralSettings {
+            get {
+                return ResourceManager.GetString("UI_Tab_GeneralSettings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        internal static string UI_Tab_Overview {
+            get {
+                return ResourceManager.GetString("UI_Tab_Overview", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        internal static string UI_Tab_Warnings {
+            get {
+                return ResourceManager.GetString("UI_Tab_Warnings", resourceCulture);
             }
         }
         

@@ -51,5 +51,23 @@ namespace MelteDex.Properties {
                 return ResourceManager.GetString("Warn");
             }
         }
+        
+        public static string Security_Question_Pet {
+            get {
+                return ResourceManager.GetString("Security_Question_Pet");
+            }
+        }
+        
+        public static string Security_Question_City {
+            get {
+                return ResourceManager.GetString("Security_Question_City");
+            }
+        }
+        
+        public static string Security_Question_Maiden_Name {
+            get {
+                return ResourceManager.GetString("Security_Question_Maiden_Name");
+            }
+        }
     }
 }

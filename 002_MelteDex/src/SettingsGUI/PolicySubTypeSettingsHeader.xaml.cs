@@ -17,6 +17,7 @@ namespace MelteDex.SettingsGUI {
 		/// </summary>
 		public PolicySubTypeSettingsHeader() {
 			this.InitializeComponent();
+            warnParentText.Text = MelteDex.Properties.Resources.UI_Settings_WarnByEmailHeader;
 
             SelvaZo.FacebookThread.CurrentAccountChanged += FacebookThread_CurrentAccountChanged;
 

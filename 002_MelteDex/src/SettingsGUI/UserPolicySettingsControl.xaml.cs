@@ -43,8 +43,9 @@ namespace MelteDex.SettingsGUI
 
             foreach (ObreZoAlertType type in values)
             {
-                // The NONE placeholder gets no rows in this editor.
-                if (type == ObreZoAlertType.NONE)
+                // The NONE placeholder gets no rows in this editor, nor FACE_TAG, which nothing
+                // raises (as in AlertsRepository).
+                if (type == ObreZoAlertType.NONE || type == ObreZoAlertType.FACE_TAG)
                     continue;
                 var subTypes = GetSubTypes(type);
 
