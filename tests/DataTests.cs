@@ -130,6 +130,7 @@ public class DataTests : IDisposable
         const long sample = -2000;
         try
         {
+            FacebookThread.repository.DeleteAccount(sample);
             SampleAccount.CreateOnce();
             FacebookThread.repository.GetMyUser(sample).firstName = "kept";
             SampleAccount.CreateOnce();
