@@ -102,16 +102,16 @@ public class UpdaterTests : IDisposable
             Assert.True(updater.WaitForExit(60000));
     }
 
-    void WriteCatalog(Version installerVersion)
+    void WriteCatalog(Version installerVersion, string installerName = "setup.exe")
     {
         File.WriteAllText(Path.Combine(catalogFolder, "catalog.xml"),
-            "<Catalog><UpdateInfo version=\"" + installerVersion + "\" name=\"setup.exe\" /></Catalog>");
+            "<Catalog><UpdateInfo version=\"" + installerVersion + "\" name=\"" + installerName + "\" /></Catalog>");
     }
 
-    void CheckFindsNewerVersion()
+    void CheckFindsNewerVersion(string installerName = "setup.exe")
     {
         Version current = new Version(AppGeneralInfo.SGAppVersion());
-        WriteCatalog(new Version(current.Major, current.Minor, current.Build + 1, 0));
+        WriteCatalog(new Version(current.Major, current.Minor, current.Build + 1, 0), installerName);
         Run("check");
         Assert.Equal("chk_new_version", NextMessage());
     }
@@ -157,6 +157,19 @@ public class UpdaterTests : IDisposable
         Run("get");
         Assert.Equal("get_cert_error", NextMessage());
         Assert.False(app.HasExited);
+    }
+
+    [Fact]
+    public void Get_writes_no_file_outside_the_update_folder()
+    {
+        // the catalog names an installer one folder up on the server
+        File.WriteAllText(Path.Combine(catalogFolder, "..", "setup.exe"), "not an installer");
+        CheckFindsNewerVersion("../setup.exe");
+        string outside = Path.Combine(AppGeneralInfo.SGAppDataFolder(), "setup.exe");
+        File.Delete(outside);
+        Run("get");
+        Assert.Equal("get_error", NextMessage());
+        Assert.False(File.Exists(outside));
     }
 
     [Fact]

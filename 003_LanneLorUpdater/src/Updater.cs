@@ -177,7 +177,7 @@ namespace LanneLorUpdater
             return false;
         }
 
-        private void ReadXml(string _xml)
+        private bool ReadXml(string _xml)
         {
             try
             {
@@ -186,10 +186,12 @@ namespace LanneLorUpdater
                 XmlNode Node = Doc.DocumentElement;
 
                 ParseXml(Node);
+                return true;
             }
             catch (Exception ex)
             {
                 UpdTracer.Debug("ReadXml() failed", ex);
+                return false;
             }
         }
 
@@ -455,7 +457,8 @@ namespace LanneLorUpdater
                     return res;
                 }
 
-                ReadXml(m_UpdateFolder + @"\catalog.xml");
+                if (!ReadXml(m_UpdateFolder + @"\catalog.xml"))
+                    return res;
                 UpdTracer.Message("Current " + m_sgName + " version: " + m_SGVersion.ToString());
 
                 if (IsNewMajorUpdate())
@@ -502,7 +505,8 @@ namespace LanneLorUpdater
             string res = "get_error";
 
             //Check necessity of patch
-            ReadXml(m_UpdateFolder + @"\catalog.xml");
+            if (!ReadXml(m_UpdateFolder + @"\catalog.xml"))
+                return res;
 
             if (!IsNewMajorUpdate() && IsNewPatch())
                 CatalogInfo.patchFlag = true;
@@ -524,7 +528,9 @@ namespace LanneLorUpdater
                 pURL += "/" + CatalogInfo.installerFileName;
                 pLFN += @"\" + CatalogInfo.installerFileName;
             }
-            
+            //The file must stay inside the update folder
+            if (!Path.GetFullPath(pLFN).StartsWith(Path.GetFullPath(m_UpdateFolder + "\\"), StringComparison.OrdinalIgnoreCase))
+                return res;
 
             //Remove file if exists
             if (File.Exists(pLFN))
