@@ -9,7 +9,7 @@ namespace LanneLorUpdater
         private const int TRACE_SIZE = 10*1024*1024; //10 MB
         private static string _path;
         private static StreamWriter _writer;
-        private static Mutex _fileGuard = new Mutex(true, "__SGUPDATER_LOG_MUTEX__");
+        private static Mutex _fileGuard = new Mutex(false, "__SGUPDATER_LOG_MUTEX__");
         public static bool isAborted = false;
 
         public static void Init(string folderPath)
@@ -90,7 +90,10 @@ namespace LanneLorUpdater
             {
 
             }
-            _fileGuard.ReleaseMutex();
+            finally
+            {
+                _fileGuard.ReleaseMutex();
+            }
         }
 
         public static void Message(string msg)
@@ -125,7 +128,10 @@ namespace LanneLorUpdater
             {
 
             }
-            _fileGuard.ReleaseMutex();
+            finally
+            {
+                _fileGuard.ReleaseMutex();
+            }
         }
  
 
