@@ -108,13 +108,14 @@ namespace MelteDex.Infrastructure
 
         /// <summary>
         /// Attached flag; setting it false on any visual ancestor switches the pop-up off for
-        /// everything below.
+        /// everything below. The value is inherited, so the wrappers below hear the change and
+        /// close an open pop-up.
         /// </summary>
         public static readonly DependencyProperty IsActivatedProperty =
             DependencyProperty.RegisterAttached("IsActivated",
             typeof(bool),
             typeof(ClickableTooltipWrapper),
-            new UIPropertyMetadata(true, null));
+            new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.Inherits, TooltipDeactivated));
 
         public static bool GetIsActivated(DependencyObject obj)
         {
@@ -144,9 +145,9 @@ namespace MelteDex.Infrastructure
 
         private static void TooltipDeactivated(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ClickableTooltipWrapper wrapper = (ClickableTooltipWrapper)sender;
+            ClickableTooltipWrapper wrapper = sender as ClickableTooltipWrapper;
 
-            if (!(bool)e.NewValue && wrapper.ClickableTooltipPopup != null)
+            if (!(bool)e.NewValue && wrapper != null && wrapper.ClickableTooltipPopup != null)
             {
                 wrapper.ClickableTooltipPopup.IsOpen = false;
             }
@@ -348,8 +349,9 @@ namespace MelteDex.Infrastructure
                     new System.Type[] { }).Invoke(null) as UIElement;
             }
 
-            // Also stores the centring value in HorizontalOffset.
-            ArrowPopup.HorizontalOffset = HorizontalOffset = ((Content as FrameworkElement).ActualWidth - (Arrow as FrameworkElement).Width) / 2;
+            // Also stores the centring value in HorizontalOffset; without an Arrow both stay as set.
+            if (ArrowPopup != null)
+                ArrowPopup.HorizontalOffset = HorizontalOffset = ((Content as FrameworkElement).ActualWidth - (Arrow as FrameworkElement).Width) / 2;
             m_IsChildInitialized = true;
         }
 
@@ -484,7 +486,9 @@ namespace MelteDex.Infrastructure
 
                         if (youAreIdiot)
                         {
-                            if ((ArrowPopup.Child as FrameworkElement).LayoutTransform != null &&
+                            // An arrow without a ScaleTransform of its own (the default is the
+                            // identity transform) is never flipped.
+                            if (ArrowPopup != null && (ArrowPopup.Child as FrameworkElement).LayoutTransform is ScaleTransform &&
                                 ((ArrowPopup.Child as FrameworkElement).LayoutTransform as ScaleTransform).ScaleY == -1)
                             {
                                 ((ArrowPopup.Child as FrameworkElement).LayoutTransform as ScaleTransform).ScaleY = 1;
@@ -492,12 +496,13 @@ namespace MelteDex.Infrastructure
                                 ArrowPopup.VerticalOffset = VerticalOffset - (Arrow as FrameworkElement).Height + ShadowOffset;
                             }
                             ClickableTooltipPopup.IsOpen = true;
-                            ArrowPopup.IsOpen = true;
+                            if (ArrowPopup != null)
+                                ArrowPopup.IsOpen = true;
                         }
                         else
                         {
                             // Flips the arrow upside down to point at the target from above.
-                            if ((ArrowPopup.Child as FrameworkElement).LayoutTransform != null && 
+                            if (ArrowPopup != null && (ArrowPopup.Child as FrameworkElement).LayoutTransform is ScaleTransform && 
                                 ((ArrowPopup.Child as FrameworkElement).LayoutTransform as ScaleTransform).ScaleY != -1)
                             {
                                 ((ArrowPopup.Child as FrameworkElement).LayoutTransform as ScaleTransform).ScaleY = -1;
@@ -506,7 +511,8 @@ namespace MelteDex.Infrastructure
                             }
 
                             ClickableTooltipPopup.IsOpen = true;
-                            ArrowPopup.IsOpen = true;
+                            if (ArrowPopup != null)
+                                ArrowPopup.IsOpen = true;
                         }
 
                         
@@ -527,7 +533,8 @@ namespace MelteDex.Infrastructure
 
                 if (IsThisActivated)
                 {
-                    ArrowPopup.IsOpen = false;
+                    if (ArrowPopup != null)
+                        ArrowPopup.IsOpen = false;
                     ClickableTooltipPopup.IsOpen = false;
                 }
             }), popup, new EventArgs());
