@@ -55,7 +55,7 @@ namespace MelteDex.Panels
 
             // The jump button is pointless while the warnings panel is already on screen, so it is
             // hidden.
-            if (this.WarningsPanel.IsVisible)
+            if (this.WarningsPanel != null && this.WarningsPanel.IsVisible)
             {
                 this.warningsButton.Visibility = Visibility.Collapsed;
             }
