@@ -20,14 +20,19 @@ namespace MelteDex.Infrastructure
             set { SetValue(ItemsSourceProperty, value); }
         }
         /// <summary>
-        /// The default collection is one shared instance for every SplitButton that never sets
-        /// ItemsSource.
+        /// Each SplitButton starts with a collection of its own (set in the constructor), so items
+        /// added to one button never show in another.
         /// </summary>
         public static readonly DependencyProperty ItemsSourceProperty =
             DependencyProperty.Register("ItemsSource",
                 typeof(ObservableCollection<Button>),
                 typeof(SplitButton),
-                new UIPropertyMetadata(new ObservableCollection<Button>()));
+                new UIPropertyMetadata(null));
+
+        public SplitButton()
+        {
+            this.ItemsSource = new ObservableCollection<Button>();
+        }
 
         private bool arePartsInitialized;
         private Popup popup;
