@@ -64,6 +64,8 @@ namespace MelteDex.SettingsGUI
                 {
                     item = new Word { word = word.Trim(), isBad = isBad, isReadOnly = false };
                     AllWords.Add(item);
+                    // A new row reports its warn checkbox as the loaded rows do.
+                    item.PropertyChanged += new PropertyChangedEventHandler(BadWordsList_PropertyChanged);
                 }
 
                 // List<T> raises no change notifications, so the DataContext is cleared and
@@ -77,6 +79,7 @@ namespace MelteDex.SettingsGUI
                     item.PropertyChanged += new PropertyChangedEventHandler(item_PropertyChanged);
                     Save();
                 }
+                InvokeBadWordChanged();
             }
         }
 
