@@ -51,7 +51,8 @@ namespace MelteDex.Infrastructure
             } 
             else
             {
-                // Image.FromFile keeps the file open for as long as this Image lives.
+                // Image.FromFile keeps the file open for as long as this Image lives, so it is
+                // disposed once drawn.
                 Image bitmap = Image.FromFile(path);
                 Bitmap ret = new Bitmap(bitmap.Width, bitmap.Height);
 
@@ -78,6 +79,8 @@ namespace MelteDex.Infrastructure
                                 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel, attributes);
 
                 g.Dispose();
+                bitmap.Dispose();
+                attributes.Dispose();
 
                 BitmapImage img = new BitmapImage();
                 using (MemoryStream stream = new MemoryStream())
@@ -95,6 +98,7 @@ namespace MelteDex.Infrastructure
                     img.StreamSource = stream;
                     img.EndInit();
                 }
+                ret.Dispose();
                 return img;
             }
             
