@@ -217,6 +217,9 @@ namespace MelteDex.Infrastructure
         private static void OnUsersListChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             ImagesListBox listBox = sender as ImagesListBox;
+            // The collection bound before no longer reaches this control.
+            if (e.OldValue != null)
+                ((ICollectionView)e.OldValue).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(listBox.Users_CollectionChanged);
             if (listBox.Users != null)
             {
                 listBox.Users.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(listBox.Users_CollectionChanged);
