@@ -37,9 +37,9 @@ namespace MelteDex.Infrastructure
             if (Checked != null)//есть ли подписка на событие
             {
                 // Checked is queued at ApplicationIdle, so listeners run after the current drag
-                // and animation work; a handler that is detached before then is still read when
-                // the queued call runs.
-                Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() => Checked(value))
+                // and animation work; the event is read again when the queued call runs, so a
+                // handler detached before then is not called.
+                Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() => { if (Checked != null) Checked(value); })
                     , DispatcherPriority.ApplicationIdle);
             }
         }
