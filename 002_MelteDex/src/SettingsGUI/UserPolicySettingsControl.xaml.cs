@@ -116,7 +116,6 @@ namespace MelteDex.SettingsGUI
                     yield return ((ObreZoAlertSubType)subType);
                 }
             }
-            InvokeSettingChanged();
         }
 
         /// <summary>
