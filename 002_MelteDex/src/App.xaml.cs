@@ -452,12 +452,13 @@ namespace MelteDex
 
                 FileVersionInfo fileVersionInfo = null;
 
-                fileVersionInfo = FileVersionInfo.GetVersionInfo(path + "\\ObreZoBHO.dll");
-
                 regKeyCLSID = null;
 
                 try
                 {
+                    // A code base whose folder lacks the DLL throws here and counts as not
+                    // registered.
+                    fileVersionInfo = FileVersionInfo.GetVersionInfo(path + "\\ObreZoBHO.dll");
                     regKeyCLSID = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(Wow6432Node + "CLSID\\{E145AE0C-D4CE-495e-92A4-5D4AA0D6ABB0}\\InprocServer32");
                     // The last subkey name under InprocServer32 is compared with the installed
                     // DLL's ProductVersion. Only an exact match counts as registered.
