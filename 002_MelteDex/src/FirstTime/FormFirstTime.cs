@@ -206,8 +206,12 @@ namespace MelteDex.FirstTime
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The failure is shown and ends the set-up as an abort, also on the step-removal
+                // path, which sets no result of its own.
+                LanneLorMessageBox.Show(ex.Message);
+                DialogResult = DialogResult.Abort;
                 return false;
             }
         }
