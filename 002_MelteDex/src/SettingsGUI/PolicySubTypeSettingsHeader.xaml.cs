@@ -12,14 +12,19 @@ namespace MelteDex.SettingsGUI {
 	/// </summary>
 	public partial class PolicySubTypeSettingsHeader : System.Windows.Controls.UserControl {
 		/// <summary>
-		/// Subscribes to a long-lived event and never unsubscribes, so the thread keeps this
-		/// control alive.
+		/// Follows the long-lived account event only while on screen, so a header taken out of
+		/// the window is not kept alive by it; shown again, it catches up with the current account.
 		/// </summary>
 		public PolicySubTypeSettingsHeader() {
 			this.InitializeComponent();
             warnParentText.Text = MelteDex.Properties.Resources.UI_Settings_WarnByEmailHeader;
 
-            SelvaZo.FacebookThread.CurrentAccountChanged += FacebookThread_CurrentAccountChanged;
+            this.Loaded += (s, e) =>
+            {
+                SelvaZo.FacebookThread.CurrentAccountChanged += FacebookThread_CurrentAccountChanged;
+                FacebookThread_CurrentAccountChanged(null, EventArgs.Empty);
+            };
+            this.Unloaded += (s, e) => SelvaZo.FacebookThread.CurrentAccountChanged -= FacebookThread_CurrentAccountChanged;
 
             this.IsVisibleChanged += PolicySubTypeSettingsHeader_IsVisibleChanged;
 		}
