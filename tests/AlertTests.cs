@@ -206,6 +206,53 @@ public class AlertTests : IDisposable
         }
     }
 
+    [Fact]
+    public void A_plus_in_the_parent_address_reaches_the_mail_service_intact()
+    {
+        WithStandIn((folder, server) =>
+        {
+            const string address = "mom+kids@example.com";
+            FacebookThread.policyManager.SetEmail(true, address);
+            try
+            {
+                Assert.True(DirectEmail.Send(address, "subject", "message"));
+                Assert.True(DirectEmail.RegisterClient());
+                // RegisterClient posts on a thread of its own
+                string[] posts = { };
+                for (int i = 0; i < 100 && !posts.Any(post => post.Contains("customeremail")); i++, System.Threading.Thread.Sleep(100))
+                    posts = Directory.GetFiles(Path.Combine(folder, "mail")).Select(File.ReadAllText).ToArray();
+                var forms = posts.Select(post => System.Web.HttpUtility.ParseQueryString(post.Substring(post.IndexOf("\n\n") + 2))).ToList();
+                Assert.Contains(forms, form => form["toaddress"] == address);
+                Assert.Contains(forms, form => form["customeremail"] == address && form["from"] == address);
+            }
+            finally
+            {
+                FacebookThread.policyManager.SetEmail(false, string.Empty);
+            }
+        });
+    }
+
+    // runs the action with the HTTP stand-in, serving a fresh folder, as the proxy
+    static void WithStandIn(Action<string, Stubs.UpdateServer> action)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Stubs.UpdateServer server = new Stubs.UpdateServer(folder, 0);
+        server.Start();
+        IWebProxy oldProxy = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+        try
+        {
+            action(folder, server);
+        }
+        finally
+        {
+            WebRequest.DefaultWebProxy = oldProxy;
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+    }
+
     static string[] ForwardedWarnings(string folder)
     {
         string mailFolder = Path.Combine(folder, "mail");

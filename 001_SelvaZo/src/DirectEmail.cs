@@ -184,6 +184,7 @@ namespace SelvaZo
                 // Encode fields.
                 msg = HttpUtility.UrlEncode(msg);
                 subject = HttpUtility.UrlEncode(subject);
+                address = HttpUtility.UrlEncode(address);
 
                 string data = String.Format(EMAIL_FORMAT,
                      FROM_ADDRESS,
@@ -217,7 +218,7 @@ namespace SelvaZo
                         body += '&';
                     }
 
-                    body += p.Key + '=' + p.Value;
+                    body += p.Key + '=' + HttpUtility.UrlEncode(p.Value);
                 }
 
                 return PostData(ENTERPRISE_SERVER + "/enterprise/dispatcher.php", body, true);
