@@ -232,6 +232,23 @@ public class AlertTests : IDisposable
         });
     }
 
+    [Fact]
+    public void A_link_whose_category_look_up_fails_keeps_its_reputation_verdict()
+    {
+        WithStandIn((folder, server) =>
+        {
+            File.WriteAllText(Path.Combine(folder, "links.txt"), "spy.example\tmalicious\t\n");
+            UrlRepository links = new DataRepository().urlRepository;
+            ObreZoUrl link = new ObreZoUrl { url = "http://spy.example/a", firstTime = DateTime.UtcNow };
+            links.AppendSampleUrl(link);
+            // the reputation answer is kept; the service then goes down before the category look-up
+            Assert.True(links.processExternalUrl(link));
+            server.Stop();
+            Assert.False(links.ProcessUrlAsynch(link.url));
+            Assert.True(links.isMalicousUrl(link.url));
+        });
+    }
+
     // runs the action with the HTTP stand-in, serving a fresh folder, as the proxy
     static void WithStandIn(Action<string, Stubs.UpdateServer> action)
     {

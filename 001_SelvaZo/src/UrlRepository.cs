@@ -378,9 +378,9 @@ namespace SelvaZo
                 // set method as head
                 req.Method = (StringEnum.GetStringValue(EN_STRINGS.STRING_HTTP_HEAD));
 
-                // associate credentials
+                // associate credentials with the proxy only, never with the shortener or the hosts
+                // it redirects to
                 req.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
-                req.Credentials = System.Net.CredentialCache.DefaultCredentials;
 
                 Uri oldUri = new Uri(url);
                 WebResponse response = null;
@@ -401,7 +401,6 @@ namespace SelvaZo
                             {
                                 req.Method = (StringEnum.GetStringValue(EN_STRINGS.STRING_HTTP_GET));
                                 req.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
-                                req.Credentials = System.Net.CredentialCache.DefaultCredentials;
                                 response = req.GetResponse();
                             }
 
@@ -460,12 +459,13 @@ namespace SelvaZo
                         urlContainer1.url = urlResults.newUrl;
 
                         // When newUrl is already a key, the entry under the old key is dropped
-                        // from MainDictionary. From then on, the results are written to the
+                        // from both maps. From then on, the results are written to the
                         // existing entry.
                         MainDictionary.Remove(url);
                         // the new url is already in dictionary
                         if (MainDictionary.ContainsKey(urlResults.newUrl))
                         {
+                            MainIDDictionary.Remove(urlContainer1.id);
                             urlContainer1 = MainDictionary[urlResults.newUrl];
                         }
                         else
@@ -1010,6 +1010,7 @@ namespace SelvaZo
             ProcessUrlResults processUrlResults;
             if (!processUrl(url, out processUrlResults))
             {
+                UpdateUrlResults(url, processUrlResults);
                 return false;
             }
             UpdateUrlResults(url, processUrlResults);
