@@ -157,4 +157,19 @@ public class DataTests : IDisposable
             FacebookThread.repository.DeleteAccount(sample);
         }
     }
+
+    // ObreZoUser with its fields staged as save stages them, for compare
+    class StagedUser : ObreZoUser
+    {
+        public StagedUser Staged() { updateDataToXml(); return this; }
+    }
+
+    [Fact]
+    public void Compare_reports_attributes_found_on_either_side_only()
+    {
+        List<DataChange> changes = new List<DataChange>();
+        new StagedUser { uid = 5, name = "Ann" }.Staged().compare("user", new StagedUser { uid = 5, profileUrl = "p.png" }.Staged(), ref changes);
+        Assert.Contains(changes, c => c.field == "name" && c.action == DataChange.eChangeAction.DELETED);
+        Assert.Contains(changes, c => c.field == "profile_pic" && c.action == DataChange.eChangeAction.ADDED);
+    }
 }

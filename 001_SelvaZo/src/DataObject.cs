@@ -780,9 +780,9 @@ namespace SelvaZo
                 changes.Add(change);
             }
 
-            // The comparison walks the larger attribute set so that keys found on only one side
-            // are still visited. A missing side is compared as an empty value, which gives ADDED
-            // or DELETED.
+            // The comparison walks the larger attribute set, then the keys found only in the
+            // smaller one. A missing side is compared as an empty value, which gives ADDED or
+            // DELETED.
             bool newerIsBiggerForAttribute = true;
 
             Dictionary<string, DataAttribute> smallerAttribSet = _dictAttributes, largerAttribSet = newer._dictAttributes;
@@ -825,51 +825,51 @@ namespace SelvaZo
                     changes.Add(change);
 
             }
-            
-            // Only the larger child set is walked, so when the counts are equal, children found
-            // only in newer are not reported. A child missing on one side becomes one bare ADDED
-            // or DELETED entry with empty values.
-            if (this._dictObjects.Count >= newer._dictObjects.Count)
+
+            // attributes found only in the smaller set
+            foreach (KeyValuePair<string, DataAttribute> item in smallerAttribSet)
             {
-
-                foreach (KeyValuePair<string, DataObject> item in _dictObjects)
+                if (largerAttribSet.ContainsKey(item.Key))
+                    continue;
+                DataAttribute item2 = new DataAttribute(item.Key, string.Empty);
+                change = newerIsBiggerForAttribute ? item.Value.compare(item2) : item2.compare(item.Value);
+                if (change != null)
+                    changes.Add(change);
+            }
+            
+            // Both child sets are walked: children of both sides are compared once, from this
+            // side. A child missing on one side becomes one bare ADDED or DELETED entry with
+            // empty values.
+            foreach (KeyValuePair<string, DataObject> item in _dictObjects)
+            {
+                if (newer._dictObjects.ContainsKey(item.Key))
                 {
-                    if (newer._dictObjects.ContainsKey(item.Key))
-                    {
-                        item.Value.compare(item.Key, newer._dictObjects[item.Key], ref changes);
-                    }
-                    else
-                    {
-                        DataChange change1 = new DataChange();
+                    item.Value.compare(item.Key, newer._dictObjects[item.Key], ref changes);
+                }
+                else
+                {
+                    DataChange change1 = new DataChange();
 
-                        change1.action = DataChange.eChangeAction.DELETED;
-                        change1.field = item.Key;
-                        change1.newValue.text = string.Empty;
-                        change1.oldValue.text = string.Empty;
-                        change1.changeDate = System.DateTime.Now;
-                        changes.Add(change1);
-                    }
+                    change1.action = DataChange.eChangeAction.DELETED;
+                    change1.field = item.Key;
+                    change1.newValue.text = string.Empty;
+                    change1.oldValue.text = string.Empty;
+                    change1.changeDate = System.DateTime.Now;
+                    changes.Add(change1);
                 }
             }
-            else
+            foreach (KeyValuePair<string, DataObject> item in newer._dictObjects)
             {
-                foreach (KeyValuePair<string, DataObject> item in newer._dictObjects)
+                if (!_dictObjects.ContainsKey(item.Key))
                 {
-                    if (_dictObjects.ContainsKey(item.Key))
-                    {
-                        _dictObjects[item.Key].compare(item.Key, item.Value, ref changes);
-                    }
-                    else
-                    {
-                        DataChange change1 = new DataChange();
+                    DataChange change1 = new DataChange();
 
-                        change1.action = DataChange.eChangeAction.ADDED;
-                        change1.field = item.Key;
-                        change1.newValue.text = string.Empty;
-                        change1.oldValue.text = string.Empty;
-                        change1.changeDate = System.DateTime.Now;
-                        changes.Add(change1);
-                    }
+                    change1.action = DataChange.eChangeAction.ADDED;
+                    change1.field = item.Key;
+                    change1.newValue.text = string.Empty;
+                    change1.oldValue.text = string.Empty;
+                    change1.changeDate = System.DateTime.Now;
+                    changes.Add(change1);
                 }
             }
 
