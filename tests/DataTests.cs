@@ -172,4 +172,13 @@ public class DataTests : IDisposable
         Assert.Contains(changes, c => c.field == "name" && c.action == DataChange.eChangeAction.DELETED);
         Assert.Contains(changes, c => c.field == "profile_pic" && c.action == DataChange.eChangeAction.ADDED);
     }
+
+    [Fact]
+    public void Users_with_the_same_uid_are_one_key_and_keep_a_surname_that_starts_with_the_first_name()
+    {
+        Assert.Contains(new ObreZoUser { uid = 5 }, new HashSet<ObreZoUser> { new ObreZoUser { uid = 5 } });
+        ObreZoUser user = new ObreZoUser { firstName = "Ann" };
+        user.name = "Ann Annton";
+        Assert.Equal("Annton", user.familyName);
+    }
 }

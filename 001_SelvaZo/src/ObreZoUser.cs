@@ -203,9 +203,8 @@ public class ObreZoUser : DataObject, ICloneable
 
 	    public override int GetHashCode()
         {
-            // This hash is not based on uid, so two equal users can have different hashes in
-            // hash-based collections.
-            return base.GetHashCode();
+            // Equal users share their uid, so the hash is the uid's.
+            return uid.GetHashCode();
         }
 
         /// <summary>
