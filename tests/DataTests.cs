@@ -181,4 +181,15 @@ public class DataTests : IDisposable
         user.name = "Ann Annton";
         Assert.Equal("Annton", user.familyName);
     }
+
+    [Fact]
+    public void A_group_reloads_its_privacy_type()
+    {
+        XmlDocument doc = new XmlDocument();
+        XmlNode node;
+        Assert.True(new ObreZoGroup { gid = 3, privacyType = "CLOSED" }.save(doc, out node));
+        ObreZoGroup loaded = new ObreZoGroup();
+        Assert.True(loaded.load(doc, node), loaded.getError());
+        Assert.Equal("CLOSED", loaded.privacyType);
+    }
 }

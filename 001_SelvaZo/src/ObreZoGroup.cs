@@ -100,7 +100,7 @@ namespace SelvaZo
 
             this.setData("gid",gid.ToString());
             this.setData("creator_uid",creatorUid.ToString());
-            // privacyType is not written here, although updateDataFromXml reads it.
+            this.setData("privacyType", this.privacyType);
             this.setData("groupType", this.groupType);
             this.setData("groupSubtype", this.groupSubtype);
             // The time is stored as DateTime.ToBinary so that its Kind survives the round trip
