@@ -192,4 +192,11 @@ public class DataTests : IDisposable
         Assert.True(loaded.load(doc, node), loaded.getError());
         Assert.Equal("CLOSED", loaded.privacyType);
     }
+
+    [Fact]
+    public void A_cloned_new_link_is_still_checked()
+    {
+        ObreZoUrl link = new ObreZoUrl { url = "http://example.org/b", firstTime = DateTime.UtcNow };
+        Assert.True(((ObreZoUrl)link.Clone()).shouldCheckSite());
+    }
 }

@@ -58,10 +58,10 @@ namespace SelvaZo
         {
             ObreZoUrl newObj = new ObreZoUrl();
             // Copies the dictionaries but shares the category and context objects inside them.
-            // firstTime is not copied and stays at its default.
             newObj.categories = new Dictionary<string, ObreZoCategory>(categories);
             newObj.dictUIDs = new Dictionary<long, ObreZoURLContext>(dictUIDs);
             newObj.nextProcessTime = nextProcessTime;
+            newObj.firstTime = firstTime;
             newObj.url = url;
             newObj.id = id;
             newObj.isMalicious = isMalicious;
