@@ -61,10 +61,10 @@ namespace SelvaZo
 		public void setNewPosition(Point location)
 		{
 			Screen screen = System.Windows.Forms.Screen.FromPoint(System.Windows.Forms.Cursor.Position);
-			// Moves the form only when the point lies within the working area's height. The form
+			// Moves the form only when the point lies above the working area's bottom. The form
 			// is placed left of the point by its own width, the icon width and 3 px, and centred
 			// vertically on it.
-			if (location.Y <= screen.WorkingArea.Height)
+			if (location.Y <= screen.WorkingArea.Bottom)
 			{
 				base.Left = location.X - base.Width - global::SelvaZo.Properties.Resources.product_icon.Width - 3;
 				base.Top = location.Y - base.Height / 2;
@@ -89,7 +89,7 @@ namespace SelvaZo
 				int rows = 1;
 				if (System.Windows.Forms.Cursor.Position.Y < workingAreaBottom)
 				{
-					rows = 1 + (screen.WorkingArea.Height - System.Windows.Forms.Cursor.Position.Y) / rowHeight;
+					rows = 1 + (workingAreaBottom - System.Windows.Forms.Cursor.Position.Y) / rowHeight;
 				}
 				base.Top -= rows * rowHeight;
 			}
