@@ -51,12 +51,13 @@ namespace SelvaZo
             {
                 RegistryKey hkcu;
                 string path = @"Software\"+Properties.Resources.CompanyNameShort+"\\"+Properties.Resources.ProductNameShort;
-                hkcu = Registry.CurrentUser.OpenSubKey(path);
-                if (hkcu.GetValue("Status").ToString() == "Configured")
+                using (hkcu = Registry.CurrentUser.OpenSubKey(path))
                 {
-                  correct = true;  
+                    if (hkcu.GetValue("Status").ToString() == "Configured")
+                    {
+                      correct = true;  
+                    }
                 }
-                hkcu.Close();
             }
             catch (Exception e) 
             {

@@ -79,6 +79,7 @@ namespace SelvaZo
             RegistryKey foo = parent.OpenSubKey(sFtRegKeyName, true);
             if (foo == null)
                 foo = Registry.CurrentUser.CreateSubKey(sFtRegKeyName);
+            foo.Close();
         }
     }
 }

@@ -31,14 +31,15 @@ namespace SelvaZo
         {
             try
             {
-                Process p = new Process();
+                using (Process p = new Process())
+                {
+                    string working_dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    p.StartInfo.WorkingDirectory = working_dir;
+                    p.StartInfo.FileName = working_dir + @"\Updater.exe";
 
-                string working_dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                p.StartInfo.WorkingDirectory = working_dir;
-                p.StartInfo.FileName = working_dir + @"\Updater.exe";
-
-                p.StartInfo.Arguments = _task;
-                p.Start();
+                    p.StartInfo.Arguments = _task;
+                    p.Start();
+                }
 
             }
             catch (Exception)

@@ -47,10 +47,11 @@ namespace SelvaZo
         /// </summary>
         public override void Load(string fileName)
         {
-            Encryptor e = new Encryptor();
-            Stream fs = e.DecryptFile(fileName);
-            Load(fs);
-            e.Dispose();
+            using (Encryptor e = new Encryptor())
+            {
+                Stream fs = e.DecryptFile(fileName);
+                Load(fs);
+            }
         }
         /// <summary>
         /// Serializes into memory, encrypts the text as UTF-8, and replaces the whole file. Nothing
