@@ -120,11 +120,14 @@ namespace SelvaZo
 
             type = tType;
 
-            // An empty tail leaves picFile unchanged, so a reused instance keeps its previous
-            // value.
+            // An empty tail gives an empty picFile.
             if (msg.Length > (index8+1))
             {
                 picFile = msg.Substring(index8 + 1);
+            }
+            else
+            {
+                picFile = string.Empty;
             }
         }
     }

@@ -91,8 +91,7 @@ namespace SelvaZo
         protected internal override void updateDataFromXml()
         {
             appID = long.Parse(getData(j.bv(-2096843346)));
-            // Stored as a long but read with int.Parse, so counts above int.MaxValue fail to load.
-            monthlyActiveUsers = int.Parse(getData(j.bv(-2096846941)));
+            monthlyActiveUsers = long.Parse(getData(j.bv(-2096846941)));
 
             getData(ref description);
             company = getData(j.bv(-2096851287));

@@ -1263,7 +1263,7 @@ namespace SelvaZo
                 // moreString.
                 if (counter == len - 1 && counter > 0 && words.Count > len && !string.IsNullOrEmpty(moreString))
                 {
-                    sentence = sentence + " " + moreString;
+                    sentence = sentence + moreString;
                     break;
                 }
 

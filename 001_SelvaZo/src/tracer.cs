@@ -87,14 +87,14 @@ namespace SelvaZo
 				{
 					String logMessage = e.Message;
 					String logStackTrace = e.StackTrace;
-					// Only oversized entries are cut, and then both parts are cut to fixed
-					// lengths, for example a 12000-character message becomes 2000 characters.
+					// Only oversized entries are cut, and then both parts are cut to at most
+					// 2000 and 5000 characters, for example a 12000-character message becomes 2000.
 					if ((logMessage != null && logMessage.Length > 10000) || (logStackTrace != null && logStackTrace.Length > 50000))
 					{
 						if (logMessage != null)
-							logMessage = logMessage.Substring(0, 2000);
+							logMessage = logMessage.Substring(0, Math.Min(2000, logMessage.Length));
 						if (logStackTrace != null)
-							logStackTrace = logStackTrace.Substring(0, 5000);
+							logStackTrace = logStackTrace.Substring(0, Math.Min(5000, logStackTrace.Length));
 					}
 
 					// Null-reference messages are skipped while isAborted is set; the check
