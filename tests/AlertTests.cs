@@ -88,6 +88,9 @@ public class AlertTests : IDisposable
         Assert.Equal(alert.key, inspector.createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy).key);
         Assert.NotEqual(alert.key, inspector.createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "another meanword", policy).key);
         Assert.Null(inspector.createAlert(Friend, ObreZoAlertType.AGE, ObreZoAlertSubType.AGE_LIMIT, string.Empty, policy));
+        // the first look-up of a type without an action gives the type's own action, the one the settings screen edits
+        ObreZoPolicyAction links = policy.getAction(ObreZoAlertType.URLS, ObreZoAlertSubType.NONE);
+        Assert.Same(policy.getActionForUI(ObreZoAlertType.URLS, ObreZoAlertSubType.NONE), links);
     }
 
     [Fact]
@@ -100,6 +103,8 @@ public class AlertTests : IDisposable
         saved.SetPolicy(gambling);
         saved.blockUser(Friend, true, false, string.Empty);
         saved.setWords(new HashSet<string> { "meanword" }, new HashSet<string>());
+        // a link alert's first look-up stores the links' type action
+        Assert.Null(new Inspector(Account).createAlert(Friend, ObreZoAlertType.URLS, ObreZoAlertSubType.URLS_MALICIOUS, "http://a.example", policy));
         Assert.True(saved.save());
         // the category store is one instance: only the file brings the block back
         ObreZoCategories.instance.resetCategoriesToDefault();
@@ -108,6 +113,7 @@ public class AlertTests : IDisposable
         Assert.True(loaded.load());
         ObreZoAccountPolicy reloaded = loaded.GetAccountPolicy(Account);
         Assert.Equal(ObreZoAccountPolicy.ePolicyAction.DISABLE, reloaded.getActionForUI(ObreZoAlertType.AGE, ObreZoAlertSubType.NONE).policyAction);
+        Assert.NotNull(reloaded.getActionForUI(ObreZoAlertType.URLS, ObreZoAlertSubType.NONE));
         ObreZoPolicyAction wall = reloaded.getActionForUI(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL);
         Assert.Equal(ObreZoAccountPolicy.ePolicyAction.DETECT, wall.policyAction);
         Assert.Equal(ObreZoAlertSeverity.HIGH, wall.severity);

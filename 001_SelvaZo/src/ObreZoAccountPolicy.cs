@@ -100,10 +100,12 @@ namespace SelvaZo
             }
             else //It is the first time
             {
-                // The first request for a type stores a DISABLE action with severity NONE, so
-                // later calls see the whole type as disabled until setPolicy replaces it.
-                ObreZoPolicyAction pa = new ObreZoPolicyAction(type, subtype, ObreZoAlertSeverity.NONE, ePolicyAction.DISABLE, false, false);
+                // The first request for a type stores a DISABLE action with severity NONE and
+                // returns it, so later calls see the whole type as disabled until setPolicy
+                // replaces it.
+                ObreZoPolicyAction pa = new ObreZoPolicyAction(type, ObreZoAlertSubType.NONE, ObreZoAlertSeverity.NONE, ePolicyAction.DISABLE, false, false);
                 actions[type] = pa;
+                return pa;
             }
 
             // Reached only when the type action is enabled and a subtype was given. A missing
