@@ -276,6 +276,19 @@ public class AlertTests : IDisposable
         }
     }
 
+    [Fact]
+    public void An_updated_alert_is_listed_for_its_friend_as_updated()
+    {
+        FacebookThread.policyManager.SetPolicyForAccount(policy);
+        Assert.True(FacebookThread.policyManager.save());
+        ObreZoAlert alert = new Inspector(Account).createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
+        PolicyManager manager = Stored(alert);
+
+        alert.severity = ObreZoAlertSeverity.LOW;
+        manager.updateAlert(alert);
+        Assert.Equal(ObreZoAlertSeverity.LOW, manager.getAlertsForUser(Friend).Single().severity);
+    }
+
     static string[] ForwardedWarnings(string folder)
     {
         string mailFolder = Path.Combine(folder, "mail");

@@ -344,7 +344,8 @@ namespace SelvaZo
                 }
             }
 
-            // The user index is refreshed so that a newly deleted alert leaves it.
+            // The user index is refreshed so that it holds the new instance and a newly deleted
+            // alert leaves it.
             AddAlertByUser(alert);
         }
 
@@ -526,9 +527,12 @@ namespace SelvaZo
                 set = m_AlertsByUser[alert.uid];
                 if (set.Contains(alert))
                 {
-                    if (alert.isDeleted)
+                    // Removing swaps out the instance stored before; a deleted alert is not added
+                    // back.
+                    set.Remove(alert);
+                    if (!alert.isDeleted)
                     {
-                        set.Remove(alert);
+                        set.Add(alert);
                     }
                 }
                 else if (!alert.isDeleted)
