@@ -103,6 +103,7 @@ public class AlertTests : IDisposable
         saved.SetPolicy(gambling);
         saved.blockUser(Friend, true, false, string.Empty);
         saved.setWords(new HashSet<string> { "meanword" }, new HashSet<string>());
+        saved.SetShouldForwardMobile(false);
         // a link alert's first look-up stores the links' type action
         Assert.Null(new Inspector(Account).createAlert(Friend, ObreZoAlertType.URLS, ObreZoAlertSubType.URLS_MALICIOUS, "http://a.example", policy));
         Assert.True(saved.save());
@@ -122,6 +123,7 @@ public class AlertTests : IDisposable
         loaded.loadWords(out badWords, out goodWords);
         Assert.Contains("meanword", badWords);
         Assert.Equal(ObreZoCategory.eCatPolicy.BLOCK, loaded.GetPolicy(Account, "Gambling"));
+        Assert.False(loaded.ShouldForwardMobile());
     }
 
     // a policy manager that loads the alerts from the policy file, as after a restart
