@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Xml;
 using SelvaZo;
 using Xunit;
@@ -201,6 +202,8 @@ public class AlertTests : IDisposable
             Assert.NotEmpty(mails);
             Assert.All(mails, mail => Assert.Contains("parent@example.com", mail));
             Assert.Contains(mails, mail => mail.Contains("you meanword"));
+            // the report is the mail's message
+            Assert.Contains(mails, mail => Regex.IsMatch(mail, "<message>[^<]*you meanword"));
 
             manager.emailAlerts(Account);
             Assert.Equal(mails.Length, ForwardedWarnings(folder).Length);
@@ -289,6 +292,41 @@ public class AlertTests : IDisposable
         alert.severity = ObreZoAlertSeverity.LOW;
         manager.updateAlert(alert);
         Assert.Equal(ObreZoAlertSeverity.LOW, manager.getAlertsForUser(Friend).Single().severity);
+    }
+
+    [Fact]
+    public void A_report_that_failed_to_send_is_sent_on_the_next_round()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Stubs.UpdateServer server = new Stubs.UpdateServer(folder, 0);
+        server.Start();
+        IWebProxy oldProxy = WebRequest.DefaultWebProxy;
+        try
+        {
+            // the type is e-mailed to the parent and to the child
+            policy.setPolicy(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, ObreZoAlertSeverity.HIGH, ObreZoAccountPolicy.ePolicyAction.DETECT, true, true);
+            FacebookThread.policyManager.SetPolicyForAccount(policy);
+            FacebookThread.policyManager.SetEmail(true, "parent@example.com");
+            Assert.True(FacebookThread.policyManager.save());
+            ObreZoAlert alert = new Inspector(Account).createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
+            alert.details.text = "you meanword";
+            PolicyManager manager = Stored(alert);
+
+            // the mail service cannot be reached
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+            manager.emailAlerts(Account);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+            manager.emailAlerts(Account);
+            Assert.Contains(ForwardedWarnings(folder), mail => Regex.IsMatch(mail, "<message>[^<]*you meanword"));
+        }
+        finally
+        {
+            WebRequest.DefaultWebProxy = oldProxy;
+            FacebookThread.policyManager.SetEmail(false, string.Empty);
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
     }
 
     static string[] ForwardedWarnings(string folder)

@@ -1497,21 +1497,20 @@ namespace SelvaZo
                         }
                     }
 
-                    // The whole type list is marked emailed once either email has been sent. This
-                    // includes alerts whose action forwards to neither, so they are not
-                    // reconsidered.
-                    bool shouldMarkEmailSent = false;
+                    // The whole type list is marked emailed once each email it needs has been sent;
+                    // a failed send leaves it for the next round. This includes alerts whose action
+                    // forwards to neither, so they are not reconsidered.
+                    bool shouldMarkEmailSent = !string.IsNullOrEmpty(allEmailsToAdult) || !string.IsNullOrEmpty(emailToChildData);
                     if (!string.IsNullOrEmpty(allEmailsToAdult))
                     {
                         string data2 = GetDataAsXMLForEmail(null, emailToAdultSubject, allEmailsToAdult);
 
-                        shouldMarkEmailSent = FacebookUtils.ForwardWarnings(accountID, p, data2);
+                        shouldMarkEmailSent &= FacebookUtils.ForwardWarnings(accountID, p, data2);
                     }
 
                     if (!string.IsNullOrEmpty(emailToChildData))
                     {
-                        shouldMarkEmailSent = true;
-                        FacebookUtils.emailMessage(accountID, false, p, emailToChildSubject, emailToChildData, string.Empty);
+                        shouldMarkEmailSent &= FacebookUtils.emailMessage(accountID, false, p, emailToChildSubject, emailToChildData, string.Empty);
                     }
 
                     // save that the current alert had been emailed
