@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using SelvaZo;
@@ -326,6 +327,28 @@ public class AlertTests : IDisposable
             FacebookThread.policyManager.SetEmail(false, string.Empty);
             server.Stop();
             Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void The_built_in_bad_words_are_read_while_another_program_reads_their_file()
+    {
+        string file = AppGeneralInfo.DataFolder() + "BadWords.txt";
+        byte[] oldFile = File.Exists(file) ? File.ReadAllBytes(file) : null;
+        try
+        {
+            using (StreamSecureWriter writer = new StreamSecureWriter(File.Create(file), Encoding.UTF8))
+                writer.Write("builtinword", true);
+            Dictionary<string, int> found;
+            using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(new PolicyManager().isBadString("what a builtinword", out found));
+        }
+        finally
+        {
+            if (oldFile == null)
+                File.Delete(file);
+            else
+                File.WriteAllBytes(file, oldFile);
         }
     }
 

@@ -48,7 +48,7 @@ namespace SelvaZo
             try
             {
                 String fileContent;
-                using (var strm = new StreamSecureReader(File.Open(file, FileMode.Open)))
+                using (var strm = new StreamSecureReader(File.OpenRead(file)))
                 {
                     fileContent = strm.ReadToEnd();
                 }
@@ -150,7 +150,7 @@ namespace SelvaZo
             potentialBadString = potentialBadString.ToLower();
 
             potentialBadString = potentialBadString.Replace(Environment.NewLine, " ");
-            potentialBadString = potentialBadString.Replace("0", " ");
+            potentialBadString = potentialBadString.Replace("\0", " ");
             
             if (isBadWord(potentialBadString))
             {
@@ -164,7 +164,10 @@ namespace SelvaZo
                 {
                     int idx = potentialBadString.IndexOf(badWord);
 
-                    if ((idx > 0 && Char.IsLetter(potentialBadString[idx - 1])) || ((idx + badWord.Length) < potentialBadString.Length && Char.IsLetter(potentialBadString[idx + badWord.Length])))
+                    // an occurrence inside a longer word does not count, a later one on its own does
+                    while (idx >= 0 && ((idx > 0 && Char.IsLetter(potentialBadString[idx - 1])) || ((idx + badWord.Length) < potentialBadString.Length && Char.IsLetter(potentialBadString[idx + badWord.Length]))))
+                        idx = potentialBadString.IndexOf(badWord, idx + 1);
+                    if (idx < 0)
                         continue;
 
                     badwordsFreq.Add(badWord, 1);
