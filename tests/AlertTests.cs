@@ -229,13 +229,14 @@ public class AlertTests : IDisposable
             {
                 Assert.True(DirectEmail.Send(address, "subject", "message"));
                 Assert.True(DirectEmail.RegisterClient());
-                // RegisterClient posts on a thread of its own
+                // RegisterClient and the stats that SetEmail sends post on threads of their own
                 string[] posts = { };
-                for (int i = 0; i < 100 && !posts.Any(post => post.Contains("customeremail")); i++, System.Threading.Thread.Sleep(100))
+                for (int i = 0; i < 100 && !(posts.Any(post => post.Contains("customeremail")) && posts.Any(post => post.Contains("license=true"))); i++, System.Threading.Thread.Sleep(100))
                     posts = Directory.GetFiles(Path.Combine(folder, "mail")).Select(File.ReadAllText).ToArray();
                 var forms = posts.Select(post => System.Web.HttpUtility.ParseQueryString(post.Substring(post.IndexOf("\n\n") + 2))).ToList();
                 Assert.Contains(forms, form => form["toaddress"] == address);
                 Assert.Contains(forms, form => form["customeremail"] == address && form["from"] == address);
+                Assert.Contains(forms, form => form["license"] == "true" && form["email"] == address);
             }
             finally
             {

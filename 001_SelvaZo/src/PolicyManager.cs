@@ -2814,7 +2814,7 @@ namespace SelvaZo
                                     + Tags.DirectEmailVersionTag + AppGeneralInfo.SGAppVersion()
                                     + Tags.DirectEmailRunningTypeTag + Enum.GetName(typeof(SylaRix.PRODUCT_RUNNING_MODE), LicenseHelper.LicenseMode).ToLower()
                                     + Tags.DirectEmailRemainingDays + bomb.GetDaysCount()
-                                    + Tags.DirectEmailEmail + email 
+                                    + Tags.DirectEmailEmail + System.Web.HttpUtility.UrlEncode(email) 
                                     + Tags.DirectEmailNumChildren + numChildren
                                     + Tags.DirectEmailSampleChildren + doesContainSampleAccounts
                                     + Tags.DirectEmailSeperator +
