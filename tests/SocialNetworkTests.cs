@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Facebook.Rest;
+using Facebook.Schema;
 using Facebook.Session;
 using SelvaZo;
 using Xunit;
@@ -61,6 +63,21 @@ public class SocialNetworkTests : IDisposable
         List<Dictionary<string, string>> rows;
         Assert.True(FacebookUtils.runQuery(api, "stream", "stream", new HashSet<string> { "post_id", "app_id" }, conditions, false, out rows));
         Assert.Equal("2002", Assert.Single(rows)["app_id"]);
+    }
+
+    [Fact]
+    public void Stored_apps_are_resolved_by_id_or_by_canvas_name()
+    {
+        SelvaZosHandler.handleApp(new app_info { app_id = 2001 });
+        SelvaZosHandler.handleApp(new app_info { display_name = "Unknown" });    // neither id nor canvas name
+        SelvaZosHandler.handleApps(api);
+        Assert.True(FacebookThread.repository.getApps(true).Single(a => a.appID == 2001).isResolved);
+
+        SelvaZosHandler.handleApp(new app_info { canvas_name = "quiztime" });
+        SelvaZolication quiz = FacebookThread.repository.getApps(true).Single(a => a.appID <= 0);
+        SelvaZosHandler.handleApps(api);
+        Assert.True(quiz.isResolved);
+        Assert.Equal(2002, quiz.appID);
     }
 
     [Fact]

@@ -34,9 +34,11 @@ namespace SelvaZo
                                     "monthly_active_users, category, subcategory, logo_url" + Environment.NewLine + " FROM application WHERE ";
 
                 string whereCondition = string.Empty;
-                int cnt = 0;
                 foreach (SelvaZolication facebookApp in appList)
                 {                        
+                    // The " or " joiner goes before a condition that follows another one.
+                    string joiner = (whereCondition != string.Empty) ? " or " : string.Empty;
+
                     // An app with no positive id can only be matched by canvas name, and one with
                     // neither adds no condition.
                     if ((facebookApp.appID <= 0) && (!string.IsNullOrEmpty(facebookApp.canvasName)))
@@ -44,24 +46,12 @@ namespace SelvaZo
                         // Backslashes are escaped before quotes; in the other order the backslash
                         // added in front of each quote would be doubled again.
                         string safeCanvasName = facebookApp.canvasName.Replace("\\", "\\\\").Replace("\"", "\\\"");
-                        whereCondition += "canvas_name=" + @"""" + safeCanvasName + @"""";
+                        whereCondition += joiner + "canvas_name=" + @"""" + safeCanvasName + @"""";
                     }
                     else if (facebookApp.appID > 0)
                     {
-                        whereCondition += "app_id=" + facebookApp.appID;                            
+                        whereCondition += joiner + "app_id=" + facebookApp.appID;                            
                     }
-
-                    // The " or " joiner depends on the position in the list, not on whether this
-                    // app added a condition. If the last app adds nothing, or an early one adds
-                    // nothing, the clause can end with " or " or contain " or  or ".
-                    if (whereCondition != string.Empty)
-                    {
-                        if (cnt < appList.Count-1)
-                        {
-                            whereCondition += " or ";
-                        }
-                    }
-                    cnt++;
                 }
 
                 queryPart1 += whereCondition;
@@ -74,8 +64,8 @@ namespace SelvaZo
 
                 Dictionary<string, Dictionary<string, string>> results;
 
-                // Results are keyed by app_id, so an app matched only by canvas name is found only
-                // after its id is known. Each row is an "application" element.
+                // Results are keyed by app_id, so an app queried only by canvas name is looked up
+                // below by the canvas name of each row. Each row is an "application" element.
                 if (!FacebookUtils.loadResultsByKey(strResults, "application", "app_id", relevantKeys, out results))
                 {
                     return;
@@ -87,13 +77,20 @@ namespace SelvaZo
                 }
 
 
-                // An app whose id is not among the results is deleted. This includes an app that
-                // was queried by canvas name and still has no id.
+                // An app found neither by its id nor by its canvas name is deleted. An app without
+                // an id leaves its entry and, once found by canvas name, is stored under the id found.
                 foreach (SelvaZolication facebookApp in appList)
                 {
                     string appIDAsString = facebookApp.appID.ToString();
+                    if (facebookApp.appID <= 0)
+                    {
+                        FacebookThread.repository.deleteApp(facebookApp);
+                        foreach (KeyValuePair<string, Dictionary<string, string>> row in results)
+                            if (row.Value.ContainsKey("canvas_name") && row.Value["canvas_name"] == facebookApp.canvasName)
+                                appIDAsString = row.Key;
+                    }
 
-                    if ((facebookApp.appID > 0) && (results.ContainsKey(appIDAsString)))
+                    if (results.ContainsKey(appIDAsString))
                     {
                         updateAppFields(facebookApp, results[appIDAsString]);
                     }
