@@ -81,6 +81,14 @@ public class SocialNetworkTests : IDisposable
     }
 
     [Fact]
+    public void A_link_behind_a_search_redirect_is_kept_whole()
+    {
+        List<string> urls = new List<string>();
+        FacebookUtils.extractUrls("look http://www.google.com/url?q=http://chat-meetup.example/room", false, ref urls);
+        Assert.Equal(UrlRepository.normalizeUrl("http://chat-meetup.example/room"), Assert.Single(urls));
+    }
+
+    [Fact]
     public void Profile_update_times_of_the_friends_are_loaded()
     {
         Dictionary<long, DateTime> times;

@@ -775,7 +775,7 @@ null, actionLinks, accountId.ToString(), accountId);
             if (index1 > 0 && index1 < url.Length - 1)
             {
                 // get rid of the extra data up to the first http
-                url = url.Substring(index1 + 1);
+                url = url.Substring(index1);
             }
 
         }
