@@ -130,6 +130,15 @@ public class ScanTests : IDisposable
     }
 
     [Fact]
+    public void An_aborted_poller_is_dropped_after_repeated_scan_requests()
+    {
+        FacebookThread poller = FacebookThread.Instance(Emma);
+        poller.TriggerFullScanNow();    // its scan semaphore is now full
+        FacebookThread.AbortThread(Emma);
+        Assert.NotSame(poller, FacebookThread.Instance(Emma));
+    }
+
+    [Fact]
     public void Mutual_friends_give_the_friendship_list_and_the_clusters()
     {
         Assert.True(scanner.getDataFromFacebook());

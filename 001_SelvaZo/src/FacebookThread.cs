@@ -314,7 +314,8 @@ namespace SelvaZo
 
         /// <summary>
         /// Sets the abort flags and wakes the poller before the thread is aborted and joined, so
-        /// the loop can also end on its own. The entry is removed even when it holds null.
+        /// the loop can also end on its own. The entry is removed even when it holds null. A wake-up
+        /// that finds the semaphore already full is not needed and is ignored.
         /// </summary>
         public static void AbortThread(long accountID)
         {
@@ -328,7 +329,7 @@ namespace SelvaZo
                         fbt.abortThread = true;
 
                         if (fbt.scanSemaphore != null)
-                            fbt.scanSemaphore.Release();
+                            try { fbt.scanSemaphore.Release(); } catch (SemaphoreFullException) { }
 
                         if (fbt.currentThread != null)
                         {
@@ -372,8 +373,9 @@ namespace SelvaZo
                         try
                         {
                             if (fbt == null) continue;
+                            // A semaphore that is already full needs no wake-up.
                             if (fbt.scanSemaphore != null)
-                                fbt.scanSemaphore.Release();
+                                try { fbt.scanSemaphore.Release(); } catch (SemaphoreFullException) { }
 
                             if (fbt.currentThread != null)
                             {
@@ -792,12 +794,12 @@ namespace SelvaZo
 						LogLastException();
 					}
 
-					// Repeats the dialog while the wrong user keeps signing in.
-					// InvalidReloginAction is called with no null check, so a caller that can
-					// reach this loop must pass it.
+					// Repeats the dialog while the wrong user keeps signing in, after
+					// InvalidReloginAction when the caller passed one.
 					while (!isLoginCancelled && relogRequired)
                     {
-						InvalidReloginAction();
+						if (InvalidReloginAction != null)
+							InvalidReloginAction();
 
 						facebookSession.Login(loginCaption, instructions, instructions2, (Activator.CreateInstance(LoginBannerType)as Control), isCancel);
 
