@@ -145,8 +145,8 @@ namespace SelvaZo
             ProgressInfo progressInfo
             )
         {
-            // Passes empty strings, not null, for the last argument, so the stored m_error is set
-            // to empty.
+            // Passes empty strings, not null, for the error, so the stored m_error is set to
+            // empty.
             setStatus(string.Empty, status, progressInfo, string.Empty);
         }
 
@@ -156,10 +156,11 @@ namespace SelvaZo
         /// </summary>
         public string getStatus()
         {
+            string status;
             m_mutex.WaitOne();
-            // The lock is released before m_status is read, so this read is not inside the lock.
+            status = m_status;
             m_mutex.ReleaseMutex();
-            return m_status;
+            return status;
         }
 
 
@@ -185,10 +186,9 @@ namespace SelvaZo
             {
                 m_status = status;
             }
-            if (lastDownload != null)
+            if (error != null)
             {
-                // m_error is set from lastDownload; the error argument is not stored.
-                m_error = lastDownload;
+                m_error = error;
             }
             m_mutex.ReleaseMutex();
         }
@@ -218,8 +218,9 @@ namespace SelvaZo
             if (m_progress != null)
             {
                 // Returns a copy so the caller can read it after the lock is released while other
-                // threads replace m_progress; channelId is not copied and stays 0.
+                // threads replace m_progress.
                 progressInfo = new ProgressInfo();
+                progressInfo.channelId = m_progress.channelId;
                 progressInfo.progress = m_progress.progress;
                 progressInfo.downloads = m_progress.downloads;
                 if (!string.IsNullOrEmpty(m_progress.currentDownload))
