@@ -37,9 +37,10 @@ namespace SelvaZo
                 }
             }
 
+            // An id absent from the map counts as one with no mutual friends.
             if (!mutualFriends.ContainsKey(x) || !mutualFriends.ContainsKey(y))
             {
-                return 0;
+                return (mutualFriends.ContainsKey(y) ? mutualFriends[y].Count : 0) - (mutualFriends.ContainsKey(x) ? mutualFriends[x].Count : 0);
             }
 
             // More mutual friends go first.

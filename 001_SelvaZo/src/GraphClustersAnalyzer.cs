@@ -244,8 +244,8 @@ namespace SelvaZo
 					// cluster can join a later one.
 					this.rejectedUsers.Clear();
 					this.expandCluster(current);
-					// Groups of one or two are discarded, and the seed goes back to the unassigned
-					// set.
+					// Groups of one or two are discarded, and their members go back to the
+					// unassigned set.
 					if (this.currentCluster.members.Count > 2)
 					{
 						this.currentCluster.name = text + num.ToString();
@@ -254,15 +254,11 @@ namespace SelvaZo
 					}
 					else
 					{
-						if (this.currentCluster.members.ContainsKey(current))
+						foreach (long member in this.currentCluster.members.Keys)
 						{
-							this.currentCluster.members.Remove(current);
-							if (this.userClusters.ContainsKey(current))
-							{
-								this.userClusters.Remove(current);
-							}
+							this.userClusters.Remove(member);
+							this.unassignedUsers.Add(member);
 						}
-						this.unassignedUsers.Add(current);
 					}
 					// A fresh cluster is needed because the previous one may now be stored in
 					// clusters.
