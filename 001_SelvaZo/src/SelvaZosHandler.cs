@@ -77,12 +77,12 @@ namespace SelvaZo
                 }
 
 
-                // An app found neither by its id nor by its canvas name is deleted. An app without
-                // an id leaves its entry and, once found by canvas name, is stored under the id found.
+                // An app found neither by its id nor by its canvas name is deleted. An app queried by
+                // canvas name leaves its entry without an id and, once found, is stored under its id.
                 foreach (SelvaZolication facebookApp in appList)
                 {
                     string appIDAsString = facebookApp.appID.ToString();
-                    if (facebookApp.appID <= 0)
+                    if ((facebookApp.appID <= 0) && (!string.IsNullOrEmpty(facebookApp.canvasName)))
                     {
                         FacebookThread.repository.deleteApp(facebookApp);
                         foreach (KeyValuePair<string, Dictionary<string, string>> row in results)
