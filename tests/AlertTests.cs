@@ -169,6 +169,27 @@ public class AlertTests : IDisposable
     }
 
     [Fact]
+    public void A_friend_whose_only_alert_is_an_age_alert_falls_in_an_alerts_group()
+    {
+        FacebookThread.policyManager.SetPolicyForAccount(policy);
+        Assert.True(FacebookThread.policyManager.save());
+        ObreZoAlert alert = new ObreZoAlert(Account) { uid = Friend, key = "age", alertType = ObreZoAlertType.AGE, alertSubType = ObreZoAlertSubType.AGE_LIMIT };
+        // the filters read the engine's policy manager: here one loaded with the alert, as after a restart
+        System.Reflection.FieldInfo engineManager = typeof(FacebookThread).GetField("_policyManager", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        object oldManager = engineManager.GetValue(null);
+        engineManager.SetValue(null, Stored(alert));
+        try
+        {
+            ObreZoUser friend = FacebookThread.repository.GetUserOrCreateNew(Account, Friend);
+            Assert.Contains(SelvaZo.UI.UserFilters.AlertsGroup, group => group.GroupCondition.Filter(friend));
+        }
+        finally
+        {
+            engineManager.SetValue(null, oldManager);
+        }
+    }
+
+    [Fact]
     public void An_unblocked_friend_leaves_the_blocked_list()
     {
         PolicyManager manager = new PolicyManager();

@@ -205,14 +205,15 @@ namespace SelvaZo.UI
         public static readonly ExpressionFilter<ObreZoUser> NoAlerts = new ExpressionFilter<ObreZoUser> { Category = CategoryAlerts, Expression = (e => FacebookThread.policyManager.getAlertsForUser(e.uid).Count == 0) };
 
         /// <summary>
-        /// AgeAlerts is defined above but is not listed in this group, so age alerts alone do not
-        /// place a user here, and such a user is also excluded from "No Findings".
+        /// Each alert filter above has its group here, so a user whose only alerts are age alerts
+        /// is listed under "Age Related"; a user without alerts is listed under "No Findings".
         /// </summary>
         public static readonly IEnumerable<UserGroup> AlertsGroup = new[]{
             new UserGroup(){ DisplayName = "Webistes Irrelevant to Age", GroupCondition = WebSitesAlerts },
             new UserGroup(){ DisplayName = "Webistes of Security Threat", GroupCondition = WebSitesMaliciousAlerts  },
             new UserGroup(){ DisplayName = "Verbal Abuse", GroupCondition = BadWordAlerts  },
             new UserGroup(){ DisplayName = "Unfamiliar and Potentially Dangerous", GroupCondition = InteractionWithStrangersAlerts },
+            new UserGroup(){ DisplayName = "Age Related", GroupCondition = AgeAlerts },
             new UserGroup(){ DisplayName = "No Findings", GroupCondition = NoAlerts },
             };
 
