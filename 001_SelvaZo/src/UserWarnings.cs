@@ -37,9 +37,10 @@ namespace SelvaZo
 
         internal void deleteAccount(long accountUID, DateTime now)
         {
-            foreach (AlertHashSet alertsSet in byTypeDictionary.Values)
+            // Copies are walked, because removeGlobalAlert changes the sets and drops emptied ones.
+            foreach (AlertHashSet alertsSet in byTypeDictionary.Values.Concat(byRestrictionSubTypeDictionary.Values).ToList())
             {
-                foreach (ObreZoAlert alert in alertsSet)
+                foreach (ObreZoAlert alert in alertsSet.ToList())
                 {
                     if (alert.accountID == accountUID)
                     {
@@ -140,9 +141,9 @@ namespace SelvaZo
             }
 
             
-            // Severity is recomputed only when the alert is flagged deleted and held the top
-            // severity. With no local alerts left, it falls back to NONE.
-            if ((_highestSeverity == alert.severity) && (alert.isDeleted))
+            // Severity is recomputed when the removed alert held the top severity. With no local
+            // alerts left, it falls back to NONE.
+            if (_highestSeverity == alert.severity)
             {
                 _highestSeverity = ObreZoAlertSeverity.NONE;
                 foreach (ObreZoAlert alertSearch in localAlerts)
