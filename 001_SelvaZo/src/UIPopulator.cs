@@ -60,27 +60,29 @@ namespace SelvaZo
 
         /// <summary>
         /// Queued to the WPF dispatcher at ApplicationIdle, so handlers run on the UI thread after
-        /// pending input and rendering. The null check happens now, but the handler list is read
-        /// again when the queued call runs.
+        /// pending input and rendering. The handler list is read once, now, and the queued call
+        /// invokes the handlers subscribed at that moment.
         /// </summary>
         internal static void InvokeUserDetailsChanged(UIUser userObj, OperationType operationType)
         {
-            if (UserDetailsChanged != null)
+            ObjectChangedEventHandler<UIUser> handler = UserDetailsChanged;
+            if (handler != null)
             {
                 Application.Current.Dispatcher.BeginInvoke(new ThreadStart(delegate
                 {
-                    UserDetailsChanged.Invoke(userObj, operationType);
+                    handler.Invoke(userObj, operationType);
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
             }
         }
 
         internal static void InvokeUserWarningsChanged(UIUser userObj, OperationType operationType)
         {
-            if (UserWarningsChanged != null)
+            ObjectChangedEventHandler<UIUser> handler = UserWarningsChanged;
+            if (handler != null)
             {
                 Application.Current.Dispatcher.BeginInvoke(new ThreadStart(delegate
                 {
-                    UserWarningsChanged.Invoke(userObj, operationType);
+                    handler.Invoke(userObj, operationType);
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
             }
         }
@@ -110,11 +112,12 @@ namespace SelvaZo
         /// </summary>
         internal static void InvokeReloginNeeded(long accountID)
         {
-            if (ReloginNeeded != null)
+            EventHandler handler = ReloginNeeded;
+            if (handler != null)
             {
                 Application.Current.Dispatcher.BeginInvoke(new ThreadStart(delegate
                 {
-                    ReloginNeeded.Invoke(null, EventArgs.Empty);
+                    handler.Invoke(null, EventArgs.Empty);
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
             }
         }
@@ -124,11 +127,12 @@ namespace SelvaZo
         /// </summary>
         internal static void InvokeFullScanCompleted(bool isSuccessfull)
         {
-            if (FullScanCompleted != null)
+            EventHandler handler = FullScanCompleted;
+            if (handler != null)
             {
                 Application.Current.Dispatcher.BeginInvoke(new ThreadStart(delegate
                 {
-                    FullScanCompleted.Invoke(null, EventArgs.Empty);
+                    handler.Invoke(null, EventArgs.Empty);
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
             }
         }
@@ -209,8 +213,8 @@ namespace SelvaZo
 
         #region Class Overrides
         /// <summary>
-        /// Equality delegates to the wrapped ObreZoUser, but GetHashCode stays reference-based.
-        /// Two equal UIUsers can therefore hash differently in hashed collections.
+        /// Equality delegates to the wrapped ObreZoUser, which compares uids; the hash code is the
+        /// uid's, so equal UIUsers hash alike.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -221,7 +225,7 @@ namespace SelvaZo
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.FzUser.uid.GetHashCode();
         }
         public override string ToString()
         {
@@ -458,11 +462,12 @@ namespace SelvaZo
         #region Private Methods
 
         /// <summary>
-        /// Both main warnings and sub-warnings advance latestWarningTime. The value only grows,
-        /// because it starts from the current field and is never reset.
+        /// Both main warnings and sub-warnings advance latestWarningTime, which starts again from
+        /// DateTime.MinValue, so a deleted warning no longer counts.
         /// </summary>
         private void RefreshWarnings()
         {
+            this.latestWarningTime = DateTime.MinValue;
             userWarnings = FacebookThread.policyManager.getUserWarnings(fzUser.uid);
             if (userWarnings == null)
                 return;
