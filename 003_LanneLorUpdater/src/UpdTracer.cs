@@ -72,8 +72,8 @@ namespace LanneLorUpdater
                 
                 if ((Message != null && Message.Length > 10000) || (StackTrace != null && StackTrace.Length > 50000))
                 {
-                    Message = Message.Substring(0, 2000);
-                    StackTrace = StackTrace.Substring(0, 5000);
+                    Message = Message.Substring(0, Math.Min(2000, Message.Length));
+                    StackTrace = StackTrace.Substring(0, Math.Min(5000, StackTrace.Length));
                 }
 
                 if (Message == "Thread was being aborted." && isAborted)
