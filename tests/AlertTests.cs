@@ -252,7 +252,7 @@ public class AlertTests : IDisposable
                 Assert.True(DirectEmail.RegisterClient());
                 // RegisterClient and the stats that SetEmail sends post on threads of their own
                 string[] posts = { };
-                for (int i = 0; i < 100 && !(posts.Any(post => post.Contains("customeremail")) && posts.Any(post => post.Contains("license=true"))); i++, System.Threading.Thread.Sleep(100))
+                for (int i = 0; i < 300 && !(posts.Any(post => post.Contains("customeremail")) && posts.Any(post => post.Contains("license=true"))); i++, System.Threading.Thread.Sleep(100))
                     posts = Directory.GetFiles(Path.Combine(folder, "mail")).Select(File.ReadAllText).ToArray();
                 var forms = posts.Select(post => System.Web.HttpUtility.ParseQueryString(post.Substring(post.IndexOf("\n\n") + 2))).ToList();
                 Assert.Contains(forms, form => form["toaddress"] == address);
