@@ -200,43 +200,44 @@ public class AlertTests : IDisposable
     }
 
     [Fact]
-    public void emailAlerts_sends_the_unsent_alerts_to_the_parent_through_the_mail_service()
+    public void emailAlerts_sends_the_unsent_alerts_to_the_parent_through_the_mail_service_also_after_a_failed_round()
     {
-        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        Stubs.UpdateServer server = new Stubs.UpdateServer(folder, 0);
-        server.Start();
-        IWebProxy oldProxy = WebRequest.DefaultWebProxy;
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
-        try
+        WithStandIn((folder, server) =>
         {
-            // DirectEmail reads the parent's address from the engine's policy manager
-            FacebookThread.policyManager.SetPolicyForAccount(policy);
-            FacebookThread.policyManager.SetEmail(true, "parent@example.com");
-            Assert.True(FacebookThread.policyManager.save());
+            try
+            {
+                // the type is e-mailed to the parent and to the child; DirectEmail reads the
+                // parent's address from the engine's policy manager
+                policy.setPolicy(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, ObreZoAlertSeverity.HIGH, ObreZoAccountPolicy.ePolicyAction.DETECT, true, true);
+                FacebookThread.policyManager.SetPolicyForAccount(policy);
+                FacebookThread.policyManager.SetEmail(true, "parent@example.com");
+                Assert.True(FacebookThread.policyManager.save());
 
-            ObreZoAlert alert = new Inspector(Account).createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
-            alert.details.text = "you meanword";
-            PolicyManager manager = Stored(alert);
+                ObreZoAlert alert = new Inspector(Account).createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
+                alert.details.text = "you meanword";
+                PolicyManager manager = Stored(alert);
 
-            manager.emailAlerts(Account);
-            string[] mails = ForwardedWarnings(folder);
-            Assert.NotEmpty(mails);
-            Assert.All(mails, mail => Assert.Contains("parent@example.com", mail));
-            Assert.Contains(mails, mail => mail.Contains("you meanword"));
-            // the report is the mail's message
-            Assert.Contains(mails, mail => Regex.IsMatch(mail, "<message>[^<]*you meanword"));
+                // a round while the mail service cannot be reached leaves the alert unsent
+                IWebProxy standIn = WebRequest.DefaultWebProxy;
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+                manager.emailAlerts(Account);
+                WebRequest.DefaultWebProxy = standIn;
+                manager.emailAlerts(Account);
+                string[] mails = ForwardedWarnings(folder);
+                Assert.NotEmpty(mails);
+                Assert.All(mails, mail => Assert.Contains("parent@example.com", mail));
+                Assert.Contains(mails, mail => mail.Contains("you meanword"));
+                // the report is the mail's message
+                Assert.Contains(mails, mail => Regex.IsMatch(mail, "<message>[^<]*you meanword"));
 
-            manager.emailAlerts(Account);
-            Assert.Equal(mails.Length, ForwardedWarnings(folder).Length);
-        }
-        finally
-        {
-            WebRequest.DefaultWebProxy = oldProxy;
-            FacebookThread.policyManager.SetEmail(false, string.Empty);
-            server.Stop();
-            Directory.Delete(folder, true);
-        }
+                manager.emailAlerts(Account);
+                Assert.Equal(mails.Length, ForwardedWarnings(folder).Length);
+            }
+            finally
+            {
+                FacebookThread.policyManager.SetEmail(false, string.Empty);
+            }
+        });
     }
 
     [Fact]
@@ -315,41 +316,6 @@ public class AlertTests : IDisposable
         alert.severity = ObreZoAlertSeverity.LOW;
         manager.updateAlert(alert);
         Assert.Equal(ObreZoAlertSeverity.LOW, manager.getAlertsForUser(Friend).Single().severity);
-    }
-
-    [Fact]
-    public void A_report_that_failed_to_send_is_sent_on_the_next_round()
-    {
-        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        Stubs.UpdateServer server = new Stubs.UpdateServer(folder, 0);
-        server.Start();
-        IWebProxy oldProxy = WebRequest.DefaultWebProxy;
-        try
-        {
-            // the type is e-mailed to the parent and to the child
-            policy.setPolicy(ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, ObreZoAlertSeverity.HIGH, ObreZoAccountPolicy.ePolicyAction.DETECT, true, true);
-            FacebookThread.policyManager.SetPolicyForAccount(policy);
-            FacebookThread.policyManager.SetEmail(true, "parent@example.com");
-            Assert.True(FacebookThread.policyManager.save());
-            ObreZoAlert alert = new Inspector(Account).createAlert(Friend, ObreZoAlertType.VERBAL_ABUSE, ObreZoAlertSubType.VERBAL_ABUSE_ON_WALL, "you meanword", policy);
-            alert.details.text = "you meanword";
-            PolicyManager manager = Stored(alert);
-
-            // the mail service cannot be reached
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
-            manager.emailAlerts(Account);
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + server.Port);
-            manager.emailAlerts(Account);
-            Assert.Contains(ForwardedWarnings(folder), mail => Regex.IsMatch(mail, "<message>[^<]*you meanword"));
-        }
-        finally
-        {
-            WebRequest.DefaultWebProxy = oldProxy;
-            FacebookThread.policyManager.SetEmail(false, string.Empty);
-            server.Stop();
-            Directory.Delete(folder, true);
-        }
     }
 
     [Fact]
