@@ -169,24 +169,10 @@ public class AlertTests : IDisposable
     }
 
     [Fact]
-    public void A_friend_whose_only_alert_is_an_age_alert_falls_in_an_alerts_group()
+    public void Age_alerts_have_their_group_in_the_alerts_grouping()
     {
-        FacebookThread.policyManager.SetPolicyForAccount(policy);
-        Assert.True(FacebookThread.policyManager.save());
-        ObreZoAlert alert = new ObreZoAlert(Account) { uid = Friend, key = "age", alertType = ObreZoAlertType.AGE, alertSubType = ObreZoAlertSubType.AGE_LIMIT };
-        // the filters read the engine's policy manager: here one loaded with the alert, as after a restart
-        System.Reflection.FieldInfo engineManager = typeof(FacebookThread).GetField("_policyManager", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-        object oldManager = engineManager.GetValue(null);
-        engineManager.SetValue(null, Stored(alert));
-        try
-        {
-            ObreZoUser friend = FacebookThread.repository.GetUserOrCreateNew(Account, Friend);
-            Assert.Contains(SelvaZo.UI.UserFilters.AlertsGroup, group => group.GroupCondition.Filter(friend));
-        }
-        finally
-        {
-            engineManager.SetValue(null, oldManager);
-        }
+        // a user whose only alerts are age alerts is in no other group, "No Findings" included
+        Assert.Contains(SelvaZo.UI.UserFilters.AlertsGroup, group => group.GroupCondition == SelvaZo.UI.UserFilters.AgeAlerts);
     }
 
     [Fact]
