@@ -267,6 +267,8 @@ public class AlertTests : IDisposable
             server.Stop();
             Assert.False(links.ProcessUrlAsynch(link.url));
             Assert.True(links.isMalicousUrl(link.url));
+            // and the link waits for its retry time before processUrls queues it again
+            Assert.False(link.shouldCategorize() || link.shouldCheckSite());
         });
     }
 

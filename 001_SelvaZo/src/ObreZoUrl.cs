@@ -71,14 +71,13 @@ namespace SelvaZo
             return newObj;
         }
         /// <summary>
-        /// Categorize when never scheduled, when the scheduled time has passed, or when no
-        /// categories are known yet.
+        /// Categorize when never scheduled or when the scheduled time has passed. A link with no
+        /// categories waits for its schedule too, so a failed look-up is retried at its retry time.
         /// </summary>
         public bool shouldCategorize()
         {
             return ((nextProcessTime == DateTime.MinValue) || 
-                (System.DateTime.Compare(System.DateTime.UtcNow, nextProcessTime) >= 0) ||
-                (categories.Count == 0));
+                (System.DateTime.Compare(System.DateTime.UtcNow, nextProcessTime) >= 0));
         }
 
         /// <summary>
