@@ -105,7 +105,6 @@ public class AlertTests : IDisposable
         saved.SetPolicy(gambling);
         saved.blockUser(Friend, true, false, string.Empty);
         saved.setWords(new HashSet<string> { "meanword" }, new HashSet<string>());
-        saved.SetShouldForwardMobile(false);
         // a link alert's first look-up stores the links' type action
         Assert.Null(new Inspector(Account).createAlert(Friend, ObreZoAlertType.URLS, ObreZoAlertSubType.URLS_MALICIOUS, "http://a.example", policy));
         Assert.True(saved.save());
@@ -125,7 +124,6 @@ public class AlertTests : IDisposable
         loaded.loadWords(out badWords, out goodWords);
         Assert.Contains("meanword", badWords);
         Assert.Equal(ObreZoCategory.eCatPolicy.BLOCK, loaded.GetPolicy(Account, "Gambling"));
-        Assert.False(loaded.ShouldForwardMobile());
     }
 
     // a policy manager that loads the alerts from the policy file, as after a restart
@@ -215,6 +213,8 @@ public class AlertTests : IDisposable
                 Assert.Contains(mails, mail => mail.Contains("you meanword"));
                 // the report is the mail's message
                 Assert.Contains(mails, mail => Regex.IsMatch(mail, "<message>[^<]*you meanword"));
+                // after the save and the restart the alert is also forwarded to the parent directly, with no message
+                Assert.Contains(mails, mail => !Regex.IsMatch(mail, "<message>[^<]") && mail.Contains("you meanword"));
 
                 manager.emailAlerts(Account);
                 Assert.Equal(mails.Length, ForwardedWarnings(folder).Length);

@@ -2158,12 +2158,9 @@ namespace SelvaZo
                 string booleanString = entityNodes[0].Attributes[Tags.ShoudlForwardEE].Value;
                 bool.TryParse(booleanString, out m_shouldForwardEmail);
 
-                // Mobile forwarding is on unless the saved attribute turns it off.
+                // Mobile forwarding is turned on whenever the email section exists, whatever the
+                // saved attribute says.
                 m_shoudlForwardMobile = true;
-                if (entityNodes[0].Attributes[Tags.ShoudlForwardEEMobile] != null)
-                {
-                    bool.TryParse(entityNodes[0].Attributes[Tags.ShoudlForwardEEMobile].Value, out m_shoudlForwardMobile);
-                }
 
                 m_directEmail = entityNodes[0].Attributes[Tags.DirectEntryEE].Value;
 
