@@ -221,7 +221,7 @@ namespace SelvaZo
                     body += p.Key + '=' + HttpUtility.UrlEncode(p.Value);
                 }
 
-                return PostData(ENTERPRISE_SERVER + "/enterprise/dispatcher.php", body, true);
+                return PostData(ENTERPRISE_SERVER + ENTERPRISE_POSTTYPE, body, true);
             }
             catch (Exception ex)
             {
@@ -252,7 +252,6 @@ namespace SelvaZo
             }
         }
 
-        // FZFF3-30
         public static List<KeyValuePair<string, string>> GetFields(bool isForwardWarnings)
         {
             List<KeyValuePair<string, string>> fields =
@@ -279,7 +278,6 @@ namespace SelvaZo
                     fields.Add(to);
                 }
 
-                // FZFF3-30
                 // No product info need to be sent if it's forward warnings scenario.
                 if (!isForwardWarnings)
                 {
@@ -304,7 +302,6 @@ namespace SelvaZo
             return fields;
         }
 
-        // FZFF3-30
         public static bool ForwardWarnings(string xml)
         {
             try
