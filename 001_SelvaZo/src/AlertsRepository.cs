@@ -35,7 +35,7 @@ namespace SelvaZo
         }
 
         //needed to get the top alerts of someone, by creation date, since they aren't sorted by default
-        internal bool GetTopCreatedAlerts(int num, DateTime minDate, out List<ObreZoAlert> criticalAlertsByUser, out int countAlerts)
+        internal bool GetTopCreatedAlerts(int maxUsers, DateTime minDate, out List<ObreZoAlert> criticalAlertsByUser, out int countAlerts)
         {
             criticalAlertsByUser = new List<ObreZoAlert>();
             Dictionary<long, List<ObreZoAlert>> alertsByUser = new Dictionary<long, List<ObreZoAlert>>();
@@ -67,11 +67,11 @@ namespace SelvaZo
 
                 foreach (ObreZoAlert alert in allAlerts)
                 {
-                    // A num of zero or less means no limit on users. Otherwise the loop stops at
-                    // the first alert after num distinct users are collected, so later alerts of
+                    // A maxUsers of zero or less means no limit on users. Otherwise the loop stops at
+                    // the first alert after maxUsers distinct users are collected, so later alerts of
                     // those users are dropped too. With the sorted list A1(u1), B1(u2), A2(u1) and
-                    // num 2, only A1 and B1 are returned.
-                    if (num > 0 && alertsByUser.Keys.Count == num)
+                    // maxUsers 2, only A1 and B1 are returned.
+                    if (maxUsers > 0 && alertsByUser.Keys.Count == maxUsers)
                     {
                         break;
                     }
@@ -137,7 +137,7 @@ namespace SelvaZo
 
 		internal int GetNumAlerts(ObreZoAlertType type, bool includeSamples, bool includeDeleted)
         {
-            int num = 0;
+            int count = 0;
             if (!m_AlertsByType.ContainsKey(type))
             {
                 return 0;
@@ -155,11 +155,11 @@ namespace SelvaZo
                     // way.
                     if (alert.uid != 0)
                     {
-                        num++;
+                        count++;
                     }
                 }
             }
-            return num;
+            return count;
         }
 
         public void QueueAlertForEmail(ObreZoAlert alert)
@@ -353,8 +353,8 @@ namespace SelvaZo
         {
             // DateTime.MaxValue makes every alert of the account pass the touch-time test, so all
             // of them are removed for good.
-            HashSet<long> foo;
-            DeleteAllAlertsOfAccountFrom(accountId, DateTime.MaxValue, out foo);
+            HashSet<long> deletedUsers;
+            DeleteAllAlertsOfAccountFrom(accountId, DateTime.MaxValue, out deletedUsers);
         }
 
         internal void DeleteAllAlertsOfAccountFrom(long accountId, DateTime minTouchTime, out HashSet<long> deletedUsers)
@@ -642,15 +642,12 @@ namespace SelvaZo
 
         private string GetSummaryString(ObreZoAlertType type, long num)
         {
-            string sum = String.Empty;
-
-            return sum;
+            return String.Empty;
         }
 				
 		public List<string> getSummaryInfo(long uid)
         {
-            List<string> res = new List<string>();
-            return res;
+            return new List<string>();
         }
     }
 }
