@@ -28,7 +28,7 @@ namespace SelvaZo
             byRestrictionSubTypeDictionary = new Dictionary<ObreZoAlertSubType, AlertHashSet>();
             localAlerts = new AlertHashSet();
             latestAlert = null;
-            _highestSeverity = ObreZoAlertSeverity.NONE;
+            HighestSeverity = ObreZoAlertSeverity.NONE;
             userName = String.Copy(firstName);
             userGender = gender;
         }
@@ -51,7 +51,7 @@ namespace SelvaZo
 
         }
 
-        public ObreZoAlertSeverity _highestSeverity
+        public ObreZoAlertSeverity HighestSeverity
         {
             get { return highestSeverity; }
             set { highestSeverity = value; }
@@ -102,7 +102,7 @@ namespace SelvaZo
                 uW.localAlerts.Add((ObreZoAlert)alert.Clone());
             }
 
-            uW._highestSeverity = this._highestSeverity;
+            uW.HighestSeverity = this.HighestSeverity;
             if (this.latestAlert != null)
             {
                 uW.latestAlert = (ObreZoAlert)this.latestAlert.Clone();
@@ -143,14 +143,14 @@ namespace SelvaZo
             
             // Severity is recomputed when the removed alert held the top severity. With no local
             // alerts left, it falls back to NONE.
-            if (_highestSeverity == alert.severity)
+            if (HighestSeverity == alert.severity)
             {
-                _highestSeverity = ObreZoAlertSeverity.NONE;
+                HighestSeverity = ObreZoAlertSeverity.NONE;
                 foreach (ObreZoAlert alertSearch in localAlerts)
                 {
-                    if (_highestSeverity < alertSearch.severity)
+                    if (HighestSeverity < alertSearch.severity)
                     {
-                        _highestSeverity = alertSearch.severity;
+                        HighestSeverity = alertSearch.severity;
                     }
                 }
             }
@@ -269,18 +269,18 @@ namespace SelvaZo
             #region highest severity
             // Severity only rises on additions. Deleting an alert at the top level triggers a full
             // rescan of localAlerts.
-            if ((_highestSeverity < alert.severity) && (alert.isDeleted == false))
+            if ((HighestSeverity < alert.severity) && (alert.isDeleted == false))
             {
-                _highestSeverity = alert.severity;
+                HighestSeverity = alert.severity;
             }
-            else if ((_highestSeverity == alert.severity) && (alert.isDeleted))
+            else if ((HighestSeverity == alert.severity) && (alert.isDeleted))
             {
-                _highestSeverity = ObreZoAlertSeverity.NONE;
+                HighestSeverity = ObreZoAlertSeverity.NONE;
                 foreach (ObreZoAlert alertSearch in localAlerts)
                 {
-                    if (_highestSeverity < alertSearch.severity)
+                    if (HighestSeverity < alertSearch.severity)
                     {
-                        _highestSeverity = alertSearch.severity;
+                        HighestSeverity = alertSearch.severity;
                     }
                 }
             }
