@@ -22,7 +22,7 @@ namespace SelvaZo
         /// Subtype-level actions, keyed by subtype alone, so two alert types can never share a
         /// subtype key.
         /// </summary>
-        internal Dictionary<ObreZoAlertSubType, ObreZoPolicyAction> actionsClient;
+        internal Dictionary<ObreZoAlertSubType, ObreZoPolicyAction> subTypeActions;
 
 
 
@@ -54,7 +54,7 @@ namespace SelvaZo
             : base(j.bv(-2096848390))
         {
             actions = new Dictionary<ObreZoAlertType, ObreZoPolicyAction>();
-            actionsClient = new Dictionary<ObreZoAlertSubType, ObreZoPolicyAction>();
+            subTypeActions = new Dictionary<ObreZoAlertSubType, ObreZoPolicyAction>();
 
             // default policy values
             maxAllowedAge = 18;
@@ -70,14 +70,14 @@ namespace SelvaZo
         public ObreZoPolicyAction getActionForUI(ObreZoAlertType type, ObreZoAlertSubType subtype)
         {
             // A type-level entry is only returned when no subtype is asked for; with a subtype the
-            // lookup falls through to actionsClient even if the type exists.
+            // lookup falls through to subTypeActions even if the type exists.
             if (actions.ContainsKey(type) && subtype == ObreZoAlertSubType.NONE)
             {
                 return actions[type];
             }
-            else if (actionsClient.ContainsKey(subtype))
+            else if (subTypeActions.ContainsKey(subtype))
             {
-                return actionsClient[subtype];
+                return subTypeActions[subtype];
             }
 
             // Unlike getAction, this never creates entries, so the UI can read a policy without
@@ -110,14 +110,14 @@ namespace SelvaZo
 
             // Reached only when the type action is enabled and a subtype was given. A missing
             // subtype also gets a DISABLE entry, so this method never returns null.
-            if (actionsClient.ContainsKey(subtype))
+            if (subTypeActions.ContainsKey(subtype))
             {
-                return actionsClient[subtype];
+                return subTypeActions[subtype];
             }
             else //Not found... we create one!
             {
                 ObreZoPolicyAction pa = new ObreZoPolicyAction(type, subtype, ObreZoAlertSeverity.NONE, ePolicyAction.DISABLE, false, false);
-                actionsClient[subtype] = pa;
+                subTypeActions[subtype] = pa;
                 return pa;
             }
         }
@@ -160,7 +160,7 @@ namespace SelvaZo
             }
             else
             {
-                actionsClient[subtype] = pa;
+                subTypeActions[subtype] = pa;
             }
         }
 
@@ -175,7 +175,7 @@ namespace SelvaZo
             }
             else
             {
-                actionsClient[subtype] = action;
+                subTypeActions[subtype] = action;
             }
         }
 
@@ -193,9 +193,9 @@ namespace SelvaZo
                 clone.actions.Add(p.Key, (ObreZoPolicyAction)p.Value.Clone());
             }
 
-            foreach (KeyValuePair<ObreZoAlertSubType, ObreZoPolicyAction> p in actionsClient)
+            foreach (KeyValuePair<ObreZoAlertSubType, ObreZoPolicyAction> p in subTypeActions)
             {
-                clone.actionsClient.Add(p.Key, (ObreZoPolicyAction)p.Value.Clone());
+                clone.subTypeActions.Add(p.Key, (ObreZoPolicyAction)p.Value.Clone());
             }
 
             clone.isBlackListMode = isBlackListMode;
@@ -219,7 +219,7 @@ namespace SelvaZo
                 _listObjects.Add(action);
             }
 
-            foreach (ObreZoPolicyAction action in actionsClient.Values)
+            foreach (ObreZoPolicyAction action in subTypeActions.Values)
             {
                 _listObjects.Add(action);
             }
@@ -235,7 +235,7 @@ namespace SelvaZo
         protected internal override void updateDataFromXml()
         {
             actions.Clear();
-            actionsClient.Clear();
+            subTypeActions.Clear();
 
             // Children of other types are ignored. A duplicate key throws from Add and is logged,
             // so the first entry read wins.
@@ -252,7 +252,7 @@ namespace SelvaZo
                         }
                         else
                         {
-                            actionsClient.Add(action.alertSubType, action);
+                            subTypeActions.Add(action.alertSubType, action);
                         }
                     }
                     catch (Exception e)
@@ -265,12 +265,12 @@ namespace SelvaZo
             // Older files without this subtype get a default: detect it at HIGH severity and
             // forward email to both parent and child.
             ObreZoPolicyAction secThreatUnAuthPolicy;
-            if (!actionsClient.ContainsKey(ObreZoAlertSubType.SECURITY_THREATS_UNAUTHIRIZED))
+            if (!subTypeActions.ContainsKey(ObreZoAlertSubType.SECURITY_THREATS_UNAUTHIRIZED))
             {
                 secThreatUnAuthPolicy = new ObreZoPolicyAction(ObreZoAlertType.SECURITY_THREATS, 
                     ObreZoAlertSubType.SECURITY_THREATS_UNAUTHIRIZED, ObreZoAlertSeverity.HIGH, 
                     ePolicyAction.DETECT, true, true);
-                actionsClient.Add(ObreZoAlertSubType.SECURITY_THREATS_UNAUTHIRIZED, secThreatUnAuthPolicy);
+                subTypeActions.Add(ObreZoAlertSubType.SECURITY_THREATS_UNAUTHIRIZED, secThreatUnAuthPolicy);
             }
 
             // These parses throw if a value is missing or malformed; only shouldFixStatus is

@@ -1144,9 +1144,9 @@ namespace SelvaZo
                 if (m_accountPolicies.policyByAccount.ContainsKey(alert.accountID))
                 {
                     ObreZoAccountPolicy policy = m_accountPolicies.policyByAccount[alert.accountID];
-                    if (policy.actionsClient.ContainsKey(alert.alertSubType))
+                    if (policy.subTypeActions.ContainsKey(alert.alertSubType))
                     {
-                        ObreZoPolicyAction action = policy.actionsClient[alert.alertSubType];
+                        ObreZoPolicyAction action = policy.subTypeActions[alert.alertSubType];
                         // The forward flag is set only when the account ID is also present in the
                         // per-user policy map. Otherwise the alert keeps whatever forwardEmail
                         // value it arrived with.
