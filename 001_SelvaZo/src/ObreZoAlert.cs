@@ -348,10 +348,10 @@ namespace SelvaZo
 
             bool.TryParse(getData(j.bv(-2096841059)), out forwardDevice);
 
-            bool bResult;
+            bool wasEmailSent;
             // emailSent is always true or false after loading, never null.
-            bool.TryParse(getData(j.bv(-2096840715)), out bResult);
-            emailSent = bResult;
+            bool.TryParse(getData(j.bv(-2096840715)), out wasEmailSent);
+            emailSent = wasEmailSent;
             recipients = getData(j.bv(-2096840823));
 
             string resultAlertType = getData(j.bv(-2096841079));
