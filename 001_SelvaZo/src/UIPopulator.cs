@@ -471,18 +471,17 @@ namespace SelvaZo
             userWarnings = FacebookThread.policyManager.getUserWarnings(fzUser.uid);
             if (userWarnings == null)
                 return;
-            foreach (var alertType in userWarnings.byTypeDictionary)
-                foreach (var alert in alertType.Value)
+            foreach (var bucket in userWarnings.byTypeDictionary)
+                foreach (var alert in bucket.Value)
                 {
                     
-                    DateTime localTime = alert.creationTime; 
-                    if (localTime.CompareTo(this.latestWarningTime) > 0)
+                    if (alert.creationTime.CompareTo(this.latestWarningTime) > 0)
                         this.latestWarningTime = alert.creationTime;
                     
                 }
 
-            foreach (var alertType in userWarnings.byRestrictionSubTypeDictionary)
-                foreach (var alert in alertType.Value)
+            foreach (var bucket in userWarnings.byRestrictionSubTypeDictionary)
+                foreach (var alert in bucket.Value)
                 {
                     if (alert.creationTime.CompareTo(this.latestWarningTime) > 0)
                         this.latestWarningTime = alert.creationTime;
