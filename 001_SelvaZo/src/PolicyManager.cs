@@ -80,8 +80,6 @@ namespace SelvaZo
         {
             try
             {
-                string data = string.Empty;
-
                 XmlDocument docToReturn = new XmlDocument();
 
                 // root
@@ -269,34 +267,33 @@ namespace SelvaZo
                     foreach (ObreZoUser user in users)
                     {
                         // user node
-                        XmlNode fzUserNode2 = docToReturn.CreateElement(Tags.UserTag);
-                        fzAccountsNode.AppendChild(fzUserNode2);
+                        XmlNode accountNode = docToReturn.CreateElement(Tags.UserTag);
+                        fzAccountsNode.AppendChild(accountNode);
 
-                        XmlAttribute fzUserAttr2 = docToReturn.CreateAttribute(Tags.UidTag);
-                        fzUserAttr2.Value = user.uid.ToString();
-                        fzUserNode2.Attributes.Append(fzUserAttr2);
+                        XmlAttribute accountAttr = docToReturn.CreateAttribute(Tags.UidTag);
+                        accountAttr.Value = user.uid.ToString();
+                        accountNode.Attributes.Append(accountAttr);
 
-                        fzUserAttr2 = docToReturn.CreateAttribute(Tags.UserNameTag);
-                        fzUserAttr2.Value = user.name;
-                        fzUserNode2.Attributes.Append(fzUserAttr2);
+                        accountAttr = docToReturn.CreateAttribute(Tags.UserNameTag);
+                        accountAttr.Value = user.name;
+                        accountNode.Attributes.Append(accountAttr);
 
                         // The access token attribute is written only for accounts that have a
                         // stored token. Accounts without a token still get a user node that has
                         // uid, name and gender.
                         if (accessTokensByAccounts != null && accessTokensByAccounts.ContainsKey(user.uid))
                         {
-                            fzUserAttr2 = docToReturn.CreateAttribute(Tags.AccessTokenTag);
-                            fzUserAttr2.Value = accessTokensByAccounts[user.uid];
-                            fzUserNode2.Attributes.Append(fzUserAttr2);
+                            accountAttr = docToReturn.CreateAttribute(Tags.AccessTokenTag);
+                            accountAttr.Value = accessTokensByAccounts[user.uid];
+                            accountNode.Attributes.Append(accountAttr);
                         }
-                        fzUserAttr2 = docToReturn.CreateAttribute(Tags.GenderTag);
-                        fzUserAttr2.Value = user.gender.ToString();
-                        fzUserNode2.Attributes.Append(fzUserAttr2);
+                        accountAttr = docToReturn.CreateAttribute(Tags.GenderTag);
+                        accountAttr.Value = user.gender.ToString();
+                        accountNode.Attributes.Append(accountAttr);
                     }
                 }
 
-                data = docToReturn.InnerXml;
-                return data;
+                return docToReturn.InnerXml;
             }
             catch (Exception e)
             {
@@ -309,8 +306,6 @@ namespace SelvaZo
         {
             try
             {
-                string retVal = string.Empty;
-
                 // The reader lock covers only the repository query. Building the XML happens after
                 // release, because it calls into the Facebook repository.
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
@@ -330,8 +325,7 @@ namespace SelvaZo
 
                 // Machine-readable output has no product or parent fields, so null lists are safe
                 // here: the branch that iterates them is skipped.
-                retVal = GetDataMainAsXML(alerts, true, string.Empty, string.Empty, null, null);
-                return retVal;
+                return GetDataMainAsXML(alerts, true, string.Empty, string.Empty, null, null);
             }
             catch(Exception e)
             {
@@ -1375,9 +1369,7 @@ namespace SelvaZo
                 // isForwardWarnings: true is passed when fetching the parent fields for the email body.
                 List<KeyValuePair<string, string>> parentFields = DirectEmail.GetFields(isForwardWarnings: true);
 
-                string retVal = GetDataMainAsXML(alerts, false, parentName, additionalMessage, productFields, parentFields);
-
-                return retVal;
+                return GetDataMainAsXML(alerts, false, parentName, additionalMessage, productFields, parentFields);
             }
             catch (Exception e)
             {
