@@ -1383,7 +1383,7 @@ namespace SelvaZo
         {
             try
             {
-                string p = string.Empty;
+                string email = string.Empty;
                 Dictionary<ObreZoAlertType, List<ObreZoAlert> > alertsToEmail = null;
                 List<ObreZoAlert> pureParentForward = new List<ObreZoAlert>();
                 ObreZoAccountPolicy accountPolicy = null;
@@ -1410,7 +1410,7 @@ namespace SelvaZo
                                 pureParentForward.AddRange(allAlertsToParent);
                             }
                         }
-                        p = string.Copy(m_directEmail);
+                        email = string.Copy(m_directEmail);
                     }
 
                     // An account without a policy cannot decide per-action forwarding, so nothing
@@ -1436,7 +1436,7 @@ namespace SelvaZo
                 if (pureParentForward.Count > 0)
                 {
                     string emailData = GetDataAsXMLForEmail(pureParentForward, string.Empty, string.Empty);
-                    if (FacebookUtils.ForwardWarnings(accountID, p, emailData ))
+                    if (FacebookUtils.ForwardWarnings(accountID, email, emailData ))
                     {
                         // save that the current alert had been sent to parent
                         try
@@ -1480,12 +1480,12 @@ namespace SelvaZo
                         ObreZoPolicyAction action = accountPolicy.getAction(alert.alertType, alert.alertSubType);
                         if (action.forwardEmail)
                         {
-                            createAppendemail(accountID, true, alert, list, p, ref isFirstEmail, ref allEmailsToAdult, ref emailToAdultSubject);
+                            createAppendemail(accountID, true, alert, list, email, ref isFirstEmail, ref allEmailsToAdult, ref emailToAdultSubject);
                         }
 
                         if (action.forwardEmailToChild)
                         {
-                            createAppendemail(accountID, false, alert, list, p, ref isFirstEmailToChild, ref emailToChildData, ref emailToChildSubject);
+                            createAppendemail(accountID, false, alert, list, email, ref isFirstEmailToChild, ref emailToChildData, ref emailToChildSubject);
                         }
                     }
 
@@ -1495,14 +1495,14 @@ namespace SelvaZo
                     bool shouldMarkEmailSent = !string.IsNullOrEmpty(allEmailsToAdult) || !string.IsNullOrEmpty(emailToChildData);
                     if (!string.IsNullOrEmpty(allEmailsToAdult))
                     {
-                        string data2 = GetDataAsXMLForEmail(null, emailToAdultSubject, allEmailsToAdult);
+                        string adultEmailData = GetDataAsXMLForEmail(null, emailToAdultSubject, allEmailsToAdult);
 
-                        shouldMarkEmailSent &= FacebookUtils.ForwardWarnings(accountID, p, data2);
+                        shouldMarkEmailSent &= FacebookUtils.ForwardWarnings(accountID, email, adultEmailData);
                     }
 
                     if (!string.IsNullOrEmpty(emailToChildData))
                     {
-                        shouldMarkEmailSent &= FacebookUtils.emailMessage(accountID, false, p, emailToChildSubject, emailToChildData, string.Empty);
+                        shouldMarkEmailSent &= FacebookUtils.emailMessage(accountID, false, email, emailToChildSubject, emailToChildData, string.Empty);
                     }
 
                     // save that the current alert had been emailed
@@ -1547,7 +1547,7 @@ namespace SelvaZo
             wholeEmail += currentData + Tags.NewLine;
 
             // add line
-            for (int ii = 0; ii < 40; ii++)
+            for (int i = 0; i < 40; i++)
             {
                 wholeEmail += Tags.EmailLine;
             }
