@@ -616,14 +616,14 @@ namespace SelvaZo
         }
 
 
-        public void SetPolicyForAccount(ObreZoAccountPolicy categoriesForAccount)
+        public void SetPolicyForAccount(ObreZoAccountPolicy accountPolicy)
         {
             try
             {
                 m_documentAccessLock.AcquireWriterLock(LockTimeout);
                 // The indexer replaces any existing policy for the account rather than merging
                 // with it.
-                m_accountPolicies.policyByAccount[categoriesForAccount.accountID] = categoriesForAccount;
+                m_accountPolicies.policyByAccount[accountPolicy.accountID] = accountPolicy;
             }
             catch (Exception e)
             {
@@ -1069,7 +1069,7 @@ namespace SelvaZo
             return retVal;
         }
 
-        private bool GetDataForFullScanResults(out List<ObreZoAlert> warnings, out List<ObreZoAlert> deleteWarnings, out List<ObreZoAlert> parentWarnings)
+        private bool GetDataForFullScanResults(out List<ObreZoAlert> warnings, out List<ObreZoAlert> parentWarnings, out List<ObreZoAlert> deleteWarnings)
         {
             warnings = new List<ObreZoAlert>();
             parentWarnings = new List<ObreZoAlert>();
@@ -1089,7 +1089,7 @@ namespace SelvaZo
                     // jan 1, 0001 is the initial value in full scan finished time in db
                     if (fullScanTime != DateTime.MinValue)
                     {
-                        m_alertRepository.GetAlertsFrom(accountID, fullScanTime, ref warnings, ref deleteWarnings, ref parentWarnings);
+                        m_alertRepository.GetAlertsFrom(accountID, fullScanTime, ref warnings, ref parentWarnings, ref deleteWarnings);
                     }
                 }                
             }
