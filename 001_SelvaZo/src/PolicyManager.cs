@@ -2081,10 +2081,10 @@ namespace SelvaZo
         {
             m_document.Load(m_fileName);
 
-            XmlNodeList updateDate = m_document.GetElementsByTagName(Tags.PolicyTag);
-            if (updateDate.Count > 0)
+            XmlNodeList policyNodes = m_document.GetElementsByTagName(Tags.PolicyTag);
+            if (policyNodes.Count > 0)
             {
-                XmlAttribute updateTimeAttr = updateDate[0].Attributes[Tags.LastUpdateTimeTag];
+                XmlAttribute updateTimeAttr = policyNodes[0].Attributes[Tags.LastUpdateTimeTag];
                 if (updateTimeAttr != null)
                 {
                     // If the saved time cannot be parsed, TryParse sets m_lastUpdateTime to
@@ -2092,7 +2092,7 @@ namespace SelvaZo
                     DateTime.TryParse(updateTimeAttr.Value, out m_lastUpdateTime);
                 }
 
-                XmlAttribute parentNameAttr = updateDate[0].Attributes[Tags.ParentName];
+                XmlAttribute parentNameAttr = policyNodes[0].Attributes[Tags.ParentName];
                 if (parentNameAttr != null)
                 {
                     m_p = parentNameAttr.Value;
@@ -2135,12 +2135,12 @@ namespace SelvaZo
             XmlNodeList nlUsersPolicies = m_document.GetElementsByTagName(Tags.UserPolicyTag);
             foreach (XmlNode userPolicyNode in nlUsersPolicies)
             {
-                ObreZoUserPolicy fzUser = new ObreZoUserPolicy();
-                if (fzUser.load(m_document, userPolicyNode))
+                ObreZoUserPolicy userPolicy = new ObreZoUserPolicy();
+                if (userPolicy.load(m_document, userPolicyNode))
                 {
                     // Users are loaded through FixUserPolicy without locking, which also rebuilds
                     // byUrl and blockedUsers from the saved block flags.
-                    FixUserPolicy(fzUser, false);
+                    FixUserPolicy(userPolicy, false);
                 }
             }
 
@@ -2175,8 +2175,8 @@ namespace SelvaZo
                 }
                 else
                 {
-                    string shouldPopup = entityNodes[0].Attributes[Tags.ShouldRestrictUI].Value;
-                    bool.TryParse(shouldPopup, out m_shouldRestrictUIByPassword);
+                    string shouldRestrict = entityNodes[0].Attributes[Tags.ShouldRestrictUI].Value;
+                    bool.TryParse(shouldRestrict, out m_shouldRestrictUIByPassword);
                 }
             }
 
@@ -2353,10 +2353,10 @@ namespace SelvaZo
 
 
                 // add each user policy
-                foreach (ObreZoUserPolicy ua in m_usersPolicies.byUser.Values)
+                foreach (ObreZoUserPolicy userPolicy in m_usersPolicies.byUser.Values)
                 {
                     XmlNode userNode = null;
-                    if (ua.save(m_document, out userNode) && userNode != null)
+                    if (userPolicy.save(m_document, out userNode) && userNode != null)
                     {
                         userPoliciesRoot.AppendChild(userNode);
                     }
