@@ -1741,13 +1741,13 @@ namespace SelvaZo
         /// <returns></returns>
         public List<ObreZoAlert> getAlerts()
         {
-            List<ObreZoAlert> CopyOfArray = new List<ObreZoAlert>();
+            List<ObreZoAlert> clonedList = new List<ObreZoAlert>();
 
             try
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                CopyOfArray = m_alertRepository.GetAllAlerts(false);
+                clonedList = m_alertRepository.GetAllAlerts(false);
             }
             catch (Exception e)
             {
@@ -1756,7 +1756,7 @@ namespace SelvaZo
 
             m_documentAccessLock.ReleaseReaderLock();
 
-            return CopyOfArray;
+            return clonedList;
         }
 
         /// <summary>
@@ -1765,13 +1765,13 @@ namespace SelvaZo
         /// <returns></returns>
         public List<ObreZoAlert> getAlerts(ObreZoAlertType type)
         {
-            List<ObreZoAlert> CopyOfArray = new List<ObreZoAlert>();
+            List<ObreZoAlert> clonedList = new List<ObreZoAlert>();
 
             try
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
 
-                CopyOfArray = m_alertRepository.GetAllAlertsByType(type);
+                clonedList = m_alertRepository.GetAllAlertsByType(type);
             }
             catch (Exception e)
             {
@@ -1780,7 +1780,7 @@ namespace SelvaZo
 
             m_documentAccessLock.ReleaseReaderLock();
 
-            return CopyOfArray;
+            return clonedList;
         }
 
         #endregion
@@ -2709,8 +2709,7 @@ namespace SelvaZo
                             // warnings are counter only for accounts that were not full scanned
                             if (policy.actions.ContainsKey(type) && !policy.actions[type].isScanning)
                             {
-                                int num = m_alertRepository.GetNumAlerts(type, false, true);
-                                m_stats.UpdateCounter(type, num);
+                                m_stats.UpdateCounter(type, m_alertRepository.GetNumAlerts(type, false, true));
                             }
                         }
                     }
