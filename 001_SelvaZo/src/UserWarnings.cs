@@ -368,7 +368,7 @@ namespace SelvaZo
         public Dictionary<string, AlertHashSet> buildDetails()
         {
            
-            Dictionary<string, AlertHashSet> indexToDictionary = new Dictionary<string, AlertHashSet>();
+            Dictionary<string, AlertHashSet> groupsByName = new Dictionary<string, AlertHashSet>();
             
             // for each type
             foreach (KeyValuePair<ObreZoAlertType, AlertHashSet> pair in byTypeDictionary)
@@ -389,18 +389,18 @@ namespace SelvaZo
                     foreach (ObreZoAlert alert in filteredAlerts)
                     {
 
-                        ObreZoUser userMyContext;
-                        FacebookThread.repository.getUser(alert.uid, out userMyContext);
-                        ObreZoMyUser warningUser = FacebookThread.repository.GetMyUser(alert.accountID);
+                        ObreZoUser alertUser;
+                        FacebookThread.repository.getUser(alert.uid, out alertUser);
+                        ObreZoMyUser myUser = FacebookThread.repository.GetMyUser(alert.accountID);
 
-                        alertName = TextUtils.AdaptString(alertName, userMyContext, warningUser);
+                        alertName = TextUtils.AdaptString(alertName, alertUser, myUser);
 
                         break;
 
                     }
 
                     
-                    indexToDictionary.Add(alertName, filteredAlerts);
+                    groupsByName.Add(alertName, filteredAlerts);
                 }
             }
 
@@ -421,13 +421,13 @@ namespace SelvaZo
                     {
                         string alertName = TextUtils.getRestrictionSubTypeDetailsName(alert, filteredAlerts.Count);
 
-                        ObreZoUser userMyContext;
-                        FacebookThread.repository.getUser(alert.uid, out userMyContext);
-                        ObreZoMyUser warningUser = FacebookThread.repository.GetMyUser(alert.accountID);
+                        ObreZoUser alertUser;
+                        FacebookThread.repository.getUser(alert.uid, out alertUser);
+                        ObreZoMyUser myUser = FacebookThread.repository.GetMyUser(alert.accountID);
 
-                        alertName = TextUtils.AdaptString(alertName, userMyContext, warningUser);
+                        alertName = TextUtils.AdaptString(alertName, alertUser, myUser);
 
-                        indexToDictionary.Add(alertName, filteredAlerts);
+                        groupsByName.Add(alertName, filteredAlerts);
                         break;
                     }
 
@@ -437,7 +437,7 @@ namespace SelvaZo
 
 
 
-            return indexToDictionary;
+            return groupsByName;
 
         }
         public int NumOfAlerts
