@@ -255,9 +255,9 @@ namespace SelvaZo
             return userAlerts;
         }
         
-        internal void AddAlert(ObreZoAlert a)
+        internal void AddAlert(ObreZoAlert alert)
         {
-            if (a == null)
+            if (alert == null)
             {
                 return;
             }
@@ -265,37 +265,37 @@ namespace SelvaZo
 
             // If the key already exists, the call is ignored, so the first alert stored under a
             // key stays and none of its indexes change.
-            if (m_Alerts.ContainsKey(a.key))
+            if (m_Alerts.ContainsKey(alert.key))
             {
                 return;
             }
 
-            m_Alerts[a.key] = a;
+            m_Alerts[alert.key] = alert;
             AlertHashSet set = null;
-            if (!m_AlertsByType.ContainsKey(a.alertType))
+            if (!m_AlertsByType.ContainsKey(alert.alertType))
             {
                 set = new AlertHashSet();
-                set.Add(a);
-                m_AlertsByType[a.alertType] = set;
+                set.Add(alert);
+                m_AlertsByType[alert.alertType] = set;
             }
             else
             {
-                set = m_AlertsByType[a.alertType];
-                if (!set.Contains(a))
+                set = m_AlertsByType[alert.alertType];
+                if (!set.Contains(alert))
                 {
-                    set.Add(a);
+                    set.Add(alert);
                 }
             }
 
             // Queueing happens here, so an alert added with forwardEmail set is ready for e-mail
             // at once.
-            if (a.forwardEmail)
+            if (alert.forwardEmail)
             {
-                QueueAlertForEmail(a);
+                QueueAlertForEmail(alert);
             }
 
-            AddAlertByUser(a);    
-            AddAlertByBadWord(a);
+            AddAlertByUser(alert);    
+            AddAlertByBadWord(alert);
         }      
 
 
@@ -612,12 +612,12 @@ namespace SelvaZo
                 return alerts;
             }
             
-            foreach (ObreZoAlert a in m_AlertsByBadWords[badWord])
+            foreach (ObreZoAlert alert in m_AlertsByBadWords[badWord])
             {
                 // Deleted alerts stay in the word lists, so they are filtered here instead.
-                if (!a.isDeleted && a.uid != 0)
+                if (!alert.isDeleted && alert.uid != 0)
                 {
-                    alerts.Add((ObreZoAlert)a.Clone());
+                    alerts.Add((ObreZoAlert)alert.Clone());
                 }
             }
             return alerts;
