@@ -130,7 +130,7 @@ namespace SelvaZo
                     switch (keyValuePair.Key)
                     {
                         case "URLContext":
-                        case "CompanyName":
+                        case obreZoLocationCurrent:
                         case "type":
                         case "AccountPolicy":
                             continue;
@@ -267,7 +267,7 @@ namespace SelvaZo
         {
             this.updateDataToXml();
             badTextAttributes = new HashSet<ObreZoTextObject>();
-            bool bRet = false;
+            bool usesBadWords = false;
             List<ObreZoTextObject> textObjects = new List<ObreZoTextObject>();
             foreach (var obj in this._dictObjects)
             {
@@ -282,13 +282,13 @@ namespace SelvaZo
 
                     if (obj.Value.GetType() != typeof(ObreZoAffiliationList))
                         continue;
-                    HashSet<ObreZoTextObject> temp;
-                    if (obj.Value.isUsingBadWords(out temp))
+                    HashSet<ObreZoTextObject> childBadTexts;
+                    if (obj.Value.isUsingBadWords(out childBadTexts))
                     {
-                        foreach (var str in temp)
+                        foreach (var text in childBadTexts)
                         {
-                            bRet = true;
-                            badTextAttributes.Add(str);
+                            usesBadWords = true;
+                            badTextAttributes.Add(text);
                         }
 
                     }
@@ -305,11 +305,11 @@ namespace SelvaZo
                 if (item.badWordsDict.Count > 0)
                 {
                     badTextAttributes.Add(item);
-                    bRet = true;
+                    usesBadWords = true;
                 }
             }
             ClearXMLData();
-            return bRet;
+            return usesBadWords;
         }
 
         /// <summary>
@@ -577,9 +577,9 @@ namespace SelvaZo
                     {
                         case "AccountPolicy":
                             // the policy's account ID, which its constructor takes
-                            string strAge = node.Attributes[j.bv(-2096851163)].Value;
-                            long age = Int64.Parse(strAge);
-                            obj = new ObreZoAccountPolicy(age);
+                            string accountIdText = node.Attributes[j.bv(-2096851163)].Value;
+                            long accountId = Int64.Parse(accountIdText);
+                            obj = new ObreZoAccountPolicy(accountId);
                             obj.load(doc, node);
                             _listObjects.Add(obj);
                             continue;
@@ -647,11 +647,11 @@ namespace SelvaZo
                         case "PersonalNote":
                             // Any other name leaves obj null, and the load call below then throws,
                             // which fails the whole load.
-                            if (node.Name == "CompanyName")
+                            if (node.Name == obreZoLocationCurrent)
                                 obj = new ObreZoUserLocation(node.Name);
                             else
                             {
-                                if (node.Name == "CollegeName")
+                                if (node.Name == obreZoLocationHometown)
                                     obj = new ObreZoUserLocation(node.Name);
                             }
                             break;
@@ -809,14 +809,14 @@ namespace SelvaZo
                     // attribute wasn't in smaller list
                     if (newerIsBiggerForAttribute == true)
                     {
-                        DataAttribute item2 = new DataAttribute(item.Key, string.Empty); // older doesn't have this attribute
-                        change = item2.compare(item.Value);
+                        DataAttribute absent = new DataAttribute(item.Key, string.Empty); // older doesn't have this attribute
+                        change = absent.compare(item.Value);
                         // the new attribute was in the list new, hence src was NULL, for this change
                     }
                     else
                     {
-                        DataAttribute item2 = new DataAttribute(item.Key, string.Empty); // newer doesn't have this attribute
-                        change = item.Value.compare(item2);
+                        DataAttribute absent = new DataAttribute(item.Key, string.Empty); // newer doesn't have this attribute
+                        change = item.Value.compare(absent);
 
                         // the new attribute was in the list old, hence tgt was NULL, for this change
                     }
@@ -831,8 +831,8 @@ namespace SelvaZo
             {
                 if (largerAttribSet.ContainsKey(item.Key))
                     continue;
-                DataAttribute item2 = new DataAttribute(item.Key, string.Empty);
-                change = newerIsBiggerForAttribute ? item.Value.compare(item2) : item2.compare(item.Value);
+                DataAttribute absent = new DataAttribute(item.Key, string.Empty);
+                change = newerIsBiggerForAttribute ? item.Value.compare(absent) : absent.compare(item.Value);
                 if (change != null)
                     changes.Add(change);
             }
