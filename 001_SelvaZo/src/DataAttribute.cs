@@ -96,11 +96,6 @@ namespace SelvaZo
                 if (xmlNode.Attributes[_field] == null)
                     return null;
 
-                if (xmlNode.Attributes[_field] == null)
-                {
-                    _value = string.Empty;
-                    return _value;
-                }
                 _value = xmlNode.Attributes[_field].Value;
 
                 if (_value == null)
