@@ -84,8 +84,6 @@ namespace SelvaZo
         /// </summary>
         internal void setPolicyByString(string policyAsString)
         {
-            this.ToString();
-    
             switch (policyAsString)
             {
                 case "accept":
@@ -148,8 +146,7 @@ namespace SelvaZo
             this.init();
             
             this.setData("Aname", this.category);
-            string categoryPolicy = this.getPolicyAsString();
-            this.setData("policy", categoryPolicy);
+            this.setData("policy", this.getPolicyAsString());
             this.setData("accountID", this.accountID.ToString());
 
         }
@@ -158,9 +155,7 @@ namespace SelvaZo
         {
             this.category = base.getData("Aname");
 
-            string categoryPolicy = this.getData("policy");
-            
-            this.setPolicyByString(categoryPolicy);
+            this.setPolicyByString(this.getData("policy"));
             // A missing or malformed accountID reads back as 0.
             long.TryParse(this.getData("accountID"), out this.accountID);
             this.ClearXMLData();
