@@ -24,7 +24,6 @@ namespace SelvaZo
         /// notification.
         /// </summary>
         public eCatPolicy ePolicy = eCatPolicy.ACCEPT;
-        private PropertyChangedEventHandler onPropertyChanged;
         
         public ObreZoCategory(string cat, string policy)
             : base("category")
@@ -163,42 +162,12 @@ namespace SelvaZo
     
         private void NotifyPropertyChange(string propName)
         {
-            if (onPropertyChanged != null)
+            if (PropertyChanged != null)
             {
-                onPropertyChanged(this, new PropertyChangedEventArgs(propName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propName));
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                 // This add accessor and the remove accessor below use a lock-free
-                 // compare-and-swap loop. Each retries until no other thread has changed the
-                 // handler chain between the read and the swap.
-                 PropertyChangedEventHandler originalHandler = this.onPropertyChanged;
-                 PropertyChangedEventHandler combinedHandler;
-
-                 do
-                 {
-                     combinedHandler = originalHandler;
-                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)Delegate.Combine(combinedHandler, value);
-                     originalHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.onPropertyChanged, newHandler, combinedHandler);
-                 } while (originalHandler != combinedHandler);
-            }
-
-            remove
-            {
-                 PropertyChangedEventHandler originalHandler = this.onPropertyChanged;
-                 PropertyChangedEventHandler combinedHandler;
-
-                 do
-                 {
-                     combinedHandler = originalHandler;
-                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)Delegate.Remove(combinedHandler, value);
-                     originalHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.onPropertyChanged, newHandler, combinedHandler);
-                 } while (originalHandler != combinedHandler);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }
