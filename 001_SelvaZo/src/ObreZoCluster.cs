@@ -134,7 +134,7 @@ namespace SelvaZo
             this._listObjects.Clear();
             foreach (ObreZoID faceID in this.members.Values)
             {
-                this._listObjects.Add((DataObject)faceID);
+                this._listObjects.Add(faceID);
             }
 
         }
