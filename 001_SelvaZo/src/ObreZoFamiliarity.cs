@@ -133,10 +133,10 @@ namespace SelvaZo
             
             getData(ref this._activity);
 
-            string hasMutualUIDAsString = this.getData("countConns");
+            string countConnectionsAsString = this.getData("countConns");
             // If countConns is absent, the value stays at -1 from the constructor.
-            if (!string.IsNullOrEmpty(hasMutualUIDAsString))
-                int.TryParse(hasMutualUIDAsString, out this.countConnections);
+            if (!string.IsNullOrEmpty(countConnectionsAsString))
+                int.TryParse(countConnectionsAsString, out this.countConnections);
 
             string mutuallyConnectedIDAsString = this.getData("mutlyConn");
             if (!string.IsNullOrEmpty(mutuallyConnectedIDAsString))
