@@ -173,8 +173,8 @@ namespace SelvaZo
                 if (dObj is ObreZoSimpleText)
                 {
                     ObreZoSimpleText stext = dObj as ObreZoSimpleText;
-                    long uid1, uid2; bool result;
-                    this.Add(stext.text, out uid1, out uid2, out result);
+                    long uid1, uid2; bool isNew;
+                    this.Add(stext.text, out uid1, out uid2, out isNew);
                 }
                             
             }
