@@ -55,9 +55,9 @@ namespace SelvaZo
         {
             if (!this.facebookGroupObjectUrlDict.ContainsKey(urlID))
             {
-                ObreZoUrlID uid = new ObreZoUrlID();
-                uid.id = urlID;
-                this.facebookGroupObjectUrlDict.Add(urlID, uid);
+                ObreZoUrlID url = new ObreZoUrlID();
+                url.id = urlID;
+                this.facebookGroupObjectUrlDict.Add(urlID, url);
             }
         }
         /// <summary>
