@@ -49,8 +49,8 @@ namespace SelvaZo
             getData(ref sessionData);
             birthdayInfo.displayText = getData("birthday_text");
             Enum.TryParse(getData("first_time_state"), out firstTimeState);
-            bool flag;
-            isAuthorized = bool.TryParse(getData("authorized"), out flag) ? flag : (bool?)null;
+            bool authorized;
+            isAuthorized = bool.TryParse(getData("authorized"), out authorized) ? authorized : (bool?)null;
             bool.TryParse(getData("login_success"), out isLoginSuccess);
             bool.TryParse(getData("rescan"), out reScan);
             long time;
