@@ -49,19 +49,18 @@ namespace SelvaZo
         /// </summary>
         public string GetStatOutput()
         {
-            bool bAction = false;
+            bool isNewWindow = false;
             // firstStatTodayTime starts at DateTime.MinValue, so the first call always opens a new
             // window.
             TimeSpan currTs = DateTime.UtcNow.Subtract(firstStatTodayTime);
             if (currTs.TotalSeconds > 86400)
             {
-                bAction = true;
+                isNewWindow = true;
                 firstStatTodayTime = DateTime.UtcNow;
             }
             String str = String.Empty;
             foreach (KeyValuePair<eStatActions, int> pair in dictActionCounters)
             {
-                int iSize = pair.Value;
                 if (str.Length > 0)
                 {
                     str += ";";
@@ -69,7 +68,7 @@ namespace SelvaZo
                 // Example output start:
                 // "print=3;share=0;share_warning=1;email_warning=0;show_ui=2", followed by three
                 // entries per alert type.
-                str += ((eStatActions)pair.Key).ToString().ToLower() + "=" + iSize.ToString();
+                str += pair.Key.ToString().ToLower() + "=" + pair.Value.ToString();
             }
             foreach (ObreZoWarningStats warningStats in dictWarningStats.Values)
             {
@@ -81,7 +80,7 @@ namespace SelvaZo
                     typeStr.ToLower() + "_impression=" + warningStats.impressionCounter;
             }
             // the day's counters are reset once reported, so the ended window's values are sent
-            if (bAction)
+            if (isNewWindow)
             {
                 dictActionCounters[eStatActions.SHOW_UI] = 0;
                 foreach (ObreZoWarningStats warningStats in dictWarningStats.Values)
@@ -109,7 +108,7 @@ namespace SelvaZo
             {
                 // Action counters are stored under their enum names, which updateDataFromXml reads
                 // back by the same names.
-                setData(Enum.GetName(pair.Key.GetType(), pair.Key), ((int)pair.Value).ToString());
+                setData(Enum.GetName(pair.Key.GetType(), pair.Key), pair.Value.ToString());
             }
         }
 
