@@ -25,7 +25,7 @@ namespace SelvaZo
         public const string obreZoURLID = "url_id";
         public const string obreZoURLIDObj = "url_id_obj";
         public const string malicious = "malicious";
-        public const string lastSiteCheckIsSuccess = "last_site_check_failed";
+        public const string lastSiteCheckFailed = "last_site_check_failed";
         public const string urlrepeper = "repetitions";
         public const string creationTime = "creation_time";
         public const string sourceUrl = "source_url";
@@ -116,9 +116,7 @@ namespace SelvaZo
             setData(DataObject.firstTime, firstTime.ToBinary().ToString());
             setData(DataObject.url, url);
             setData(ObreZoUrl.malicious, isMalicious.ToString());
-            // isLastSiteCheckFailed is stored under the lastSiteCheckIsSuccess key; it is read
-            // back from the same key, so the two stay consistent.
-            setData(ObreZoUrl.lastSiteCheckIsSuccess, isLastSiteCheckFailed.ToString());
+            setData(ObreZoUrl.lastSiteCheckFailed, isLastSiteCheckFailed.ToString());
             setData(DataObject.siteCheckLastTime, siteCheckLastTime.ToBinary().ToString());
             setData(ObreZoUrl.urlrepeper, repetitions.ToString());
 
@@ -144,7 +142,7 @@ namespace SelvaZo
             url = getData(DataObject.url);
 
             Boolean.TryParse(getData(ObreZoUrl.malicious), out isMalicious);
-            Boolean.TryParse(getData(ObreZoUrl.lastSiteCheckIsSuccess), out isLastSiteCheckFailed);
+            Boolean.TryParse(getData(ObreZoUrl.lastSiteCheckFailed), out isLastSiteCheckFailed);
 
             Int32.TryParse(getData(ObreZoUrl.urlrepeper), out repetitions);
 
