@@ -26,7 +26,7 @@ namespace SelvaZo
             
             setData(ObreZoUrl.creationTime, creationTime.ToBinary().ToString());
             setData(ObreZoUrl.sourceUrl, sourceUrl);
-            setData(ObreZoUrl.urlrepeper, repetitions.ToString());
+            setData(ObreZoUrl.urlRepetitions, repetitions.ToString());
             setData(ObreZoUrl.accountID, accountID.ToString());
             setData(ObreZoUrl.originalUrl, originalUrl);
             setData(ObreZoUrl.msg, msg);
@@ -44,7 +44,7 @@ namespace SelvaZo
             {
                 creationTime = DateTime.FromBinary(lTime);
             }
-            String sRepetitions = getData(ObreZoUrl.urlrepeper);
+            String sRepetitions = getData(ObreZoUrl.urlRepetitions);
             if (!Int32.TryParse(sRepetitions, out repetitions))
             {
                 repetitions = 0;                

@@ -26,7 +26,7 @@ namespace SelvaZo
         public const string obreZoURLIDObj = "url_id_obj";
         public const string malicious = "malicious";
         public const string lastSiteCheckFailed = "last_site_check_failed";
-        public const string urlrepeper = "repetitions";
+        public const string urlRepetitions = "repetitions";
         public const string creationTime = "creation_time";
         public const string sourceUrl = "source_url";
         public const string accountID = "account_id";
@@ -118,7 +118,7 @@ namespace SelvaZo
             setData(ObreZoUrl.malicious, isMalicious.ToString());
             setData(ObreZoUrl.lastSiteCheckFailed, isLastSiteCheckFailed.ToString());
             setData(DataObject.siteCheckLastTime, siteCheckLastTime.ToBinary().ToString());
-            setData(ObreZoUrl.urlrepeper, repetitions.ToString());
+            setData(ObreZoUrl.urlRepetitions, repetitions.ToString());
 
             _listObjects.Clear();
             foreach (ObreZoCategory category in categories.Values)
@@ -144,7 +144,7 @@ namespace SelvaZo
             Boolean.TryParse(getData(ObreZoUrl.malicious), out isMalicious);
             Boolean.TryParse(getData(ObreZoUrl.lastSiteCheckFailed), out isLastSiteCheckFailed);
 
-            Int32.TryParse(getData(ObreZoUrl.urlrepeper), out repetitions);
+            Int32.TryParse(getData(ObreZoUrl.urlRepetitions), out repetitions);
 
             // siteCheckLastTime may be absent; if so, it keeps its MinValue default, which lets a
             // check happen.
