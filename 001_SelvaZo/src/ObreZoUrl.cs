@@ -95,8 +95,8 @@ namespace SelvaZo
             }
             if (!isMalicious)
             {
-                TimeSpan ts2 = now.Subtract(siteCheckLastTime);
-                if (ts2.TotalMinutes > nextTimeOffset)
+                TimeSpan sinceLastCheck = now.Subtract(siteCheckLastTime);
+                if (sinceLastCheck.TotalMinutes > nextTimeOffset)
                 {
                     if (now.Subtract(firstTime).TotalDays < 10)
                     {
@@ -125,9 +125,9 @@ namespace SelvaZo
             {
                 _listObjects.Add(category);
             }
-            foreach (ObreZoURLContext obreZoID in dictUIDs.Values)
+            foreach (ObreZoURLContext context in dictUIDs.Values)
             {
-                _listObjects.Add(obreZoID);
+                _listObjects.Add(context);
             }
         }
 
@@ -169,11 +169,11 @@ namespace SelvaZo
                 }
                 else if (dataObs.GetType() == typeof(ObreZoURLContext))
                 {
-                    ObreZoURLContext uid = dataObs as ObreZoURLContext;
+                    ObreZoURLContext context = dataObs as ObreZoURLContext;
                     // Only contexts of the user ID type are kept, and the first entry per id wins.
-                    if (uid.idType == ObreZoStrings.TAG_FZID_USER && !dictUIDs.ContainsKey(uid.id))
+                    if (context.idType == ObreZoStrings.TAG_FZID_USER && !dictUIDs.ContainsKey(context.id))
                     {
-                        dictUIDs.Add(uid.id, uid);
+                        dictUIDs.Add(context.id, context);
                     }
                 }
             }
