@@ -256,7 +256,7 @@ public class ObreZoUser : DataObject, ICloneable
                 destinationUser.locationHometown = (ObreZoUserLocation)this.locationHometown.Clone();
             }
            
-            List<ObreZoTextObject> list = new List<ObreZoTextObject>();
+            List<ObreZoTextObject> clonedTexts = new List<ObreZoTextObject>();
             foreach (KeyValuePair<String, ObreZoTextObject> pair in textAttributes)
             {
                 // Only entries whose key matches their own tag name are copied, because the
@@ -267,10 +267,10 @@ public class ObreZoUser : DataObject, ICloneable
                 }
                 else
                 {
-                    list.Add((ObreZoTextObject)pair.Value.Clone());
+                    clonedTexts.Add((ObreZoTextObject)pair.Value.Clone());
                 }
             }
-            foreach (ObreZoTextObject textObject in list)
+            foreach (ObreZoTextObject textObject in clonedTexts)
             {
                 destinationUser.textAttributes[textObject._tagName] = textObject;
             }
@@ -281,22 +281,22 @@ public class ObreZoUser : DataObject, ICloneable
             destinationUser.education = (ObreZoTextList)this.education.Clone();
 
             {
-                List<ObreZoFamiliarity> list2 = new List<ObreZoFamiliarity>();
+                List<ObreZoFamiliarity> clonedFamiliarities = new List<ObreZoFamiliarity>();
                 foreach (ObreZoFamiliarity facebookFamiliarity in this.familiarityInfo.Values)
                 {
-                    list2.Add((ObreZoFamiliarity)facebookFamiliarity.Clone());
+                    clonedFamiliarities.Add((ObreZoFamiliarity)facebookFamiliarity.Clone());
                 }
-                foreach (ObreZoFamiliarity fam in list2)
+                foreach (ObreZoFamiliarity fam in clonedFamiliarities)
                 {
                     // For an account present in both users, activities are added together and the
                     // later updateTime is kept.
                     if (destinationUser.familiarityInfo.ContainsKey(fam.loggedInUID))
                     {
-                        ObreZoFamiliarity tfam = destinationUser.familiarityInfo[fam.loggedInUID];
-                        tfam._activity.AddActivity(fam._activity);
-                        if (fam.updateTime.CompareTo(tfam.updateTime) > 0)
+                        ObreZoFamiliarity existing = destinationUser.familiarityInfo[fam.loggedInUID];
+                        existing._activity.AddActivity(fam._activity);
+                        if (fam.updateTime.CompareTo(existing.updateTime) > 0)
                         {
-                            tfam.updateTime = fam.updateTime;
+                            existing.updateTime = fam.updateTime;
                         }
                         continue;
                     }
@@ -489,8 +489,8 @@ public class ObreZoUser : DataObject, ICloneable
             this.name = this.getData(ObreZoUrl.obreZoUserName);
             // Throws if the UID is missing; callers rely on every stored user having one.
             this.uid = Int64.Parse(this.getData(ObreZoUrl.obreZoUserUID));
-            String gStr = getData(ObreZoUrl.obreZoUserGender);
-            switch (gStr)
+            String genderText = getData(ObreZoUrl.obreZoUserGender);
+            switch (genderText)
             {
                     case ObreZoStrings.FEMALE:
                         gender = eGender.FEMALE;
