@@ -43,7 +43,7 @@ namespace SelvaZo
         {
             // Kinds never seen have no entry; readers treat a missing key the same as a zero
             // count.
-            antActivity = new Dictionary<eActivitySource, int>();
+            activityCounts = new Dictionary<eActivitySource, int>();
             // MinValue means no direct activity yet, so any real time passed to Increment replaces
             // it.
             LastDirectActivity = DateTime.MinValue;
@@ -52,7 +52,7 @@ namespace SelvaZo
         public DateTime LastDirectActivity;
 
         //key = activity, value = count
-        internal Dictionary<eActivitySource, int> antActivity;
+        internal Dictionary<eActivitySource, int> activityCounts;
 
         /// <summary>
         /// Counts one occurrence of a kind; only the direct kinds listed below move
@@ -61,15 +61,15 @@ namespace SelvaZo
         /// </summary>
         public void Increment(eActivitySource activitySource, DateTime activityTime)
         {
-            if (!antActivity.ContainsKey(activitySource))
+            if (!activityCounts.ContainsKey(activitySource))
             {
-                antActivity.Add(activitySource, 1);
+                activityCounts.Add(activitySource, 1);
             }
             else
             {
-                int iTemp = antActivity[activitySource];
+                int iTemp = activityCounts[activitySource];
                 iTemp++;
-                antActivity[activitySource] = iTemp;
+                activityCounts[activitySource] = iTemp;
             }
 
             switch (activitySource)
@@ -98,7 +98,7 @@ namespace SelvaZo
         {
             int result = 0;
 
-            foreach (KeyValuePair<eActivitySource, int> activity in antActivity)
+            foreach (KeyValuePair<eActivitySource, int> activity in activityCounts)
             {
                 if (activity.Value != 0)
                 {
@@ -141,14 +141,14 @@ namespace SelvaZo
         /// </summary>
         public void AddActivity(ObreZoUserActivity addedActivity)
         {
-            foreach (KeyValuePair<eActivitySource, int> activity in addedActivity.antActivity)
+            foreach (KeyValuePair<eActivitySource, int> activity in addedActivity.activityCounts)
             {
-                if (!antActivity.ContainsKey(activity.Key))
-                    antActivity.Add(activity.Key, 0);
-                int iTemp = antActivity[activity.Key];
+                if (!activityCounts.ContainsKey(activity.Key))
+                    activityCounts.Add(activity.Key, 0);
+                int iTemp = activityCounts[activity.Key];
 
                 iTemp += activity.Value;
-                antActivity[activity.Key] = iTemp;
+                activityCounts[activity.Key] = iTemp;
             }
         }
 
@@ -161,9 +161,9 @@ namespace SelvaZo
         public object Clone()
         {
             ObreZoUserActivity result = new ObreZoUserActivity();
-            foreach (KeyValuePair<eActivitySource, int> act in antActivity)
+            foreach (KeyValuePair<eActivitySource, int> act in activityCounts)
             {
-                result.antActivity.Add(act.Key, act.Value);
+                result.activityCounts.Add(act.Key, act.Value);
             }
             result.LastDirectActivity = this.LastDirectActivity;
             return result;
@@ -180,7 +180,7 @@ namespace SelvaZo
                 // and kind.
                 setData("lpat", LastDirectActivity.ToBinary().ToString());
 
-                foreach (KeyValuePair<eActivitySource, int> currentSource in antActivity)
+                foreach (KeyValuePair<eActivitySource, int> currentSource in activityCounts)
                 {
                     ObreZoFreqText currentAct = new ObreZoFreqText("act");
                     // Kinds are written by enum name, so renaming a member makes older saved data
@@ -206,7 +206,7 @@ namespace SelvaZo
             long lLCC = 0;
             if (long.TryParse(sLCC, out lLCC))
                 LastDirectActivity = DateTime.FromBinary(lLCC);
-            antActivity.Clear();
+            activityCounts.Clear();
             foreach (DataObject currentSource in this._listObjects)
             {
                 // Exact type checks are used, so subclasses of these text types are ignored.
@@ -222,8 +222,8 @@ namespace SelvaZo
                                 (eActivitySource)Enum.Parse(typeof(eActivitySource),
                                 source_name, false);
                             // Duplicate kinds in the XML keep the first count and drop the rest.
-                            if (!antActivity.ContainsKey(eSource))
-                                antActivity.Add(eSource, source.freq);
+                            if (!activityCounts.ContainsKey(eSource))
+                                activityCounts.Add(eSource, source.freq);
                         }
                         catch (Exception ex)
                         {
@@ -241,8 +241,8 @@ namespace SelvaZo
                         eActivitySource eSource =
                             (eActivitySource)Enum.Parse(typeof(eActivitySource),
                             source.text, false);
-                        if (!antActivity.ContainsKey(eSource))
-                            antActivity.Add(eSource, 1);
+                        if (!activityCounts.ContainsKey(eSource))
+                            activityCounts.Add(eSource, 1);
                     }
                 }
             }

@@ -1149,7 +1149,7 @@ namespace SelvaZo
             // always replaces it. If every count is zero, it stays 20 and the switch adds text
             // only if 20 is a listed member.
             int activityCount = 0;
-            foreach (KeyValuePair<ObreZoUserActivity.eActivitySource, int> kvp in activity.antActivity)
+            foreach (KeyValuePair<ObreZoUserActivity.eActivitySource, int> kvp in activity.activityCounts)
             {
                 if (kvp.Value != 0)
                 {
