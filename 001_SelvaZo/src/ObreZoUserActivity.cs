@@ -67,9 +67,7 @@ namespace SelvaZo
             }
             else
             {
-                int iTemp = activityCounts[activitySource];
-                iTemp++;
-                activityCounts[activitySource] = iTemp;
+                activityCounts[activitySource]++;
             }
 
             switch (activitySource)
@@ -145,10 +143,7 @@ namespace SelvaZo
             {
                 if (!activityCounts.ContainsKey(activity.Key))
                     activityCounts.Add(activity.Key, 0);
-                int iTemp = activityCounts[activity.Key];
-
-                iTemp += activity.Value;
-                activityCounts[activity.Key] = iTemp;
+                activityCounts[activity.Key] += activity.Value;
             }
         }
 
@@ -185,7 +180,7 @@ namespace SelvaZo
                     ObreZoFreqText currentAct = new ObreZoFreqText("act");
                     // Kinds are written by enum name, so renaming a member makes older saved data
                     // fail to parse back.
-                    currentAct.text = eActivitySource.GetName(typeof(eActivitySource), currentSource.Key);
+                    currentAct.text = Enum.GetName(typeof(eActivitySource), currentSource.Key);
                     currentAct.freq = currentSource.Value;
                     this._listObjects.Add(currentAct);
                 }
@@ -202,10 +197,10 @@ namespace SelvaZo
         /// </summary>
         protected internal override void updateDataFromXml()
         {
-            string sLCC = this.getData("lpat");
-            long lLCC = 0;
-            if (long.TryParse(sLCC, out lLCC))
-                LastDirectActivity = DateTime.FromBinary(lLCC);
+            string lastDirectAsString = this.getData("lpat");
+            long lastDirectBinary = 0;
+            if (long.TryParse(lastDirectAsString, out lastDirectBinary))
+                LastDirectActivity = DateTime.FromBinary(lastDirectBinary);
             activityCounts.Clear();
             foreach (DataObject currentSource in this._listObjects)
             {
