@@ -1,3 +1,5 @@
+using System;
+
 namespace SelvaZo
 {
     /// <summary>
@@ -9,7 +11,7 @@ namespace SelvaZo
             : base(tagname)
         {
             // The tag name must match a ObreZoAlertType name, or construction throws.
-            alertType = (ObreZoAlertType)ObreZoAlertType.Parse(typeof(ObreZoAlertType), tagname);
+            alertType = (ObreZoAlertType)Enum.Parse(typeof(ObreZoAlertType), tagname);
             counter = 0;
             // -1 marks that no first scan has been counted yet.
             firstScanCounter = -1;
@@ -24,7 +26,7 @@ namespace SelvaZo
         protected internal override void updateDataToXml()
         {
             init();
-            setData("alert_type", ObreZoAlertType.GetName(typeof(ObreZoAlertType), alertType));
+            setData("alert_type", Enum.GetName(typeof(ObreZoAlertType), alertType));
             setData("counter", counter.ToString());
             setData("first_scan_counter", firstScanCounter.ToString());
             setData("impression_counter", impressionCounter.ToString());
@@ -32,7 +34,7 @@ namespace SelvaZo
 
         protected internal override void updateDataFromXml()
         {
-            this.alertType = (ObreZoAlertType)ObreZoAlertType.Parse(
+            this.alertType = (ObreZoAlertType)Enum.Parse(
                 this.alertType.GetType(), this.getData("alert_type"));
             // TryParse sets the field to 0 when its value is missing or malformed.
             int.TryParse(getData("counter"), out counter);
