@@ -110,8 +110,7 @@ namespace SelvaZo
         /// </summary>
         public static DateTime getBirthdayByAge(int age)
         {
-            DateTime birthday = DateTime.Now.AddYears(-1 * age);
-            return birthday;
+            return DateTime.Now.AddYears(-1 * age);
         }
 
         protected internal override void updateDataToXml()
