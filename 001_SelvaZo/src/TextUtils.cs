@@ -321,9 +321,7 @@ namespace SelvaZo
         /// </summary>
         public static string AdaptString(string text, ObreZoUser user, ObreZoMyUser myUser)
         {
-            string normalizedString0 = AdaptString(text, user);
-            string normalizedString1 = AdaptString(normalizedString0, myUser);
-            return normalizedString1;
+            return AdaptString(AdaptString(text, user), myUser);
         }
 
         /// <summary>
@@ -332,18 +330,17 @@ namespace SelvaZo
         /// </summary>
         public static string AdaptString(string text, ObreZoMyUser user)
         {
-            string normalizedString0 = text;
+            string adapted = text;
 
             if (user != null)
             {
-                normalizedString0 = normalizedString0.Replace(DETAILS_TAG_MY_FIRST_NAME, user.firstName);
-                normalizedString0 = normalizedString0.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
+                adapted = adapted.Replace(DETAILS_TAG_MY_FIRST_NAME, user.firstName);
+                adapted = adapted.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
 
-                normalizedString0 = AdaptString(normalizedString0, user as ObreZoUser);
+                adapted = AdaptString(adapted, user as ObreZoUser);
             }
 
-            string normalizedString = NormalizeText(normalizedString0);
-            return normalizedString;
+            return NormalizeText(adapted);
 
         }
 
@@ -353,11 +350,10 @@ namespace SelvaZo
         /// </summary>
         public static string AdaptString(string text, ObreZoUser user)
         {
-            string normalizedString0 = text.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
-            string normalizedString1 = normalizedString0.Replace(DETAILS_TAG_SUSPECT_FIRST_NAME, user.firstName);
-            string normalizedString2 = normalizedString1.Replace(DETAILS_TAG_STRANGER_NAME, user.name);
-            string normalizedString = NormalizeText(normalizedString2);
-            return normalizedString;
+            string adapted = text.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
+            adapted = adapted.Replace(DETAILS_TAG_SUSPECT_FIRST_NAME, user.firstName);
+            adapted = adapted.Replace(DETAILS_TAG_STRANGER_NAME, user.name);
+            return NormalizeText(adapted);
         }
 
         /// <summary>
@@ -1153,12 +1149,12 @@ namespace SelvaZo
             {
                 if (kvp.Value != 0)
                 {
-                    var tmp = (int)kvp.Key;
+                    int sourceValue = (int)kvp.Key;
                     // Only a strictly lower value wins. The count always comes from the same entry
                     // as the chosen value.
-                    if (enumVal > tmp)
+                    if (enumVal > sourceValue)
                     {
-                        enumVal = tmp;
+                        enumVal = sourceValue;
                         activityCount = kvp.Value;
                     }
                 }
