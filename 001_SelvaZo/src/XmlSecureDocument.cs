@@ -14,7 +14,7 @@ namespace SelvaZo
     {
 
        
-        MemoryStream m;
+        MemoryStream memoryStream;
 
         public XmlSecureDocument()
         {
@@ -23,11 +23,11 @@ namespace SelvaZo
 
         public void Dispose()
         {
-            if (m != null)
+            if (memoryStream != null)
             {
-                m.Close();
-                m.Dispose();
-                m = null;
+                memoryStream.Close();
+                memoryStream.Dispose();
+                memoryStream = null;
             }
         }
 
@@ -60,11 +60,11 @@ namespace SelvaZo
         public override void Save(string fileName)
         {
             Encryptor e = new Encryptor();
-            m = new MemoryStream();
-            Save(m);
-            using (StreamReader sr = new StreamReader(m))
+            memoryStream = new MemoryStream();
+            Save(memoryStream);
+            using (StreamReader sr = new StreamReader(memoryStream))
             {
-                m.Position = 0;
+                memoryStream.Position = 0;
                 string buff = sr.ReadToEnd();
                 byte[] bytestring = Encoding.UTF8.GetBytes(buff);
                 string rightStr = Encoding.UTF8.GetString(bytestring);
@@ -74,10 +74,10 @@ namespace SelvaZo
              
             e.Dispose();
 
-            if (m != null)
+            if (memoryStream != null)
             {
-                m.Close();
-                m.Dispose();
+                memoryStream.Close();
+                memoryStream.Dispose();
             }
 
         }
