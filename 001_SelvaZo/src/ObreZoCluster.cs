@@ -132,9 +132,9 @@ namespace SelvaZo
             // The child list is replaced with the current members so that removed members are not
             // saved.
             this._listObjects.Clear();
-            foreach (ObreZoID faceID in this.members.Values)
+            foreach (ObreZoID member in this.members.Values)
             {
-                this._listObjects.Add(faceID);
+                this._listObjects.Add(member);
             }
 
         }
@@ -182,11 +182,11 @@ namespace SelvaZo
                 // only members of the exact ObreZoID type are taken as cluster members
                 if (dObj.GetType() == typeof(ObreZoID))
                 {
-                    ObreZoID faceID = dObj as ObreZoID;
+                    ObreZoID member = dObj as ObreZoID;
                     // If a uid is duplicated in the XML, the first entry is kept.
-                    if (!members.ContainsKey(faceID.id))
+                    if (!members.ContainsKey(member.id))
                     {
-                        members.Add(faceID.id, faceID);
+                        members.Add(member.id, member);
                     }
                 }
             }
