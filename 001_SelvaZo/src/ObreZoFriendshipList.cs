@@ -131,17 +131,17 @@ namespace SelvaZo
         {
             if (dictFriendship.ContainsKey(uid1))
             {
-                HashSet<long> existingFriend = dictFriendship[uid1];
-                if (!existingFriend.Contains(uid2))
+                HashSet<long> friends = dictFriendship[uid1];
+                if (!friends.Contains(uid2))
                 {
-                    existingFriend.Add(uid2);
+                    friends.Add(uid2);
                 }
             }
             else
             {
-                HashSet<long> newFriend = new HashSet<long>();
-                newFriend.Add(uid2);
-                dictFriendship.Add(uid1, newFriend);
+                HashSet<long> friends = new HashSet<long>();
+                friends.Add(uid2);
+                dictFriendship.Add(uid1, friends);
             }
         }
         protected internal override void updateDataToXml()
