@@ -52,8 +52,8 @@ namespace SelvaZo
             bool isNewWindow = false;
             // firstStatTodayTime starts at DateTime.MinValue, so the first call always opens a new
             // window.
-            TimeSpan currTs = DateTime.UtcNow.Subtract(firstStatTodayTime);
-            if (currTs.TotalSeconds > 86400)
+            TimeSpan sinceWindowStart = DateTime.UtcNow.Subtract(firstStatTodayTime);
+            if (sinceWindowStart.TotalSeconds > 86400)
             {
                 isNewWindow = true;
                 firstStatTodayTime = DateTime.UtcNow;
