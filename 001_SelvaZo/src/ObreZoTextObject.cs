@@ -119,10 +119,10 @@ namespace SelvaZo
                 if (dataObj.GetType() == typeof(ObreZoFreqText))
                 {
                     ObreZoFreqText freqText = dataObj as ObreZoFreqText;
-                    string pText = freqText.text;
-                    if (!badWordsDict.ContainsKey(pText))
+                    string word = freqText.text;
+                    if (!badWordsDict.ContainsKey(word))
                     {
-                        badWordsDict.Add(pText, freqText.freq);
+                        badWordsDict.Add(word, freqText.freq);
                     }
                 }
             }
