@@ -1015,21 +1015,21 @@ namespace SelvaZo
         }
 
         /// <summary>
-        /// Returns empty when the suspect has no familiarity entry under the victim. The text
+        /// Returns empty when the stranger has no familiarity entry for myUser's account. The text
         /// describes the main activity, then the relation, which depends on friendship and on
         /// whether mutual friends exist.
         /// </summary>
-        private static string GetWarningDetailsForStrangers(ObreZoAlert alert, ObreZoUser victim, ObreZoUser suspect)
+        private static string GetWarningDetailsForStrangers(ObreZoAlert alert, ObreZoUser stranger, ObreZoUser myUser)
         {
-            if (!victim.familiarityInfo.ContainsKey(suspect.uid))
+            if (!stranger.familiarityInfo.ContainsKey(myUser.uid))
             {
                 return string.Empty;
             }
 
-            string sentence_description = GetActivityDescription(victim.familiarityInfo[suspect.uid]._activity);
+            string sentence_description = GetActivityDescription(stranger.familiarityInfo[myUser.uid]._activity);
             sentence_description = sentence_description + Environment.NewLine + Environment.NewLine;
 
-            switch (victim.gender)
+            switch (stranger.gender)
             {
                 case eGender.FEMALE:
                     sentence_description += Properties.Resources.WarningDetailsStrangerRelationPrefix_Female;
@@ -1044,16 +1044,16 @@ namespace SelvaZo
 
             sentence_description += Environment.NewLine;
 
-            List<ObreZoUser> mutualFriends = FacebookThread.repository.GetFriends(suspect.uid, victim.uid);
+            List<ObreZoUser> mutualFriends = FacebookThread.repository.GetFriends(myUser.uid, stranger.uid);
             int mutualFriendsNum = mutualFriends.Count;
 
             // With no mutual friends, the text depends only on whether the two are friends. The
             // mutual-friends tag is filled only in the other branch.
             if (mutualFriendsNum == 0)
             {
-                if (victim.IsFriend(suspect.uid))
+                if (stranger.IsFriend(myUser.uid))
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_NoMutuals_Female;
@@ -1068,7 +1068,7 @@ namespace SelvaZo
                 }
                 else
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_NoFriends_Female;
@@ -1084,9 +1084,9 @@ namespace SelvaZo
             }
             else
             {
-                if (victim.IsFriend(suspect.uid))
+                if (stranger.IsFriend(myUser.uid))
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_FriendWithFewMutuals_Female;
@@ -1101,7 +1101,7 @@ namespace SelvaZo
                 }
                 else
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_NoFriendWithFewMutuals_Female;
