@@ -1350,16 +1350,16 @@ namespace SelvaZo
 
             ObreZoMyUser me = FacebookThread.repository.GetMyUser(alert.accountID);
 
-            string safety_suspect = user.name;
+            string suspectName = user.name;
 
             if (includeSubject)
             {
                 subject = Properties.Resources.ProductNameUI + " " + Properties.Resources.NotificationSubject1 + " ";
             }
-            string safety_danger = GetWarningStringByType(alert.alertType, true);
+            string warningType = GetWarningStringByType(alert.alertType, true);
             if (includeSubject)
             {
-                subject = subject + safety_danger;
+                subject = subject + warningType;
             }
 
             if (includeSubject)
@@ -1381,7 +1381,7 @@ namespace SelvaZo
                     subject = subject + " " + string.Format(Properties.Resources.EmailSubjectWarningCount, expectedWarningCount.ToString());
                 }
 
-                body = body + string.Format(Properties.Resources.EmailSuspect, safety_suspect) + Environment.NewLine;
+                body = body + string.Format(Properties.Resources.EmailSuspect, suspectName) + Environment.NewLine;
             }
 
             // The creation time is shown in local time, formatted by the current culture.
@@ -1390,7 +1390,7 @@ namespace SelvaZo
             // The reason line appears only for grouped warnings, meaning a count above 1.
             if (expectedWarningCount > 1)
             {
-                body = body + Properties.Resources.EmailReason + " " + safety_danger + Environment.NewLine;
+                body = body + Properties.Resources.EmailReason + " " + warningType + Environment.NewLine;
             }
 
             // The title markers around the original-message heading in stored details are replaced
