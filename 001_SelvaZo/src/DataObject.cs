@@ -848,28 +848,28 @@ namespace SelvaZo
                 }
                 else
                 {
-                    DataChange change1 = new DataChange();
+                    change = new DataChange();
 
-                    change1.action = DataChange.eChangeAction.DELETED;
-                    change1.field = item.Key;
-                    change1.newValue.text = string.Empty;
-                    change1.oldValue.text = string.Empty;
-                    change1.changeDate = System.DateTime.Now;
-                    changes.Add(change1);
+                    change.action = DataChange.eChangeAction.DELETED;
+                    change.field = item.Key;
+                    change.newValue.text = string.Empty;
+                    change.oldValue.text = string.Empty;
+                    change.changeDate = System.DateTime.Now;
+                    changes.Add(change);
                 }
             }
             foreach (KeyValuePair<string, DataObject> item in newer._dictObjects)
             {
                 if (!_dictObjects.ContainsKey(item.Key))
                 {
-                    DataChange change1 = new DataChange();
+                    change = new DataChange();
 
-                    change1.action = DataChange.eChangeAction.ADDED;
-                    change1.field = item.Key;
-                    change1.newValue.text = string.Empty;
-                    change1.oldValue.text = string.Empty;
-                    change1.changeDate = System.DateTime.Now;
-                    changes.Add(change1);
+                    change.action = DataChange.eChangeAction.ADDED;
+                    change.field = item.Key;
+                    change.newValue.text = string.Empty;
+                    change.oldValue.text = string.Empty;
+                    change.changeDate = System.DateTime.Now;
+                    changes.Add(change);
                 }
             }
 
