@@ -77,7 +77,7 @@ namespace SelvaZo
         public const string firstTime = "first_time";
         public const string url = "url";
         public const string siteCheckLastTime = "site_check_last_time";
-        protected const string obreZoDataObject = "url_data";
+        protected const string obreZoUrlData = "url_data";
         protected const string obreZoUser = "user";
         // load creates a location only under these two names.
         protected const string obreZoLocationCurrent = "CompanyName";

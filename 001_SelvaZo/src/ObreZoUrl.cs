@@ -44,7 +44,7 @@ namespace SelvaZo
         public const string firstStatTodayTime = "first_stat_today_time";
         
         public ObreZoUrl()
-            : base(obreZoDataObject)
+            : base(obreZoUrlData)
         {
             categories = new Dictionary<string, ObreZoCategory>();
             dictUIDs = new Dictionary<long, ObreZoURLContext>();
