@@ -24,7 +24,6 @@ namespace SelvaZo
         /// notification.
         /// </summary>
         public eCatPolicy ePolicy = eCatPolicy.ACCEPT;
-        private PropertyChangedEventHandler onPropertyChanged;
         
         public ObreZoCategory(string cat, string policy)
             : base("category")
@@ -84,8 +83,6 @@ namespace SelvaZo
         /// </summary>
         internal void setPolicyByString(string policyAsString)
         {
-            this.ToString();
-    
             switch (policyAsString)
             {
                 case "accept":
@@ -148,8 +145,7 @@ namespace SelvaZo
             this.init();
             
             this.setData("Aname", this.category);
-            string categoryPolicy = this.getPolicyAsString();
-            this.setData("policy", categoryPolicy);
+            this.setData("policy", this.getPolicyAsString());
             this.setData("accountID", this.accountID.ToString());
 
         }
@@ -158,9 +154,7 @@ namespace SelvaZo
         {
             this.category = base.getData("Aname");
 
-            string categoryPolicy = this.getData("policy");
-            
-            this.setPolicyByString(categoryPolicy);
+            this.setPolicyByString(this.getData("policy"));
             // A missing or malformed accountID reads back as 0.
             long.TryParse(this.getData("accountID"), out this.accountID);
             this.ClearXMLData();
@@ -168,42 +162,12 @@ namespace SelvaZo
     
         private void NotifyPropertyChange(string propName)
         {
-            if (onPropertyChanged != null)
+            if (PropertyChanged != null)
             {
-                onPropertyChanged(this, new PropertyChangedEventArgs(propName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propName));
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                 // This add accessor and the remove accessor below use a lock-free
-                 // compare-and-swap loop. Each retries until no other thread has changed the
-                 // handler chain between the read and the swap.
-                 PropertyChangedEventHandler originalHandler = this.onPropertyChanged;
-                 PropertyChangedEventHandler combinedHandler;
-
-                 do
-                 {
-                     combinedHandler = originalHandler;
-                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)Delegate.Combine(combinedHandler, value);
-                     originalHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.onPropertyChanged, newHandler, combinedHandler);
-                 } while (originalHandler != combinedHandler);
-            }
-
-            remove
-            {
-                 PropertyChangedEventHandler originalHandler = this.onPropertyChanged;
-                 PropertyChangedEventHandler combinedHandler;
-
-                 do
-                 {
-                     combinedHandler = originalHandler;
-                     PropertyChangedEventHandler newHandler = (PropertyChangedEventHandler)Delegate.Remove(combinedHandler, value);
-                     originalHandler = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.onPropertyChanged, newHandler, combinedHandler);
-                 } while (originalHandler != combinedHandler);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

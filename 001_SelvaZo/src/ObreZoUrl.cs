@@ -25,8 +25,8 @@ namespace SelvaZo
         public const string obreZoURLID = "url_id";
         public const string obreZoURLIDObj = "url_id_obj";
         public const string malicious = "malicious";
-        public const string lastSiteCheckIsSuccess = "last_site_check_failed";
-        public const string urlrepeper = "repetitions";
+        public const string lastSiteCheckFailed = "last_site_check_failed";
+        public const string urlRepetitions = "repetitions";
         public const string creationTime = "creation_time";
         public const string sourceUrl = "source_url";
         public const string accountID = "account_id";
@@ -44,7 +44,7 @@ namespace SelvaZo
         public const string firstStatTodayTime = "first_stat_today_time";
         
         public ObreZoUrl()
-            : base(obreZoDataObject)
+            : base(obreZoUrlData)
         {
             categories = new Dictionary<string, ObreZoCategory>();
             dictUIDs = new Dictionary<long, ObreZoURLContext>();
@@ -95,8 +95,8 @@ namespace SelvaZo
             }
             if (!isMalicious)
             {
-                TimeSpan ts2 = now.Subtract(siteCheckLastTime);
-                if (ts2.TotalMinutes > nextTimeOffset)
+                TimeSpan sinceLastCheck = now.Subtract(siteCheckLastTime);
+                if (sinceLastCheck.TotalMinutes > nextTimeOffset)
                 {
                     if (now.Subtract(firstTime).TotalDays < 10)
                     {
@@ -116,20 +116,18 @@ namespace SelvaZo
             setData(DataObject.firstTime, firstTime.ToBinary().ToString());
             setData(DataObject.url, url);
             setData(ObreZoUrl.malicious, isMalicious.ToString());
-            // isLastSiteCheckFailed is stored under the lastSiteCheckIsSuccess key; it is read
-            // back from the same key, so the two stay consistent.
-            setData(ObreZoUrl.lastSiteCheckIsSuccess, isLastSiteCheckFailed.ToString());
+            setData(ObreZoUrl.lastSiteCheckFailed, isLastSiteCheckFailed.ToString());
             setData(DataObject.siteCheckLastTime, siteCheckLastTime.ToBinary().ToString());
-            setData(ObreZoUrl.urlrepeper, repetitions.ToString());
+            setData(ObreZoUrl.urlRepetitions, repetitions.ToString());
 
             _listObjects.Clear();
             foreach (ObreZoCategory category in categories.Values)
             {
                 _listObjects.Add(category);
             }
-            foreach (ObreZoURLContext obreZoID in dictUIDs.Values)
+            foreach (ObreZoURLContext context in dictUIDs.Values)
             {
-                _listObjects.Add(obreZoID);
+                _listObjects.Add(context);
             }
         }
 
@@ -144,9 +142,9 @@ namespace SelvaZo
             url = getData(DataObject.url);
 
             Boolean.TryParse(getData(ObreZoUrl.malicious), out isMalicious);
-            Boolean.TryParse(getData(ObreZoUrl.lastSiteCheckIsSuccess), out isLastSiteCheckFailed);
+            Boolean.TryParse(getData(ObreZoUrl.lastSiteCheckFailed), out isLastSiteCheckFailed);
 
-            Int32.TryParse(getData(ObreZoUrl.urlrepeper), out repetitions);
+            Int32.TryParse(getData(ObreZoUrl.urlRepetitions), out repetitions);
 
             // siteCheckLastTime may be absent; if so, it keeps its MinValue default, which lets a
             // check happen.
@@ -171,11 +169,11 @@ namespace SelvaZo
                 }
                 else if (dataObs.GetType() == typeof(ObreZoURLContext))
                 {
-                    ObreZoURLContext uid = dataObs as ObreZoURLContext;
+                    ObreZoURLContext context = dataObs as ObreZoURLContext;
                     // Only contexts of the user ID type are kept, and the first entry per id wins.
-                    if (uid.idType == ObreZoStrings.TAG_FZID_USER && !dictUIDs.ContainsKey(uid.id))
+                    if (context.idType == ObreZoStrings.TAG_FZID_USER && !dictUIDs.ContainsKey(context.id))
                     {
-                        dictUIDs.Add(uid.id, uid);
+                        dictUIDs.Add(context.id, context);
                     }
                 }
             }

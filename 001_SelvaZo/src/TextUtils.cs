@@ -321,9 +321,7 @@ namespace SelvaZo
         /// </summary>
         public static string AdaptString(string text, ObreZoUser user, ObreZoMyUser myUser)
         {
-            string normalizedString0 = AdaptString(text, user);
-            string normalizedString1 = AdaptString(normalizedString0, myUser);
-            return normalizedString1;
+            return AdaptString(AdaptString(text, user), myUser);
         }
 
         /// <summary>
@@ -332,18 +330,17 @@ namespace SelvaZo
         /// </summary>
         public static string AdaptString(string text, ObreZoMyUser user)
         {
-            string normalizedString0 = text;
+            string adapted = text;
 
             if (user != null)
             {
-                normalizedString0 = normalizedString0.Replace(DETAILS_TAG_MY_FIRST_NAME, user.firstName);
-                normalizedString0 = normalizedString0.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
+                adapted = adapted.Replace(DETAILS_TAG_MY_FIRST_NAME, user.firstName);
+                adapted = adapted.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
 
-                normalizedString0 = AdaptString(normalizedString0, user as ObreZoUser);
+                adapted = AdaptString(adapted, user as ObreZoUser);
             }
 
-            string normalizedString = NormalizeText(normalizedString0);
-            return normalizedString;
+            return NormalizeText(adapted);
 
         }
 
@@ -353,11 +350,10 @@ namespace SelvaZo
         /// </summary>
         public static string AdaptString(string text, ObreZoUser user)
         {
-            string normalizedString0 = text.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
-            string normalizedString1 = normalizedString0.Replace(DETAILS_TAG_SUSPECT_FIRST_NAME, user.firstName);
-            string normalizedString2 = normalizedString1.Replace(DETAILS_TAG_STRANGER_NAME, user.name);
-            string normalizedString = NormalizeText(normalizedString2);
-            return normalizedString;
+            string adapted = text.Replace(DETAILS_TAG_VICTIM_FIRST_NAME, user.firstName);
+            adapted = adapted.Replace(DETAILS_TAG_SUSPECT_FIRST_NAME, user.firstName);
+            adapted = adapted.Replace(DETAILS_TAG_STRANGER_NAME, user.name);
+            return NormalizeText(adapted);
         }
 
         /// <summary>
@@ -1019,21 +1015,21 @@ namespace SelvaZo
         }
 
         /// <summary>
-        /// Returns empty when the suspect has no familiarity entry under the victim. The text
+        /// Returns empty when the stranger has no familiarity entry for myUser's account. The text
         /// describes the main activity, then the relation, which depends on friendship and on
         /// whether mutual friends exist.
         /// </summary>
-        private static string GetWarningDetailsForStrangers(ObreZoAlert alert, ObreZoUser victim, ObreZoUser suspect)
+        private static string GetWarningDetailsForStrangers(ObreZoAlert alert, ObreZoUser stranger, ObreZoUser myUser)
         {
-            if (!victim.familiarityInfo.ContainsKey(suspect.uid))
+            if (!stranger.familiarityInfo.ContainsKey(myUser.uid))
             {
                 return string.Empty;
             }
 
-            string sentence_description = GetActivityDescription(victim.familiarityInfo[suspect.uid]._activity);
+            string sentence_description = GetActivityDescription(stranger.familiarityInfo[myUser.uid]._activity);
             sentence_description = sentence_description + Environment.NewLine + Environment.NewLine;
 
-            switch (victim.gender)
+            switch (stranger.gender)
             {
                 case eGender.FEMALE:
                     sentence_description += Properties.Resources.WarningDetailsStrangerRelationPrefix_Female;
@@ -1048,16 +1044,16 @@ namespace SelvaZo
 
             sentence_description += Environment.NewLine;
 
-            List<ObreZoUser> mutualFriends = FacebookThread.repository.GetFriends(suspect.uid, victim.uid);
+            List<ObreZoUser> mutualFriends = FacebookThread.repository.GetFriends(myUser.uid, stranger.uid);
             int mutualFriendsNum = mutualFriends.Count;
 
             // With no mutual friends, the text depends only on whether the two are friends. The
             // mutual-friends tag is filled only in the other branch.
             if (mutualFriendsNum == 0)
             {
-                if (victim.IsFriend(suspect.uid))
+                if (stranger.IsFriend(myUser.uid))
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_NoMutuals_Female;
@@ -1072,7 +1068,7 @@ namespace SelvaZo
                 }
                 else
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_NoFriends_Female;
@@ -1088,9 +1084,9 @@ namespace SelvaZo
             }
             else
             {
-                if (victim.IsFriend(suspect.uid))
+                if (stranger.IsFriend(myUser.uid))
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_FriendWithFewMutuals_Female;
@@ -1105,7 +1101,7 @@ namespace SelvaZo
                 }
                 else
                 {
-                    switch (victim.gender)
+                    switch (stranger.gender)
                     {
                         case eGender.FEMALE:
                             sentence_description += Properties.Resources.WarningDetailsStrangerRelation_NoFriendWithFewMutuals_Female;
@@ -1149,16 +1145,16 @@ namespace SelvaZo
             // always replaces it. If every count is zero, it stays 20 and the switch adds text
             // only if 20 is a listed member.
             int activityCount = 0;
-            foreach (KeyValuePair<ObreZoUserActivity.eActivitySource, int> kvp in activity.antActivity)
+            foreach (KeyValuePair<ObreZoUserActivity.eActivitySource, int> kvp in activity.activityCounts)
             {
                 if (kvp.Value != 0)
                 {
-                    var tmp = (int)kvp.Key;
+                    int sourceValue = (int)kvp.Key;
                     // Only a strictly lower value wins. The count always comes from the same entry
                     // as the chosen value.
-                    if (enumVal > tmp)
+                    if (enumVal > sourceValue)
                     {
-                        enumVal = tmp;
+                        enumVal = sourceValue;
                         activityCount = kvp.Value;
                     }
                 }
@@ -1354,16 +1350,16 @@ namespace SelvaZo
 
             ObreZoMyUser me = FacebookThread.repository.GetMyUser(alert.accountID);
 
-            string safety_suspect = user.name;
+            string suspectName = user.name;
 
             if (includeSubject)
             {
                 subject = Properties.Resources.ProductNameUI + " " + Properties.Resources.NotificationSubject1 + " ";
             }
-            string safety_danger = GetWarningStringByType(alert.alertType, true);
+            string warningType = GetWarningStringByType(alert.alertType, true);
             if (includeSubject)
             {
-                subject = subject + safety_danger;
+                subject = subject + warningType;
             }
 
             if (includeSubject)
@@ -1385,7 +1381,7 @@ namespace SelvaZo
                     subject = subject + " " + string.Format(Properties.Resources.EmailSubjectWarningCount, expectedWarningCount.ToString());
                 }
 
-                body = body + string.Format(Properties.Resources.EmailSuspect, safety_suspect) + Environment.NewLine;
+                body = body + string.Format(Properties.Resources.EmailSuspect, suspectName) + Environment.NewLine;
             }
 
             // The creation time is shown in local time, formatted by the current culture.
@@ -1394,7 +1390,7 @@ namespace SelvaZo
             // The reason line appears only for grouped warnings, meaning a count above 1.
             if (expectedWarningCount > 1)
             {
-                body = body + Properties.Resources.EmailReason + " " + safety_danger + Environment.NewLine;
+                body = body + Properties.Resources.EmailReason + " " + warningType + Environment.NewLine;
             }
 
             // The title markers around the original-message heading in stored details are replaced
