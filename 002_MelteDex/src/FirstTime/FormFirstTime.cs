@@ -225,8 +225,8 @@ namespace MelteDex.FirstTime
             if (!FacebookThread.policyManager.ShouldRestrictUIByPassword())
                 return false;
 
-            var passowrdChecker = new PasswordChecker();
-            if (!passowrdChecker.IsAccessDisabled())
+            var passwordChecker = new PasswordChecker();
+            if (!passwordChecker.IsAccessDisabled())
             {
                 return true;
             }
@@ -359,8 +359,8 @@ namespace MelteDex.FirstTime
                     case FirstTimeHandler.eFirstTimeState.AGE_CONFIRMATION:
                         if (e.Control is UserControlAgeConfirmation)
                         {                         
-                            UserControlAgeConfirmation ag = (e.Control as UserControlAgeConfirmation);
-                            if (!ag.IsLoaded)
+                            UserControlAgeConfirmation ageConfirmation = (e.Control as UserControlAgeConfirmation);
+                            if (!ageConfirmation.IsLoaded)
                             {
                                 // The account ID is cleared first, so no monitoring thread is
                                 // started for an account whose age was not confirmed.

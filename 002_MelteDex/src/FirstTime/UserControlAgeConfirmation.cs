@@ -18,7 +18,6 @@ namespace MelteDex.FirstTime
 
         public bool IsLoaded { get; private set; }
 
-        // Methods
         public UserControlAgeConfirmation(long accountID)
         {
             InitializeComponent();

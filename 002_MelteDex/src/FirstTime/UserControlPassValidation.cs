@@ -20,7 +20,6 @@ namespace MelteDex.FirstTime
 
         public bool IsReset { get; private set; }
 
-        // Methods
         public UserControlPassValidation(bool isUILogin)
         {
             InitializeComponent();

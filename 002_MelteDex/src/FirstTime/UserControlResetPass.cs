@@ -20,7 +20,6 @@ namespace MelteDex.FirstTime
         /// </summary>
         private int _tries = 3;
 
-        // Methods
         public UserControlResetPass()
         {
             InitializeComponent();
@@ -81,12 +80,12 @@ namespace MelteDex.FirstTime
             FirstTimeHandler.IsPassCancel = false;
 
             PasswordChecker checker = new PasswordChecker();
-            string old_pass = "";
+            string restoredPassword = "";
 
-            old_pass = checker.RestorePassword(textBoxWord.Text.ToString());
+            restoredPassword = checker.RestorePassword(textBoxWord.Text);
 
             // An empty string from RestorePassword means the answer was rejected.
-            if (old_pass != "")
+            if (restoredPassword != "")
             {
                 FirstTimeHandler.IsSecPhraseOK = true;
 
