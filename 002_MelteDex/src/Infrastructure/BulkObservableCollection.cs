@@ -11,7 +11,7 @@ namespace MelteDex.Infrastructure
         /// <summary>
         /// Prevents NotifyCollectionChanged from firing. Will instead remember that an event is needed for later. Make sure to finish with ResumeCollectionChangedEvents
         /// </summary>
-        public void HultCollectionChangedEvents()
+        public void HaltCollectionChangedEvents()
         {
             haltEvent = true;
         }
