@@ -81,16 +81,16 @@ namespace MelteDex.Infrastructure
             set { SetValue(VerticalOffsetProperty, value); }
         }
 
-        public static readonly DependencyProperty HorisontalOffsetProperty =
-            DependencyProperty.Register("HorisontalOffset",
+        public static readonly DependencyProperty HorizontalOffsetProperty =
+            DependencyProperty.Register("HorizontalOffset",
             typeof(double),
             typeof(ClickableTooltipWrapper),
             new UIPropertyMetadata(0.0));
 
         public double HorizontalOffset
         {
-            get { return (double)GetValue(HorisontalOffsetProperty); }
-            set { SetValue(HorisontalOffsetProperty, value); }
+            get { return (double)GetValue(HorizontalOffsetProperty); }
+            set { SetValue(HorizontalOffsetProperty, value); }
         }
 
         public static readonly DependencyProperty PlacementModeProperty =
@@ -184,16 +184,16 @@ namespace MelteDex.Infrastructure
             set { SetValue(TimeUntilShownProperty, value); }
         }
 
-        public static readonly DependencyProperty ClickableToolTipProperty =
-            DependencyProperty.Register("ClickableToolTip",
+        public static readonly DependencyProperty ClickableTooltipProperty =
+            DependencyProperty.Register("ClickableTooltip",
             typeof(UIElement), typeof(ClickableTooltipWrapper),
             new UIPropertyMetadata(null));
 
 
         public UIElement ClickableTooltip
         {
-            get { return (UIElement)GetValue(ClickableToolTipProperty); }
-            set { SetValue(ClickableToolTipProperty, value); }
+            get { return (UIElement)GetValue(ClickableTooltipProperty); }
+            set { SetValue(ClickableTooltipProperty, value); }
         }
 
 
@@ -302,8 +302,8 @@ namespace MelteDex.Infrastructure
 
                 ClickableTooltipPopup.MouseLeave += new MouseEventHandler(ClickableTooltipPopup_MouseLeave);
                 ClickableTooltipPopup.MouseEnter += new MouseEventHandler(ClickableTooltipPopup_MouseEnter);
-                ClickableTooltipPopup.Opened += new EventHandler(ClickableTooltipPopup_Opening);
-                ClickableTooltipPopup.Closed += new EventHandler(ClickableTooltipPopup_Opening);
+                ClickableTooltipPopup.Opened += new EventHandler(ClickableTooltipPopup_OpenedOrClosed);
+                ClickableTooltipPopup.Closed += new EventHandler(ClickableTooltipPopup_OpenedOrClosed);
                 // A wrapper taken off screen (its list refilled, its tab left) drops a pending show
                 // and closes its pop-ups.
                 Unloaded += (sender, e) =>
@@ -365,7 +365,7 @@ namespace MelteDex.Infrastructure
                 InvokeCloseClickableTooltip(ClickableTooltipPopup);
         }
 
-        void ClickableTooltipPopup_Opening(object sender, EventArgs e)
+        void ClickableTooltipPopup_OpenedOrClosed(object sender, EventArgs e)
         {
             IsPopupOpen = (sender as Popup).IsOpen;
             // The arrow closes with the card, also when the card closes itself (UserTooltip's jump).
@@ -399,9 +399,9 @@ namespace MelteDex.Infrastructure
         /// Hit test by screen coordinates, since the pop-ups are separate windows; any open pop-up
         /// inside the element counts as over it.
         /// </summary>
-        private bool IsMouseOverElement(FrameworkElement Element)
+        private bool IsMouseOverElement(FrameworkElement element)
         {
-            var children = WPFHelper.FindChildrenOfType<Popup>(Element);
+            var children = WPFHelper.FindChildrenOfType<Popup>(element);
             bool anyOpenedMouseIsOverPopup = false;
             
             if (children != null && children.Count() > 0)
@@ -412,10 +412,10 @@ namespace MelteDex.Infrastructure
                 }
             }
 
-            if(Element is Popup)
+            if(element is Popup)
             {
-                if ((Element as Popup).IsOpen)
-                    Element = (Element as Popup).Child as FrameworkElement;
+                if ((element as Popup).IsOpen)
+                    element = (element as Popup).Child as FrameworkElement;
                 else
                     return false;
             }
@@ -429,12 +429,12 @@ namespace MelteDex.Infrastructure
             // which is reported as not over it.
             try
             {
-                elementPoint = Element.PointToScreen(new Point());
+                elementPoint = element.PointToScreen(new Point());
                 cursorPoint.X -= elementPoint.X;
                 cursorPoint.Y -= elementPoint.Y;
 
                 if (!anyOpenedMouseIsOverPopup)
-                    return cursorPoint.X > 0 && cursorPoint.X < Element.ActualWidth && cursorPoint.Y > 0 && cursorPoint.Y < Element.ActualHeight;
+                    return cursorPoint.X > 0 && cursorPoint.X < element.ActualWidth && cursorPoint.Y > 0 && cursorPoint.Y < element.ActualHeight;
 
                 return true;
             }
@@ -464,14 +464,14 @@ namespace MelteDex.Infrastructure
                     {
                         ClickableTooltipPopup.DataContext = this.DataContext;
 
-                        bool youAreIdiot = true;
+                        bool fitsBelow = true;
 
                         try
                         {
                             // True when the pop-up's height fits between the target's bottom edge
                             // and the screen bottom; then it opens below with the arrow upright,
                             // otherwise the arrow flips.
-                            youAreIdiot = ClickableTooltipPopup.Placement == PlacementMode.Bottom &&
+                            fitsBelow = ClickableTooltipPopup.Placement == PlacementMode.Bottom &&
                             (ClickableTooltipPopup.Child as FrameworkElement).Height - 0.1 <=
                             (ClickableTooltipPopup.PlacementTarget.PointFromScreen(new Point(0,
                             WpfScreen.GetScreenFrom(System.Windows.Application.Current.MainWindow).DeviceBounds.Height))).Y - 
@@ -484,7 +484,7 @@ namespace MelteDex.Infrastructure
                             SelvaZo.Tracer.Debug(ex);
                         }
 
-                        if (youAreIdiot)
+                        if (fitsBelow)
                         {
                             // An arrow without a ScaleTransform of its own (the default is the
                             // identity transform) is never flipped.
