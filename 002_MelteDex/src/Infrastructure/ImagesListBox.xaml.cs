@@ -42,7 +42,7 @@ namespace MelteDex.Infrastructure
         /// Set when a context menu opens over an image. It stops OnMouseLeave from clearing the
         /// selection while the pointer is over the menu.
         /// </summary>
-        private bool opendContextMenu;
+        private bool openedContextMenu;
 
         public ImagesListBox()
         {
@@ -63,7 +63,7 @@ namespace MelteDex.Infrastructure
                 {
                     list.SelectedIndex = -1;
                 }
-                opendContextMenu = false;
+                openedContextMenu = false;
             }
         }
 
@@ -74,7 +74,7 @@ namespace MelteDex.Infrastructure
             {
                 if (e.OriginalSource is Image)
                 {
-                    opendContextMenu = true;
+                    openedContextMenu = true;
                 }
             }
         }
@@ -82,7 +82,7 @@ namespace MelteDex.Infrastructure
         protected override void OnMouseLeave(MouseEventArgs e)
         {
             base.OnMouseLeave(e);
-            if (SelectionNotAvailable && !opendContextMenu)
+            if (SelectionNotAvailable && !openedContextMenu)
             {
                 list.SelectedIndex = -1;
             }

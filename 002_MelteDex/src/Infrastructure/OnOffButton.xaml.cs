@@ -51,7 +51,7 @@ namespace MelteDex.Infrastructure
 
         private ThicknessAnimation animation;
         private double theOffset;
-        private DateTime time;
+        private DateTime dragStartTime;
 
         /// <summary>
         /// Property-changed callback: animates the thumb margin over 200 ms to 0 for on or to -26
@@ -98,7 +98,7 @@ namespace MelteDex.Infrastructure
 
             // A press lasting 200 ms or more is treated as a drag; a shorter one is treated as a
             // click and toggles.
-            if (time < DateTime.Now.AddMilliseconds(-200))
+            if (dragStartTime < DateTime.Now.AddMilliseconds(-200))
             {
                 // -13 is the midpoint of the 0 to -26 travel, so the knob snaps to whichever end
                 // is nearer.
@@ -158,7 +158,7 @@ namespace MelteDex.Infrastructure
             thumb.BeginAnimation(MarginProperty, null);
 
             theOffset = thumb.Margin.Left;
-            time = DateTime.Now;
+            dragStartTime = DateTime.Now;
         }
         private void thumb_Loaded(object sender, RoutedEventArgs e)
         {

@@ -36,8 +36,7 @@ namespace MelteDex.Infrastructure
         {
             // The inner ConvertBack yields true only for Visible, so the negation maps Visible to
             // false.
-            bool result = (bool) m_InnerConverter.ConvertBack(value, targetType, parameter, culture);
-            return !result;
+            return !(bool) m_InnerConverter.ConvertBack(value, targetType, parameter, culture);
         }
     }
 
