@@ -82,7 +82,7 @@ namespace MelteDex.Panels
 
         public event SelectionChangedEventHandler SelectionChanged;
         private new FrameworkElement border;
-        private double lastHight;
+        private double lastHeight;
 
         /// <summary>
         /// Wired to Expander.Collapsed in XAML: it slides the help border down so that only a
@@ -95,7 +95,7 @@ namespace MelteDex.Panels
             // margin.
             ThicknessAnimation marginAnimation = new ThicknessAnimation(new Thickness(5, ((border.Parent as FrameworkElement).ActualHeight - 65), 5, 5),
                 new Duration(TimeSpan.FromSeconds(0.4)));
-            lastHight = border.ActualHeight;
+            lastHeight = border.ActualHeight;
             (sender as FrameworkElement).BeginAnimation(UserControl.MarginProperty, marginAnimation);
             // The margin is absolute, so a window state change must recompute it; this subscribes
             // again on each call with no matching removal here.
@@ -129,8 +129,8 @@ namespace MelteDex.Panels
         {
             // The timer defers the work to a later dispatcher pass so the parent's ActualHeight
             // reflects the new window size; reading it here would still give the old height.
-            DispatcherTimer tm = new DispatcherTimer();
-            tm.Tick += new EventHandler((_sender, _e) =>
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Tick += new EventHandler((_sender, _e) =>
                 {
                     ThicknessAnimation marginAnimation = new ThicknessAnimation(new Thickness(5, ((border.Parent as FrameworkElement).ActualHeight - 65), 5, 5),
                                                                                     new Duration(TimeSpan.FromSeconds(0)));
@@ -138,8 +138,8 @@ namespace MelteDex.Panels
                     (_sender as DispatcherTimer).Stop();
                 }
                 );
-            tm.Interval = TimeSpan.FromMilliseconds(0);
-            tm.Start();
+            timer.Interval = TimeSpan.FromMilliseconds(0);
+            timer.Start();
         }
 
         private void ShareButton_MouseEnter(object sender, MouseEventArgs e)
@@ -166,7 +166,7 @@ namespace MelteDex.Panels
                 process.StartInfo.UseShellExecute = true;
                 // These values are already percent-encoded and are placed into the query as they
                 // are; encoding them again would double-escape the percent signs.
-                string ImageLocation = @"http%3A%2F%2Fdownload.vendor.example%2Fbin%2Fimages%2Fbox-shot%2Flannelor%2FLanneLor_Box_Shot.jpg";
+                string imageLocation = @"http%3A%2F%2Fdownload.vendor.example%2Fbin%2Fimages%2Fbox-shot%2Flannelor%2FLanneLor_Box_Shot.jpg";
                 string siteRedirect = @"http%3A%2F%2Fwww.vendor.example%2Flannelor%2Fme?hu100=" + LicenseHelper.HU100;
                 // Resource texts are encoded here because they can contain spaces, ampersands or
                 // other reserved characters.
@@ -178,7 +178,7 @@ namespace MelteDex.Panels
                 // makes the URL open through its registered handler.
                 process.StartInfo.FileName = @"http://www.facebook.com/dialog/feed?_path=feed&app_id=" + SelvaZo.Properties.Settings.Default.APPID +
                                              @"&redirect_uri=" + siteRedirect + @"&display=page&link=+http%3A%2F%2Fwww.vendor.example%2Flannelor%2F?hu100-referrer=" + LicenseHelper.HU100 +
-                                             @"&description=" + description + @"&picture=" + ImageLocation + @"&caption=" + caption + @"&message=" + personalMessage + @"&from_login=1";
+                                             @"&description=" + description + @"&picture=" + imageLocation + @"&caption=" + caption + @"&message=" + personalMessage + @"&from_login=1";
                 process.Start();
             }
             catch (Exception ex)

@@ -42,15 +42,15 @@ namespace MelteDex.Panels
                 // check for null.
                 if (m_WarningsPanel == null)
                 {
-                    MainPanel mp = WPFHelper.FindChildOfType<MainPanel>(Application.Current.MainWindow);
+                    MainPanel mainPanel = WPFHelper.FindChildOfType<MainPanel>(Application.Current.MainWindow);
 #pragma warning disable 219
                     m_WarningsPanel = null;
                     // Double check because WPFHelper could have returned a wrong object
-                    foreach (System.Windows.Controls.TabItem ti in mp.Tabs)
+                    foreach (System.Windows.Controls.TabItem tab in mainPanel.Tabs)
                     {
-                        if (ti.Content is WarningsPanel)
+                        if (tab.Content is WarningsPanel)
                         {
-                            m_WarningsPanel = (WarningsPanel)ti.Content;
+                            m_WarningsPanel = (WarningsPanel)tab.Content;
                             break;
                         }
                     }
@@ -325,10 +325,10 @@ namespace MelteDex.Panels
 
         #region Property Handlers
 
-        private void InvokePropertyChanged(String PropertyName)
+        private void InvokePropertyChanged(String propertyName)
         {
             if (!DisablePropertyChangedInvocation && PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(PropertyName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -356,13 +356,13 @@ namespace MelteDex.Panels
             }
             else
             {
-                if (((OverviewItem)sender).shouldUseMediumImages)
+                if (overviewItem.shouldUseMediumImages)
                     overviewItem.FoundUsersPanel.ItemContainerStyle = overviewItem.Resources["MediumUserContainerStyleGrayscale"] as Style;
                 else
                     overviewItem.FoundUsersPanel.ItemContainerStyle = overviewItem.Resources["SmallUserContainerStyleGrayscale"] as Style;
             }
 
-            overviewItem.MyPropertyChanged();
+            overviewItem.UpdateOnOffLook();
         }
 
         #endregion Dependency Property Handlers
@@ -376,7 +376,7 @@ namespace MelteDex.Panels
             }
         }
 
-        private void MyPropertyChanged()
+        private void UpdateOnOffLook()
         {
             bool isLoginSuccess;
             FacebookThread.repository.IsAuthorized(FacebookThread.CurrentAccount, out isLoginSuccess);

@@ -75,12 +75,12 @@ namespace MelteDex.Panels
                     if (Uri.TryCreate(url, UriKind.Absolute, out uri) &&
                         (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                     {
-                        var p = new Process();
+                        var process = new Process();
                         // Shell execute hands the URL to the default browser instead of treating
                         // it as an executable path.
-                        p.StartInfo.UseShellExecute = true;
-                        p.StartInfo.FileName = url;    
-                        p.Start();
+                        process.StartInfo.UseShellExecute = true;
+                        process.StartInfo.FileName = url;    
+                        process.Start();
                     }
                 }
                 catch (Exception ex)
