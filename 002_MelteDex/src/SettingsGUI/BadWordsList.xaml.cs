@@ -114,13 +114,13 @@ namespace MelteDex.SettingsGUI
         {
             AllWords = new List<Word>();
             DetectedBuiltInWords = new List<String>(FacebookThread.policyManager.getDetectedBadWords());
-            HashSet<String> _BadWords, _GoodWords;
-            FacebookThread.policyManager.loadWords(out _BadWords, out _GoodWords);
-            BadWords = _BadWords; GoodWords = _GoodWords;
+            HashSet<String> badWords, goodWords;
+            FacebookThread.policyManager.loadWords(out badWords, out goodWords);
+            BadWords = badWords; GoodWords = goodWords;
             // After this, DetectedBuiltInWords holds only detected words not already saved as bad.
             // Saved bad words load as editable rows, and the remaining detected words become
             // read-only rows.
-            DetectedBuiltInWords.RemoveAll(p => _BadWords.Contains(p)); // dont allow users to release built in bad words
+            DetectedBuiltInWords.RemoveAll(p => badWords.Contains(p)); // dont allow users to release built in bad words
             foreach (String word in m_BadWords)
             {
                 AllWords.Add(new Word { word = word, isBad = true, isReadOnly = false });

@@ -10,7 +10,7 @@ namespace MelteDex.SettingsGUI
     public partial class GeneralSettingsControl : UserControl, ISettingsControl
     {
         private bool passwordChanged = false;
-        private PasswordChecker pchecker = new PasswordChecker();
+        private PasswordChecker passwordChecker = new PasswordChecker();
         public event EventHandler SettingChanged;
         public GeneralSettingsControl()
         {
@@ -68,7 +68,7 @@ namespace MelteDex.SettingsGUI
 
         public void Initialize()
         {
-            if   (pchecker.IsAccessDisabled())
+            if   (passwordChecker.IsAccessDisabled())
             {                
                 Password.Password  = String.Empty;
                 Confirm.Password = String.Empty;
@@ -92,17 +92,17 @@ namespace MelteDex.SettingsGUI
             Question.IsEnabled = false;
             Answer.IsEnabled = false;
 
-            bool e;
+            bool shouldForwardEmail;
             string email;
-            FacebookThread.policyManager.GetEmail(out e, out email);
+            FacebookThread.policyManager.GetEmail(out shouldForwardEmail, out email);
             EMail.Text = email;
             if (String.IsNullOrEmpty(email))
             {
                 EMail.Focus();
             }
 
-            Question.Text = pchecker.RestoreQuestion();
-            PassStrangthImage.Source = null;
+            Question.Text = passwordChecker.RestoreQuestion();
+            PassStrengthImage.Source = null;
             word.Text = String.Empty;
 
             if (FacebookThread.policyManager.GetMaxAllowedBadWords() > 0)
@@ -126,7 +126,7 @@ namespace MelteDex.SettingsGUI
             {
                 // Validation runs only when leaving the tab that hosts this control; on failure
                 // the user is sent back to the first tab.
-                if ((e.RemovedItems[0] as TabItem).Content == (object)this)
+                if ((e.RemovedItems[0] as TabItem).Content == this)
                 {
                     if (!CheckValid(out errorMsg))
                     {
@@ -141,22 +141,22 @@ namespace MelteDex.SettingsGUI
         /// Scores one point per character class present, 0 to 4; "abC1" scores 3 and "abc!" scores
         /// 2. Length is not counted.
         /// </summary>
-        private int PassStrength(string _pass)
+        private int PassStrength(string password)
         { 
-            int _score = 0; 
-            if (Regex.Match(_pass, "[a-z]").Success) 
-		        _score++; 
+            int score = 0; 
+            if (Regex.Match(password, "[a-z]").Success) 
+		        score++; 
 
-	        if (Regex.Match(_pass, "[A-Z]").Success) 
-		        _score++; 
+	        if (Regex.Match(password, "[A-Z]").Success) 
+		        score++; 
 
-	        if (Regex.Match(_pass,"[0-9]").Success) 
-		        _score++; 
+	        if (Regex.Match(password,"[0-9]").Success) 
+		        score++; 
 
-	        if (Regex.Match(_pass, @"\W").Success) 
-		        _score++; 
+	        if (Regex.Match(password, @"\W").Success) 
+		        score++; 
 
-	        return _score; 
+	        return score; 
         }
 
         private void Password_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
@@ -166,20 +166,20 @@ namespace MelteDex.SettingsGUI
             switch (strength)
             {
                 case 1:
-                    PassStrangthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.Weak);
+                    PassStrengthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.Weak);
                     break;
                 case 2:
-                    PassStrangthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.Medium);
+                    PassStrengthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.Medium);
                     break;
                 case 3:
-                    PassStrangthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.Strong);
+                    PassStrengthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.Strong);
                     break;
                 case 4:
-                    PassStrangthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.VeryStrong);
+                    PassStrengthImage.Source = ImageHelper.ConvertFromWF(MelteDex.Properties.Resources.VeryStrong);
                     break;
                 // A score of 0, including an empty password, shows no indicator.
                 default:
-                    PassStrangthImage.Source = null;
+                    PassStrengthImage.Source = null;
                     break;
             }
 
@@ -200,20 +200,20 @@ namespace MelteDex.SettingsGUI
                     // recovery data are left as they are.
                     if (passwordChanged)
                     {
-                        pchecker.CreateStorage(Password.Password, Question.Text, Answer.Text);
+                        passwordChecker.CreateStorage(Password.Password, Question.Text, Answer.Text);
                         FacebookThread.policyManager.SetP(Password.Password);
                         FacebookThread.policyManager.SetShouldRestrictUIByPassword(true);
                     }
                 }
                 else
                 {
-                    pchecker.DisableAccessGui();
+                    passwordChecker.DisableAccessGui();
                     FacebookThread.policyManager.SetShouldRestrictUIByPassword(false);
                 }
 
                 // The e-mail is always saved as enabled, even when empty.
                 FacebookThread.policyManager.SetEmail(true, EMail.Text);
-                FacebookThread.policyManager.setWords((this.badWordsList as BadWordsList).BadWords, (this.badWordsList as BadWordsList).GoodWords);
+                FacebookThread.policyManager.setWords(this.badWordsList.BadWords, this.badWordsList.GoodWords);
 
                 // Fewer alerts maps to a limit of 1 bad word; otherwise the limit is 0. Initialize
                 // reads any limit above 0 as checked.

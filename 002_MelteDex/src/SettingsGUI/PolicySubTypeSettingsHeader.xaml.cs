@@ -47,7 +47,7 @@ namespace MelteDex.SettingsGUI {
 	            if (!linkAvailable)
 	            {
 	                warnParent.Foreground = Brushes.Gray;
-	                Inline relyToLink = new Run(Environment.NewLine + MelteDex.Properties.Resources.UI_SetEmailAddressLink)
+	                Inline setEmailLink = new Run(Environment.NewLine + MelteDex.Properties.Resources.UI_SetEmailAddressLink)
 	                                    {
 	                                        Foreground = System.Windows.Application.Current.Resources["linkBrush"] as Brush, 
                                             TextDecorations = new TextDecorationCollection() {new TextDecoration()},
@@ -55,7 +55,7 @@ namespace MelteDex.SettingsGUI {
 	                                    };
 
 
-	                warnParent.Inlines.Add(relyToLink);
+	                warnParent.Inlines.Add(setEmailLink);
 	                warnParent.Cursor = System.Windows.Input.Cursors.Hand;
                     warnParent.MouseLeftButtonDown += warnParent_MouseLeftButtonDown;
                     linkAvailable = true;
@@ -65,9 +65,9 @@ namespace MelteDex.SettingsGUI {
 	        {
 	            // Keeps only the first inline, the fixed text, and drops the link; warnParent must
 	            // hold at least one inline or First throws.
-	            Inline rely = warnParent.Inlines.First();
+	            Inline fixedText = warnParent.Inlines.First();
                 warnParent.Inlines.Clear(); 
-                warnParent.Inlines.Add(rely);
+                warnParent.Inlines.Add(fixedText);
 	            warnParent.Foreground = new SolidColorBrush(Color.FromRgb(60, 137, 195));
                 warnParent.Cursor = null;
 
@@ -87,7 +87,7 @@ namespace MelteDex.SettingsGUI {
 	    void FacebookThread_CurrentAccountChanged(object sender, EventArgs e) {
             // Account id 0 is skipped, so the name lookup runs only for a set account.
             if (SelvaZo.FacebookThread.CurrentAccount != 0) {
-                WarnByMail.Tag = (SelvaZo.FacebookThread.repository.GetMyUser(SelvaZo.FacebookThread.CurrentAccount) as SelvaZo.ObreZoUser).firstName;
+                WarnByMail.Tag = SelvaZo.FacebookThread.repository.GetMyUser(SelvaZo.FacebookThread.CurrentAccount).firstName;
             }
 		}
 

@@ -77,10 +77,10 @@ namespace MelteDex.SettingsGUI
                 // URLS gets no separator after its rows.
                 if (type != ObreZoAlertType.URLS)
                 {
-                    Separator s = new Separator { Margin = new Thickness(0, 10, 0, 10) };
-                    Grid.SetRow(s, subTypeSettingsGrid.RowDefinitions.Count);
+                    Separator separator = new Separator { Margin = new Thickness(0, 10, 0, 10) };
+                    Grid.SetRow(separator, subTypeSettingsGrid.RowDefinitions.Count);
                     subTypeSettingsGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-                    subTypeSettingsGrid.Children.Add(s);
+                    subTypeSettingsGrid.Children.Add(separator);
                 }
             }
         }
