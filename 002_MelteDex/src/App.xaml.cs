@@ -399,10 +399,10 @@ namespace MelteDex
             Microsoft.Win32.RegistryKey regKeyCLSID = null;
 
             string Wow6432Node = "";
-            string pfesRoot = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+            string programFilesX86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
             // ProgramFiles(x86) exists only on 64-bit Windows, where the class is registered under
             // Wow6432Node.
-            if (System.IO.Directory.Exists(pfesRoot))
+            if (System.IO.Directory.Exists(programFilesX86))
             {
                 //this is 64 bit..
                 Wow6432Node = "Wow6432Node\\";

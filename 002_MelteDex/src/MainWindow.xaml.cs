@@ -387,9 +387,9 @@ namespace MelteDex
             new Updater().UpdateNow();
         }
 
-        public void ShowNotifier(string msg, string bntYes, string btnNo, MessageBoxButton buttons, MessageBoxResult defaultResult, NotifierClosedCallback callback)
+        public void ShowNotifier(string msg, string btnYes, string btnNo, MessageBoxButton buttons, MessageBoxResult defaultResult, NotifierClosedCallback callback)
         {
-            Dispatcher.BeginInvoke(new Action(() => callback(LanneLorMessageBox.Show(msg, buttons, defaultResult, bntYes, btnNo))));
+            Dispatcher.BeginInvoke(new Action(() => callback(LanneLorMessageBox.Show(msg, buttons, defaultResult, btnYes, btnNo))));
         }
 
         /// <summary>
