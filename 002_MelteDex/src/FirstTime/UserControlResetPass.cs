@@ -80,9 +80,7 @@ namespace MelteDex.FirstTime
             FirstTimeHandler.IsPassCancel = false;
 
             PasswordChecker checker = new PasswordChecker();
-            string restoredPassword = "";
-
-            restoredPassword = checker.RestorePassword(textBoxWord.Text);
+            string restoredPassword = checker.RestorePassword(textBoxWord.Text);
 
             // An empty string from RestorePassword means the answer was rejected.
             if (restoredPassword != "")
