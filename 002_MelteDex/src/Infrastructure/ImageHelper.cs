@@ -140,10 +140,9 @@ namespace MelteDex.Infrastructure
                     Boolean shouldCache = true;
                     if (parameter != null)
                     {
-                        string val = parameter.ToString();
                         // A parameter that does not parse as a bool sets shouldCache to false, not
                         // to the true default.
-                        Boolean.TryParse(val, out shouldCache);
+                        Boolean.TryParse(parameter.ToString(), out shouldCache);
                     }
                     image = ReadFromFile(path, shouldCache, false);
 
@@ -191,8 +190,7 @@ namespace MelteDex.Infrastructure
                     Boolean shouldCache = true;
                     if (parameter != null)
                     {
-                        string val = parameter.ToString();
-                        Boolean.TryParse(val, out shouldCache);
+                        Boolean.TryParse(parameter.ToString(), out shouldCache);
                     }
                     image = ReadFromFile(path, shouldCache);
 
