@@ -37,7 +37,7 @@ namespace MelteDex.Panels
                 SelvaZo.ObreZoUser.eAgeType age;
                 // The low bound is inclusive and the upper bound is exclusive. For example, bounds
                 // 18 and 30 admit ages 18 to 29.
-                if(LowBound <= user.FzUser.getAge((long)-1,true,out age) && user.FzUser.getAge((long)-1,true,out age) < UpBound)
+                if(LowBound <= user.FzUser.getAge(-1,true,out age) && user.FzUser.getAge(-1,true,out age) < UpBound)
                     return true;
                 else
                     return false;
