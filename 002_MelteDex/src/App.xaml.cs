@@ -52,8 +52,8 @@ namespace MelteDex
                 string procName = Process.GetCurrentProcess().ProcessName;
                 // The result includes this process, so a length above 1 means another copy is
                 // already running.
-                Process[] pname = Process.GetProcessesByName(procName);
-                if (pname.Length > 1)
+                Process[] sameNamedProcesses = Process.GetProcessesByName(procName);
+                if (sameNamedProcesses.Length > 1)
                 {
                     try
                     {
