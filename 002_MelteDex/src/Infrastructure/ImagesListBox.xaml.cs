@@ -14,12 +14,12 @@ namespace MelteDex.Infrastructure
     public partial class ImagesListBox : UserControl, INotifyPropertyChanged
     {
         /// <summary>
-        /// Exposed as SelectionNotAvailable and defaults to true. When true, the selection is
+        /// Defaults to true. When true, the selection is
         /// temporary and cleared when the mouse leaves. When false, the list always keeps an item
         /// selected.
         /// </summary>
-        public static readonly DependencyProperty SelectionAvailableProperty =
-            DependencyProperty.Register("SelectionAvailable", typeof(bool), typeof(ImagesListBox),
+        public static readonly DependencyProperty SelectionNotAvailableProperty =
+            DependencyProperty.Register("SelectionNotAvailable", typeof(bool), typeof(ImagesListBox),
             new UIPropertyMetadata(true));
 
         public static readonly DependencyProperty ContainerStyleProperty =
@@ -92,11 +92,11 @@ namespace MelteDex.Infrastructure
         {
             get
             {
-                return (bool)GetValue(SelectionAvailableProperty);
+                return (bool)GetValue(SelectionNotAvailableProperty);
             }
             set
             {
-                SetValue(SelectionAvailableProperty, value);
+                SetValue(SelectionNotAvailableProperty, value);
             }
         }
 
