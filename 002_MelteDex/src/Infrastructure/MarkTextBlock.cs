@@ -127,11 +127,11 @@ namespace MelteDex.Infrastructure
         
         private static void CreateDocument(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var txt = (sender as MarkTextBlock);
-            var text = txt.Text ?? string.Empty;
+            var block = (sender as MarkTextBlock);
+            var text = block.Text ?? string.Empty;
 
-            txt.Inlines.Clear();
-            var words = new List<string>(txt.MarkWords);
+            block.Inlines.Clear();
+            var words = new List<string>(block.MarkWords);
             // Each "[...]" segment, brackets included, is added as a word to find. A "[" with no
             // later "]" is ignored. For example, "see [Tom] now" adds "[Tom]".
             int indexStart = text.IndexOf('[');
@@ -173,16 +173,16 @@ namespace MelteDex.Infrastructure
 
                 if (indexFirst == text.Length)
                 {
-                    txt.Inlines.Add(new Run(text));
+                    block.Inlines.Add(new Run(text));
                     text = string.Empty;
                 }
                 else
                 {
-                    txt.Inlines.Add(new Run(text.Remove(indexFirst)));
+                    block.Inlines.Add(new Run(text.Remove(indexFirst)));
                     if (willWrite.StartsWith("["))
-                        txt.Inlines.Add(new Run(willWrite.Replace("[", "").Replace("]", "")) { FontWeight = FontWeights.Bold });
+                        block.Inlines.Add(new Run(willWrite.Replace("[", "").Replace("]", "")) { FontWeight = FontWeights.Bold });
                     else
-                        txt.Inlines.Add(new Run(willWrite) { Foreground = txt.MarkWordsForeground, Background = txt.MarkWordsBackground });
+                        block.Inlines.Add(new Run(willWrite) { Foreground = block.MarkWordsForeground, Background = block.MarkWordsBackground });
                     text = text.Remove(0, indexFirst + willWrite.Length);
                 }
                 indexFirst = text.Length;
@@ -190,7 +190,7 @@ namespace MelteDex.Infrastructure
             // Set only when some word existed. This lets the deferred RefreshIfNotInitialized
             // rebuild a block whose ancestors' words were not yet reachable.
             if (words.Count > 0)
-                txt.isInitialized = true;
+                block.isInitialized = true;
         }
 
         private bool isInitialized;
