@@ -23,7 +23,7 @@ namespace MelteDex.Panels
         private WarningsPanel m_WarningsPanel;
         private System.Windows.Threading.DispatcherTimer m_Timer;
 
-        private int m_Dot_count;
+        private int m_DotCount;
 
         private bool shouldUseMediumImages = false;
 
@@ -205,7 +205,7 @@ namespace MelteDex.Panels
             m_Timer = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromSeconds(1),
                                                                    System.Windows.Threading.DispatcherPriority.Background,
                                                                    m_Timer_Tick, Dispatcher);
-            m_Dot_count = 0;
+            m_DotCount = 0;
 
             // Set up UI
             AlertType = alertType;
@@ -291,20 +291,20 @@ namespace MelteDex.Panels
         }
 
         /// <summary>
-        /// m_Dot_count cycles 0, 1, 2, so the text gets 1, 2, 3 progress characters on successive
+        /// m_DotCount cycles 0, 1, 2, so the text gets 1, 2, 3 progress characters on successive
         /// one-second ticks and then starts again at 1.
         /// </summary>
         private void m_Timer_Tick(object sender, EventArgs e)
         {
             StatusScanning.Text = Properties.Resources.UI_Scanning_Progress_Word + Properties.Resources.UI_Scanning_Progress_Character;
-            for (int i = 0; i < m_Dot_count; i++)
+            for (int i = 0; i < m_DotCount; i++)
             {
                 StatusScanning.Text += Properties.Resources.UI_Scanning_Progress_Character;
             }
-            ++m_Dot_count;
-            if (m_Dot_count > 2)
+            ++m_DotCount;
+            if (m_DotCount > 2)
             {
-                m_Dot_count = 0;
+                m_DotCount = 0;
             }
         }
 
@@ -401,9 +401,9 @@ namespace MelteDex.Panels
             }
             else
             {
-                BrushConverter bc = new BrushConverter();
+                BrushConverter brushConverter = new BrushConverter();
 
-                featureText.Foreground = (Brush)bc.ConvertFrom("#3C89C3");
+                featureText.Foreground = (Brush)brushConverter.ConvertFrom("#3C89C3");
 
                 StatusOK.Text = Properties.XamlLocalization.No_Problems;
 
@@ -414,7 +414,7 @@ namespace MelteDex.Panels
                     StatusOK.Visibility = Visibility.Visible;
                 }
 
-                StatusOK.Foreground = (Brush)bc.ConvertFrom("#FF94C84F");
+                StatusOK.Foreground = (Brush)brushConverter.ConvertFrom("#FF94C84F");
                 StatusScanning.Foreground = Brushes.Gray;
             }
         }
