@@ -14,12 +14,12 @@ namespace MelteDex.Infrastructure
     public partial class ImagesListBox : UserControl, INotifyPropertyChanged
     {
         /// <summary>
-        /// Exposed as SelectionNotAvailable and defaults to true. When true, the selection is
+        /// Defaults to true. When true, the selection is
         /// temporary and cleared when the mouse leaves. When false, the list always keeps an item
         /// selected.
         /// </summary>
-        public static readonly DependencyProperty SelectionAvailableProperty =
-            DependencyProperty.Register("SelectionAvailable", typeof(bool), typeof(ImagesListBox),
+        public static readonly DependencyProperty SelectionNotAvailableProperty =
+            DependencyProperty.Register("SelectionNotAvailable", typeof(bool), typeof(ImagesListBox),
             new UIPropertyMetadata(true));
 
         public static readonly DependencyProperty ContainerStyleProperty =
@@ -42,7 +42,7 @@ namespace MelteDex.Infrastructure
         /// Set when a context menu opens over an image. It stops OnMouseLeave from clearing the
         /// selection while the pointer is over the menu.
         /// </summary>
-        private bool opendContextMenu;
+        private bool openedContextMenu;
 
         public ImagesListBox()
         {
@@ -63,7 +63,7 @@ namespace MelteDex.Infrastructure
                 {
                     list.SelectedIndex = -1;
                 }
-                opendContextMenu = false;
+                openedContextMenu = false;
             }
         }
 
@@ -74,7 +74,7 @@ namespace MelteDex.Infrastructure
             {
                 if (e.OriginalSource is Image)
                 {
-                    opendContextMenu = true;
+                    openedContextMenu = true;
                 }
             }
         }
@@ -82,7 +82,7 @@ namespace MelteDex.Infrastructure
         protected override void OnMouseLeave(MouseEventArgs e)
         {
             base.OnMouseLeave(e);
-            if (SelectionNotAvailable && !opendContextMenu)
+            if (SelectionNotAvailable && !openedContextMenu)
             {
                 list.SelectedIndex = -1;
             }
@@ -92,11 +92,11 @@ namespace MelteDex.Infrastructure
         {
             get
             {
-                return (bool)GetValue(SelectionAvailableProperty);
+                return (bool)GetValue(SelectionNotAvailableProperty);
             }
             set
             {
-                SetValue(SelectionAvailableProperty, value);
+                SetValue(SelectionNotAvailableProperty, value);
             }
         }
 

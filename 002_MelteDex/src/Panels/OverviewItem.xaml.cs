@@ -23,7 +23,7 @@ namespace MelteDex.Panels
         private WarningsPanel m_WarningsPanel;
         private System.Windows.Threading.DispatcherTimer m_Timer;
 
-        private int m_Dot_count;
+        private int m_DotCount;
 
         private bool shouldUseMediumImages = false;
 
@@ -42,15 +42,15 @@ namespace MelteDex.Panels
                 // check for null.
                 if (m_WarningsPanel == null)
                 {
-                    MainPanel mp = WPFHelper.FindChildOfType<MainPanel>(Application.Current.MainWindow);
+                    MainPanel mainPanel = WPFHelper.FindChildOfType<MainPanel>(Application.Current.MainWindow);
 #pragma warning disable 219
                     m_WarningsPanel = null;
                     // Double check because WPFHelper could have returned a wrong object
-                    foreach (System.Windows.Controls.TabItem ti in mp.Tabs)
+                    foreach (System.Windows.Controls.TabItem tab in mainPanel.Tabs)
                     {
-                        if (ti.Content is WarningsPanel)
+                        if (tab.Content is WarningsPanel)
                         {
-                            m_WarningsPanel = (WarningsPanel)ti.Content;
+                            m_WarningsPanel = (WarningsPanel)tab.Content;
                             break;
                         }
                     }
@@ -205,7 +205,7 @@ namespace MelteDex.Panels
             m_Timer = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromSeconds(1),
                                                                    System.Windows.Threading.DispatcherPriority.Background,
                                                                    m_Timer_Tick, Dispatcher);
-            m_Dot_count = 0;
+            m_DotCount = 0;
 
             // Set up UI
             AlertType = alertType;
@@ -291,20 +291,20 @@ namespace MelteDex.Panels
         }
 
         /// <summary>
-        /// m_Dot_count cycles 0, 1, 2, so the text gets 1, 2, 3 progress characters on successive
+        /// m_DotCount cycles 0, 1, 2, so the text gets 1, 2, 3 progress characters on successive
         /// one-second ticks and then starts again at 1.
         /// </summary>
         private void m_Timer_Tick(object sender, EventArgs e)
         {
             StatusScanning.Text = Properties.Resources.UI_Scanning_Progress_Word + Properties.Resources.UI_Scanning_Progress_Character;
-            for (int i = 0; i < m_Dot_count; i++)
+            for (int i = 0; i < m_DotCount; i++)
             {
                 StatusScanning.Text += Properties.Resources.UI_Scanning_Progress_Character;
             }
-            ++m_Dot_count;
-            if (m_Dot_count > 2)
+            ++m_DotCount;
+            if (m_DotCount > 2)
             {
-                m_Dot_count = 0;
+                m_DotCount = 0;
             }
         }
 
@@ -325,10 +325,10 @@ namespace MelteDex.Panels
 
         #region Property Handlers
 
-        private void InvokePropertyChanged(String PropertyName)
+        private void InvokePropertyChanged(String propertyName)
         {
             if (!DisablePropertyChangedInvocation && PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(PropertyName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -356,13 +356,13 @@ namespace MelteDex.Panels
             }
             else
             {
-                if (((OverviewItem)sender).shouldUseMediumImages)
+                if (overviewItem.shouldUseMediumImages)
                     overviewItem.FoundUsersPanel.ItemContainerStyle = overviewItem.Resources["MediumUserContainerStyleGrayscale"] as Style;
                 else
                     overviewItem.FoundUsersPanel.ItemContainerStyle = overviewItem.Resources["SmallUserContainerStyleGrayscale"] as Style;
             }
 
-            overviewItem.MyPropertyChanged();
+            overviewItem.UpdateOnOffLook();
         }
 
         #endregion Dependency Property Handlers
@@ -376,7 +376,7 @@ namespace MelteDex.Panels
             }
         }
 
-        private void MyPropertyChanged()
+        private void UpdateOnOffLook()
         {
             bool isLoginSuccess;
             FacebookThread.repository.IsAuthorized(FacebookThread.CurrentAccount, out isLoginSuccess);
@@ -401,9 +401,9 @@ namespace MelteDex.Panels
             }
             else
             {
-                BrushConverter bc = new BrushConverter();
+                BrushConverter brushConverter = new BrushConverter();
 
-                featureText.Foreground = (Brush)bc.ConvertFrom("#3C89C3");
+                featureText.Foreground = (Brush)brushConverter.ConvertFrom("#3C89C3");
 
                 StatusOK.Text = Properties.XamlLocalization.No_Problems;
 
@@ -414,7 +414,7 @@ namespace MelteDex.Panels
                     StatusOK.Visibility = Visibility.Visible;
                 }
 
-                StatusOK.Foreground = (Brush)bc.ConvertFrom("#FF94C84F");
+                StatusOK.Foreground = (Brush)brushConverter.ConvertFrom("#FF94C84F");
                 StatusScanning.Foreground = Brushes.Gray;
             }
         }
