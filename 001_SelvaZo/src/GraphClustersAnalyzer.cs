@@ -40,14 +40,14 @@ namespace SelvaZo
 			{
 				return;
 			}
-			foreach (ObreZoCluster current in this.clusters.Values)
+			foreach (ObreZoCluster cluster in this.clusters.Values)
 			{
-				foreach (long current2 in current.members.Keys)
+				foreach (long memberUid in cluster.members.Keys)
 				{
 					// A user found in several clusters maps to the first one enumerated.
-					if (!this.userClusters.ContainsKey(current2))
+					if (!this.userClusters.ContainsKey(memberUid))
 					{
-						this.userClusters.Add(current2, current);
+						this.userClusters.Add(memberUid, cluster);
 					}
 				}
 			}
@@ -86,122 +86,121 @@ namespace SelvaZo
 		}
 		private void attachFamilyToCluster()
 		{
-			ObreZoCluster obreZoCluster = null;
+			ObreZoCluster familyCluster = null;
 			// A cluster qualifies with more than two potential family members; the one with the
 			// most wins.
-			int num = 2;
-			foreach (ObreZoCluster current in this.clusters.Values)
+			int maxFamilyCount = 2;
+			foreach (ObreZoCluster cluster in this.clusters.Values)
 			{
-				int num2 = 0;
-				foreach (long current2 in current.members.Keys)
+				int familyCount = 0;
+				foreach (long memberUid in cluster.members.Keys)
 				{
-					if (this.potentialFamily.Contains(current2))
+					if (this.potentialFamily.Contains(memberUid))
 					{
-						num2++;
+						familyCount++;
 					}
 				}
-				if (num < num2)
+				if (maxFamilyCount < familyCount)
 				{
-					num = num2;
-					obreZoCluster = current;
+					maxFamilyCount = familyCount;
+					familyCluster = cluster;
 				}
 			}
-			if (obreZoCluster == null)
+			if (familyCluster == null)
 			{
 				return;
 			}
-			List<long> list = new List<long>();
-			foreach (long current3 in this.unassignedUsers)
+			List<long> attachedUsers = new List<long>();
+			foreach (long uid in this.unassignedUsers)
 			{
-				if (this.potentialFamily.Contains(current3))
+				if (this.potentialFamily.Contains(uid))
 				{
-					obreZoCluster.append(current3);
-					list.Add(current3);
+					familyCluster.append(uid);
+					attachedUsers.Add(uid);
 				}
 			}
-			foreach (long current4 in list)
+			foreach (long uid in attachedUsers)
 			{
-				this.unassignedUsers.Remove(current4);
+				this.unassignedUsers.Remove(uid);
 			}
 		}
 		private void processUsers(bool validateNew)
 		{
 			// The loop works on a copy because its body adds to and removes from unassignedUsers.
-			HashSet<long> hashSet = this.unassignedUsers;
+			HashSet<long> sourceUsers = this.unassignedUsers;
 			if (validateNew)
 			{
-				hashSet = this.newUsers;
+				sourceUsers = this.newUsers;
 			}
-			HashSet<long> hashSet2 = new HashSet<long>();
-			foreach (long current in hashSet)
+			HashSet<long> usersCopy = new HashSet<long>();
+			foreach (long uid in sourceUsers)
 			{
-				hashSet2.Add(current);
+				usersCopy.Add(uid);
 			}
-			foreach (long current2 in hashSet2)
+			foreach (long uid in usersCopy)
 			{
-				Dictionary<string, int> dictionary = new Dictionary<string, int>();
-				int num = 0;
-				if (this.mutualFriends.ContainsKey(current2))
+				Dictionary<string, int> mutualCountByCluster = new Dictionary<string, int>();
+				int bestCount = 0;
+				if (this.mutualFriends.ContainsKey(uid))
 				{
-					ObreZoCluster obreZoCluster = null;
-					HashSet<long> hashSet3 = this.mutualFriends[current2];
-					foreach (long current3 in hashSet3)
+					ObreZoCluster bestCluster = null;
+					HashSet<long> userMutualFriends = this.mutualFriends[uid];
+					foreach (long friendUid in userMutualFriends)
 					{
-						if (this.userClusters.ContainsKey(current3))
+						if (this.userClusters.ContainsKey(friendUid))
 						{
-							ObreZoCluster obreZoCluster2 = this.userClusters[current3];
-							int num2 = 1;
-							if (!dictionary.ContainsKey(obreZoCluster2.name))
+							ObreZoCluster friendCluster = this.userClusters[friendUid];
+							int mutualCount = 1;
+							if (!mutualCountByCluster.ContainsKey(friendCluster.name))
 							{
-								dictionary.Add(obreZoCluster2.name, num2);
+								mutualCountByCluster.Add(friendCluster.name, mutualCount);
 							}
 							else
 							{
-								num2 = dictionary[obreZoCluster2.name];
-								num2++;
-								dictionary[obreZoCluster2.name] = num2;
+								mutualCount = mutualCountByCluster[friendCluster.name];
+								mutualCount++;
+								mutualCountByCluster[friendCluster.name] = mutualCount;
 							}
 							// Picks the cluster holding most of the user's mutual friends and
 							// ignores single-member clusters. Ties go to the equal or larger
 							// cluster, the later one on equal size.
-							if (obreZoCluster2.members.Count > 1 && num2 > 0 && (num2 > num || (num2 == num && (obreZoCluster == null || obreZoCluster2.members.Count >= obreZoCluster.members.Count))))
+							if (friendCluster.members.Count > 1 && mutualCount > 0 && (mutualCount > bestCount || (mutualCount == bestCount && (bestCluster == null || friendCluster.members.Count >= bestCluster.members.Count))))
 							{
-								num = num2;
-								obreZoCluster = obreZoCluster2;
+								bestCount = mutualCount;
+								bestCluster = friendCluster;
 							}
 						}
 					}
-					if (obreZoCluster != null)
+					if (bestCluster != null)
 					{
-						ObreZoCluster obreZoCluster3 = obreZoCluster;
 						if (validateNew)
 						{
 							// Share of the cluster that are mutual friends: 3 of 4 members gives
 							// 0.75. Below the rate, the user leaves its cluster and becomes
 							// unassigned; at the rate, it joins the cluster.
-							float num3 = (float)num / (float)obreZoCluster3.members.Count;
-							if (num3 < this.attachmentRate)
+							float mutualShare = (float)bestCount / bestCluster.members.Count;
+							if (mutualShare < this.attachmentRate)
 							{
-								if (this.userClusters.ContainsKey(current2))
+								if (this.userClusters.ContainsKey(uid))
 								{
-									this.userClusters[current2].members.Remove(current2);
-									this.userClusters.Remove(current2);
+									this.userClusters[uid].members.Remove(uid);
+									this.userClusters.Remove(uid);
 								}
-								this.unassignedUsers.Add(current2);
+								this.unassignedUsers.Add(uid);
 							}
-							else if (!this.userClusters.ContainsKey(current2))
+							else if (!this.userClusters.ContainsKey(uid))
 							{
-								obreZoCluster3.append(current2);
-								this.userClusters.Add(current2, obreZoCluster3);
+								bestCluster.append(uid);
+								this.userClusters.Add(uid, bestCluster);
 							}
 						}
-						else if (num > 1 || (num > 0 && hashSet3.Count > 1))
+						else if (bestCount > 1 || (bestCount > 0 && userMutualFriends.Count > 1))
 						{
-							obreZoCluster3.append(current2);
-							if (!this.userClusters.ContainsKey(current2))
+							bestCluster.append(uid);
+							if (!this.userClusters.ContainsKey(uid))
 							{
-								this.userClusters.Add(current2, obreZoCluster3);
-								this.unassignedUsers.Remove(current2);
+								this.userClusters.Add(uid, bestCluster);
+								this.unassignedUsers.Remove(uid);
 							}
 						}
 					}
@@ -217,40 +216,40 @@ namespace SelvaZo
 		{
 			this.sortedUsers = new List<long>(this.mutualFriends.Keys);
 			this.sortedUsers.Sort(new DegreeAndFamilyComparer(this.mutualFriends, this.potentialFamily));
-			string text = string.Empty;
+			string namePrefix = string.Empty;
 			switch (this.clusterType)
 			{
 			case ObreZoCluster.eClusterType.STRONGLY_CONNECTED:
-				text = "SC_Cluster";
+				namePrefix = "SC_Cluster";
 				break;
 			case ObreZoCluster.eClusterType.CONNECTED:
-				text = "C_Cluster";
+				namePrefix = "C_Cluster";
 				break;
 			case ObreZoCluster.eClusterType.CLIQUE:
-				text = "CLIQUE_Cluster";
+				namePrefix = "CLIQUE_Cluster";
 				break;
 			}
 			this.currentCluster = new ObreZoCluster();
 			this.currentCluster.clusterType = this.clusterType;
 			// Names are numbered from 1 per run, such as C_Cluster1 and C_Cluster2.
-			int num = this.clusters.Count + 1;
-			foreach (long current in this.sortedUsers)
+			int clusterNumber = this.clusters.Count + 1;
+			foreach (long uid in this.sortedUsers)
 			{
-				if (!this.userClusters.ContainsKey(current))
+				if (!this.userClusters.ContainsKey(uid))
 				{
-					this.currentCluster.append(current);
-					this.userClusters.Add(current, this.currentCluster);
+					this.currentCluster.append(uid);
+					this.userClusters.Add(uid, this.currentCluster);
 					// Rejections apply only to the current seed, so a user turned away by one
 					// cluster can join a later one.
 					this.rejectedUsers.Clear();
-					this.expandCluster(current);
+					this.expandCluster(uid);
 					// Groups of one or two are discarded, and their members go back to the
 					// unassigned set.
 					if (this.currentCluster.members.Count > 2)
 					{
-						this.currentCluster.name = text + num.ToString();
+						this.currentCluster.name = namePrefix + clusterNumber.ToString();
 						this.clusters.Add(this.currentCluster.name, this.currentCluster);
-						num++;
+						clusterNumber++;
 					}
 					else
 					{
@@ -273,69 +272,69 @@ namespace SelvaZo
 			{
 				return;
 			}
-			HashSet<long> hashSet = this.mutualFriends[userId];
+			HashSet<long> friends = this.mutualFriends[userId];
 			// Builds a graph of mutual-friend edges among this user's friends that are still free
 			// and not rejected.
-			Dictionary<long, HashSet<long>> dictionary = new Dictionary<long, HashSet<long>>();
-			long[] array = hashSet.ToArray<long>();
-			for (int i = 0; i < array.Length; i++)
+			Dictionary<long, HashSet<long>> friendGraph = new Dictionary<long, HashSet<long>>();
+			long[] friendArray = friends.ToArray<long>();
+			for (int i = 0; i < friendArray.Length; i++)
 			{
-				long num = array[i];
-				if (!this.userClusters.ContainsKey(num) && !this.rejectedUsers.Contains(num))
+				long firstUid = friendArray[i];
+				if (!this.userClusters.ContainsKey(firstUid) && !this.rejectedUsers.Contains(firstUid))
 				{
-					for (int j = i + 1; j < array.Length; j++)
+					for (int j = i + 1; j < friendArray.Length; j++)
 					{
-						long num2 = array[j];
+						long secondUid = friendArray[j];
 						// Every listed friend needs its own key in mutualFriends, or the indexer
 						// throws.
-						if (!this.userClusters.ContainsKey(num2) && !this.rejectedUsers.Contains(num2) && this.mutualFriends[num].Contains(num2))
+						if (!this.userClusters.ContainsKey(secondUid) && !this.rejectedUsers.Contains(secondUid) && this.mutualFriends[firstUid].Contains(secondUid))
 						{
-							this.addMutualEdge(num, num2, ref dictionary);
+							this.addMutualEdge(firstUid, secondUid, ref friendGraph);
 						}
 					}
 				}
 			}
-			if (dictionary.Count == 0)
+			if (friendGraph.Count == 0)
 			{
 				return;
 			}
-			List<long> list = new List<long>(dictionary.Keys);
-			list.Sort(new DegreeAndFamilyComparer(dictionary, this.potentialFamily));
-			HashSet<long> hashSet2 = new HashSet<long>();
-			foreach (long current in list)
+			List<long> candidates = new List<long>(friendGraph.Keys);
+			candidates.Sort(new DegreeAndFamilyComparer(friendGraph, this.potentialFamily));
+			HashSet<long> acceptedUsers = new HashSet<long>();
+			foreach (long candidate in candidates)
 			{
-				if (this.mutualFriends.ContainsKey(current))
+				if (this.mutualFriends.ContainsKey(candidate))
 				{
-					int num3 = 0;
-					HashSet<long> hashSet3 = this.mutualFriends[current];
-					foreach (long current2 in this.currentCluster.members.Keys)
+					int friendsInCluster = 0;
+					HashSet<long> candidateFriends = this.mutualFriends[candidate];
+					foreach (long memberUid in this.currentCluster.members.Keys)
 					{
-						if (hashSet3.Contains(current2))
+						if (candidateFriends.Contains(memberUid))
 						{
-							num3++;
+							friendsInCluster++;
 						}
 					}
 					// The share of current members who are friends of the candidate, for example 2
 					// of 3 gives 0.67. Members grow as candidates are accepted, so later
 					// candidates face a larger denominator.
-					float num4 = (float)num3 / (float)this.currentCluster.members.Count;
-					if (num4 >= this.attachmentRate)
+					float memberShare = (float)friendsInCluster / this.currentCluster.members.Count;
+					if (memberShare >= this.attachmentRate)
 					{
-						hashSet2.Add(current);
-						this.currentCluster.append(current);
-						this.userClusters.Add(current, this.currentCluster);
+						acceptedUsers.Add(candidate);
+						this.currentCluster.append(candidate);
+						this.userClusters.Add(candidate, this.currentCluster);
 					}
 					else
 					{
-						this.rejectedUsers.Add(current);
+						this.rejectedUsers.Add(candidate);
 					}
 				}
 			}
 			// Expansion recurses from each newly accepted user, so recursion depth follows the
 			// chain of accepted friends.
-			foreach (long current3 in hashSet2)
+			foreach (long acceptedUid in acceptedUsers)
 			{
-				this.expandCluster(current3);
+				this.expandCluster(acceptedUid);
 			}
 		}
 		private void addMutualEdge(long first, long second, ref Dictionary<long, HashSet<long>> graph)
@@ -350,15 +349,15 @@ namespace SelvaZo
 		{
 			if (!graph.ContainsKey(userId))
 			{
-				HashSet<long> hashSet = new HashSet<long>();
-				hashSet.Add(neighborId);
-				graph.Add(userId, hashSet);
+				HashSet<long> neighbors = new HashSet<long>();
+				neighbors.Add(neighborId);
+				graph.Add(userId, neighbors);
 				return;
 			}
-			HashSet<long> hashSet2 = graph[userId];
-			if (!hashSet2.Contains(neighborId))
+			HashSet<long> existingNeighbors = graph[userId];
+			if (!existingNeighbors.Contains(neighborId))
 			{
-				hashSet2.Add(neighborId);
+				existingNeighbors.Add(neighborId);
 			}
 		}
 	}
