@@ -59,7 +59,7 @@ namespace SelvaZo
         }
 
         //called asynchronously from Api.Friends.GetMutalFriends with one user at a time
-        void CalcMutualsCBU(IList<long> mutualUIDs, object o2, FacebookException exception)
+        void CalcMutualsCallback(IList<long> mutualUIDs, object userState, FacebookException exception)
         {
             LanguageHandler.SetLanguage();
             MutualFriendState state = null;            
@@ -72,9 +72,9 @@ namespace SelvaZo
                     return;
                 }
 
-                if (o2 is MutualFriendState)
+                if (userState is MutualFriendState)
                 {
-                    state = o2 as MutualFriendState;
+                    state = userState as MutualFriendState;
                 }
 
                 if (state == null)
@@ -100,8 +100,8 @@ namespace SelvaZo
                 }
                 else
                 {
-                    HashSet<long> mutualUIDs2 = new HashSet<long>(mutualUIDs);
-                    completeMFList[state.uid] = mutualUIDs2;
+                    HashSet<long> mutualUIDSet = new HashSet<long>(mutualUIDs);
+                    completeMFList[state.uid] = mutualUIDSet;
 
                     String strUID = state.uid.ToString();
                     foreach (long mutualUID in mutualUIDs)
@@ -155,7 +155,7 @@ namespace SelvaZo
                 MutualFriendState state = new MutualFriendState();                
                 state.uid = user.uid;
 
-                api.Friends.GetMutualFriendsAsync(user.uid, new Facebook.Rest.Friends.GetMutualFriendsCallback(this.CalcMutualsCBU), state);
+                api.Friends.GetMutualFriendsAsync(user.uid, new Facebook.Rest.Friends.GetMutualFriendsCallback(this.CalcMutualsCallback), state);
                 
                 return true;
             }
@@ -201,9 +201,9 @@ namespace SelvaZo
                 clusters = new Dictionary<string, ObreZoCluster>();
             else
                 clusters = FacebookThread.repository.GetClusters(accountID,clusterType);
-            GraphClustersAnalyzer gdanal = new GraphClustersAnalyzer(accountID, FacebookThread.repository.GetFriends(accountID), clusters,
+            GraphClustersAnalyzer analyzer = new GraphClustersAnalyzer(accountID, FacebookThread.repository.GetFriends(accountID), clusters,
                                                         recentlyDetectedUsers, threshold);
-            Dictionary<string, ObreZoCluster> newClusters = gdanal.getClusters(clusterType);
+            Dictionary<string, ObreZoCluster> newClusters = analyzer.getClusters(clusterType);
 
             FacebookThread.repository.SetClusters(accountID, newClusters, clusterType);
 
