@@ -381,7 +381,7 @@ null, actionLinks, accountId.ToString(), accountId);
         public static DateTime getTime(long timestamp)
         {
             DateTime Jan1st1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            Jan1st1970 = Jan1st1970.AddSeconds((double)timestamp);
+            Jan1st1970 = Jan1st1970.AddSeconds(timestamp);
             return Jan1st1970;
         }
 
@@ -679,9 +679,9 @@ null, actionLinks, accountId.ToString(), accountId);
                 {
                     if (childNode.Name == "uid")
                     {
-                        long length;
-                        long.TryParse(childNode.InnerText, out length);
-                        uid = length;
+                        long parsedUid;
+                        long.TryParse(childNode.InnerText, out parsedUid);
+                        uid = parsedUid;
                     }
                     else if (childNode.Name == "profile_update_time")
                     {
@@ -771,11 +771,11 @@ null, actionLinks, accountId.ToString(), accountId);
                 return;
             }
 
-            int index1 = url.IndexOf("http", index + expectedPrefix.Length);
-            if (index1 > 0 && index1 < url.Length - 1)
+            int httpIndex = url.IndexOf("http", index + expectedPrefix.Length);
+            if (httpIndex > 0 && httpIndex < url.Length - 1)
             {
                 // get rid of the extra data up to the first http
-                url = url.Substring(index1);
+                url = url.Substring(httpIndex);
             }
 
         }
@@ -962,7 +962,7 @@ null, actionLinks, accountId.ToString(), accountId);
                 bool hsDone = false;
 
                 int minYear = -1;
-                bool tempHS = false;
+                bool hasHighSchoolYear = false;
                 if (u.hs_info != null)
                 {
                     if (u.hs_info.grad_year !=null)
@@ -986,7 +986,7 @@ null, actionLinks, accountId.ToString(), accountId);
                                 {
                                     // the high school graduation year is known
                                     age.yearHighSchool = u.hs_info.grad_year.Value;
-                                    tempHS = true;
+                                    hasHighSchoolYear = true;
                                     // Birth year is taken as graduation minus 18; for example
                                     // graduating in 2000 gives 1982-01-01.
                                     DateTime dt = new DateTime(age.yearHighSchool - 18, 1, 1);
@@ -1046,7 +1046,7 @@ null, actionLinks, accountId.ToString(), accountId);
                         }
                     }
                 }
-                int minYear1 = -1;
+                int firstJobYear = -1;
                 if (u.work_history != null && u.work_history.work_info != null)
                 {
                     age.jobCount = u.work_history.work_info.Count;
@@ -1072,9 +1072,9 @@ null, actionLinks, accountId.ToString(), accountId);
                             string start_date = info.start_date;
                             // Month or day being 0 causes error
                             DateTime dtJobStart = DateTime.Parse(start_date);
-                            if ((minYear1 == -1) || (dtJobStart.Year < minYear1))
+                            if ((firstJobYear == -1) || (dtJobStart.Year < firstJobYear))
                             {
-                                minYear1 = dtJobStart.Year;
+                                firstJobYear = dtJobStart.Year;
                                 age.yearFirstJob = dtJobStart.Year;
                             }
                         }
@@ -1086,13 +1086,13 @@ null, actionLinks, accountId.ToString(), accountId);
                             if (rawStartDate.Length == 4 || (rawStartDate.Length > 4 && rawStartDate[4] == '-'))
                             {
                                 string yearText = rawStartDate.Substring(0, 4);
-                                int length = -1;
-                                if (int.TryParse(yearText, out length))
+                                int parsedYear = -1;
+                                if (int.TryParse(yearText, out parsedYear))
                                 {
-                                    if ((minYear1 == -1) || length < minYear1)
+                                    if ((firstJobYear == -1) || parsedYear < firstJobYear)
                                     {
-                                        minYear1 = length;
-                                        age.yearFirstJob = length;
+                                        firstJobYear = parsedYear;
+                                        age.yearFirstJob = parsedYear;
                                     }
                                 }
                             }
@@ -1107,7 +1107,7 @@ null, actionLinks, accountId.ToString(), accountId);
                     // Birth year is the first job year minus 15, minus 3 more when a high school
                     // year was known; for example a 2010 first job with high school gives 1992.
                     int ageHS = 3;
-                    if (!tempHS)
+                    if (!hasHighSchoolYear)
                     {
                         ageHS = 0;
                     }
@@ -1115,13 +1115,13 @@ null, actionLinks, accountId.ToString(), accountId);
                     if (age.jobCount > 1)
                     {
 
-                        if (minYear1 != -1)
+                        if (firstJobYear != -1)
                         {
-                            if (minYear1 > DateTime.Today.Year - 120)
+                            if (firstJobYear > DateTime.Today.Year - 120)
                             {
-                                if (minYear1 < DateTime.Today.Year)
+                                if (firstJobYear < DateTime.Today.Year)
                                 {
-                                    age.estimatedBirthday = new DateTime(minYear1 - ageHS - yearsToCount, 1, 1);
+                                    age.estimatedBirthday = new DateTime(firstJobYear - ageHS - yearsToCount, 1, 1);
                                     age.estimatedAge = ObreZoUserAge.getAgeByDate(age.estimatedBirthday);
                                 }
                                 else
