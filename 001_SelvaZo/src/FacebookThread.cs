@@ -232,7 +232,7 @@ namespace SelvaZo
                     policyManager.load();
 
 	                // periodic routines thread
-	                timer = new System.Threading.Timer((TimerCallback) try_cleanUrls, null, new TimeSpan(0, 0, 0),
+	                timer = new System.Threading.Timer(try_cleanUrls, null, new TimeSpan(0, 0, 0),
 	                    runTime);
 	                mainThread = new Thread(MainThread);
 	                mainThread.Name = "Facebook periodic";
@@ -432,7 +432,7 @@ namespace SelvaZo
         /// Every new instance also clears the shared isAllAborted flag and sets the shared runTime
         /// to 3 hours. InitMainThread reads runTime as the cleanup timer period.
         /// </summary>
-        private FacebookThread(long e)
+        private FacebookThread(long accountID)
         {
             InvalidSessionCounter = 0;
             abortThread = false;
@@ -444,7 +444,7 @@ namespace SelvaZo
             upTime = new TimeSpan(0, 0, 0);
             runTime = new TimeSpan(3, 0, 0);
 
-            accountID = e;
+            this.accountID = accountID;
             facebookDataHandler = new FacebookDataHandler(this, repository);
         }
 
