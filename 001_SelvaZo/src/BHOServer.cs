@@ -72,7 +72,7 @@ namespace SelvaZo
          */
         private long getLongFromData(String data, String name)
         {
-            long email = -1L;
+            long value = -1L;
             int ipos = data.IndexOf(name + ": ");
             if (ipos == -1)
                 throw new Exception("Couldn't find embedded " + name + " in " + data);
@@ -82,9 +82,9 @@ namespace SelvaZo
                 throw new Exception("Couldn't find embedded " + name + " in " + data);
 
             string embString = data.Substring(ipos + name.Length + 1, ipos2 - ipos - name.Length - 1);
-            if (Int64.TryParse(embString, out email) == false)
+            if (Int64.TryParse(embString, out value) == false)
                 throw new Exception("Couldn't parse embedded " + name + " in " + data);
-            return email;
+            return value;
         }
 
         private void serverFunc()
@@ -114,7 +114,7 @@ namespace SelvaZo
             } while (true);
             //none of above failed - we've started OK
 
-            int nReceiveSize = 0;
+            int toolbarSize = 0;
             while (!stopServer)
             {
                 TcpClient client = null;
@@ -219,9 +219,9 @@ namespace SelvaZo
                                 || message.StartsWith(BHOParams.getToolbar2 + ":"))
                     {
                         String toolbar = FacebookThread.policyManager.GetToolbarXML();
-                        nReceiveSize = System.Text.Encoding.UTF8.GetBytes(toolbar.ToCharArray()).Length;
+                        toolbarSize = System.Text.Encoding.UTF8.GetBytes(toolbar.ToCharArray()).Length;
                         sendBytes = System.Text.Encoding.UTF8.GetBytes(
-                                             BHOParams.toolbar + ":" + nReceiveSize.ToString() + BHOParams.sz_crlf + toolbar);
+                                             BHOParams.toolbar + ":" + toolbarSize.ToString() + BHOParams.sz_crlf + toolbar);
                     }
                     else if (message.StartsWith(BHOParams.getWarningsList) || message.StartsWith(BHOParams.getWarningsList2))
                     {
@@ -235,9 +235,9 @@ namespace SelvaZo
                         if (uiActions != null)
                         {
                             long sessionID = getLongFromData(message, BHOParams.sessionIDParam);
-                            long userName = getLongFromData(message, BHOParams.theUIDParam);
+                            long uid = getLongFromData(message, BHOParams.theUIDParam);
 
-                            uiActions.CallForOpenUI(sessionID, userName);
+                            uiActions.CallForOpenUI(sessionID, uid);
                         }
                     }
 
