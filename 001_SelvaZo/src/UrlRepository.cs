@@ -444,19 +444,19 @@ namespace SelvaZo
             {
                 dictionaryLock.AcquireWriterLock(Timeout.Infinite);
 
-                ObreZoUrl urlContainer1 = null;
+                ObreZoUrl urlContainer = null;
                 ObreZoUrl urlContainerNew = null;
 
                 
                 // if shorten url didn't change but we don't have it
                 if (MainDictionary.ContainsKey(url))
                 {
-                    urlContainer1 = MainDictionary[url];
+                    urlContainer = MainDictionary[url];
                     
                     // if the url is new, update - e.g. shorten url
                     if (!string.IsNullOrEmpty(urlResults.newUrl))
                     {
-                        urlContainer1.url = urlResults.newUrl;
+                        urlContainer.url = urlResults.newUrl;
 
                         // When newUrl is already a key, the entry under the old key is dropped
                         // from both maps. From then on, the results are written to the
@@ -465,19 +465,19 @@ namespace SelvaZo
                         // the new url is already in dictionary
                         if (MainDictionary.ContainsKey(urlResults.newUrl))
                         {
-                            MainIDDictionary.Remove(urlContainer1.id);
-                            urlContainer1 = MainDictionary[urlResults.newUrl];
+                            MainIDDictionary.Remove(urlContainer.id);
+                            urlContainer = MainDictionary[urlResults.newUrl];
                         }
                         else
                         {
-                            MainDictionary[urlResults.newUrl] = urlContainer1;
+                            MainDictionary[urlResults.newUrl] = urlContainer;
                         }
                     }
                 }
                 else if ((!string.IsNullOrEmpty(urlResults.newUrl)) && (MainDictionary.ContainsKey(urlResults.newUrl)))
                 {
                     // shorten url with different key, existing url is found
-                    urlContainer1 = MainDictionary[urlResults.newUrl];
+                    urlContainer = MainDictionary[urlResults.newUrl];
                 }
                 else
                 {
@@ -492,21 +492,21 @@ namespace SelvaZo
                     // The next scan is set to max(now, previous next time) plus
                     // intervalTimeForNextScan. For example, a stale time from yesterday gives now
                     // + 1 day, while a time set for tomorrow gives tomorrow + 1 day.
-                    if (urlContainer1.nextProcessTime < DateTime.UtcNow)
+                    if (urlContainer.nextProcessTime < DateTime.UtcNow)
                     {
-                        urlContainer1.nextProcessTime = DateTime.UtcNow;
+                        urlContainer.nextProcessTime = DateTime.UtcNow;
                     }
 
-                    urlContainer1.nextProcessTime = urlContainer1.nextProcessTime.Add(intervalTimeForNextScan);
+                    urlContainer.nextProcessTime = urlContainer.nextProcessTime.Add(intervalTimeForNextScan);
 
                     // update categories
-                    updateUrlResults(urlContainer1, urlResults.cats);
+                    updateUrlResults(urlContainer, urlResults.cats);
                 }
                 else
                 {
                     // A failed category lookup is retried in one hour, whatever the previous
                     // schedule was.
-                    urlContainer1.nextProcessTime = DateTime.UtcNow.AddHours(1);
+                    urlContainer.nextProcessTime = DateTime.UtcNow.AddHours(1);
                     errUrlRows++;
 
                 }
@@ -514,19 +514,19 @@ namespace SelvaZo
                 if (urlResults.spysiteSuccess)
                 {
 
-                    urlContainer1.isMalicious = urlResults.isMalicious;
-                    urlContainer1.isLastSiteCheckFailed = false;
-                    urlContainer1.siteCheckLastTime = DateTime.UtcNow;
+                    urlContainer.isMalicious = urlResults.isMalicious;
+                    urlContainer.isLastSiteCheckFailed = false;
+                    urlContainer.siteCheckLastTime = DateTime.UtcNow;
                 }
                 else
                 {
-                    urlContainer1.isLastSiteCheckFailed = true;
+                    urlContainer.isLastSiteCheckFailed = true;
                 }
                 
                 // Inspector gets a clone, and the call is made after the lock is released. This
                 // way inspection never holds the writer lock and never sees later changes to the
                 // entry.
-                urlContainerNew = (ObreZoUrl)urlContainer1.Clone();
+                urlContainerNew = (ObreZoUrl)urlContainer.Clone();
 
                 dictionaryLock.ReleaseWriterLock();
 
@@ -970,15 +970,15 @@ namespace SelvaZo
 
             }
 
-            ObreZoUser userin;
+            ObreZoUser storedUser;
             foreach (KeyValuePair<long, List<string>> userUrls in urlPerUser)
             {
 
-                if (FacebookThread.repository.getUser(userUrls.Key, out userin) == true)
+                if (FacebookThread.repository.getUser(userUrls.Key, out storedUser) == true)
                 {
                     foreach (string urlLine in userUrls.Value)
                     {
-                        System.Console.Out.Write(userin.name + StringEnum.GetStringValue(EN_STRINGS.STRING_COLON) + urlLine + StringEnum.GetStringValue(EN_STRINGS.STRING_LINE));
+                        System.Console.Out.Write(storedUser.name + StringEnum.GetStringValue(EN_STRINGS.STRING_COLON) + urlLine + StringEnum.GetStringValue(EN_STRINGS.STRING_LINE));
                     }
                 }
 
@@ -1034,7 +1034,7 @@ namespace SelvaZo
             {
                 dictionaryLock.AcquireWriterLock(Timeout.Infinite);
 
-                List<ObreZoUrl> inTotalList = new List<ObreZoUrl>();
+                List<ObreZoUrl> urlsToDelete = new List<ObreZoUrl>();
                 foreach (ObreZoUrl url in MainDictionary.Values)
                 {
                     List<long> keysToDelete = new List<long>();
@@ -1053,11 +1053,11 @@ namespace SelvaZo
 
                     if (url.dictUIDs.Count == 0)
                     {
-                        inTotalList.Add(url);
+                        urlsToDelete.Add(url);
                     }
 
                 }
-                foreach (ObreZoUrl urlContainerToDelete in inTotalList)
+                foreach (ObreZoUrl urlContainerToDelete in urlsToDelete)
                 {
                     MainDictionary.Remove(urlContainerToDelete.url);
                     MainIDDictionary.Remove(urlContainerToDelete.id);
