@@ -272,7 +272,7 @@ namespace SelvaZo
                 updMutex = null;
 
                 Updater up = new Updater();
-                up.UpdateNow(ScanningState.FINISHED);
+                up.UpdateNow(ScanningState.GET_UPDATE);
                 return;
             }
 

@@ -1,12 +1,12 @@
 namespace SelvaZo
 {
     /// <summary>
-    /// Updater.exe commands that Updater.UpdateNow forwards: FINISHED downloads and installs the
-    /// version a check found, SHOUTDOWN closes the running app.
+    /// Updater.exe commands that Updater.UpdateNow forwards: GET_UPDATE downloads and installs the
+    /// version a check found, SHUTDOWN closes the running app.
     /// </summary>
     public class ScanningState
     {
-        public const string FINISHED = "get";
-        public const string SHOUTDOWN = "close";
+        public const string GET_UPDATE = "get";
+        public const string SHUTDOWN = "close";
     }
 }

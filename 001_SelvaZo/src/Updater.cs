@@ -10,15 +10,15 @@ namespace SelvaZo
         public Updater() { }
 
         /// <summary>
-        /// Only FINISHED and SHOUTDOWN are forwarded; any other task starts the updater with no
+        /// Only GET_UPDATE and SHUTDOWN are forwarded; any other task starts the updater with no
         /// arguments.
         /// </summary>
         public void UpdateNow(string _task="")
         {
-            if (_task == ScanningState.FINISHED)
-                executeUpdateApp(ScanningState.FINISHED);
-            else if (_task == ScanningState.SHOUTDOWN)
-                executeUpdateApp(ScanningState.SHOUTDOWN);
+            if (_task == ScanningState.GET_UPDATE)
+                executeUpdateApp(ScanningState.GET_UPDATE);
+            else if (_task == ScanningState.SHUTDOWN)
+                executeUpdateApp(ScanningState.SHUTDOWN);
             else
                 executeUpdateApp(string.Empty);
         }
