@@ -15,7 +15,7 @@ namespace SelvaZo
         bool checkSpacelessJapanese;
         ObreZoBadWords badWordsCustomized;
         ObreZoBadWords goodWordsCustomized;
-        HashSet<String> removedDefaultWords;
+        HashSet<String> badPhrases;
 
         private Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -27,7 +27,7 @@ namespace SelvaZo
         {
             this.badWordsCustomized = new ObreZoBadWords("");
             this.goodWordsCustomized = new ObreZoBadWords("");
-            this.removedDefaultWords = new HashSet<String>();
+            this.badPhrases = new HashSet<String>();
 
             this.badwordsFile = AppGeneralInfo.DataFolder() + "BadWords.txt";
             this.badwordsJPFile = AppGeneralInfo.DataFolder() + "BadWords.ja.txt";
@@ -41,9 +41,9 @@ namespace SelvaZo
 
         /*
          * loads default bad words
-         * sets up removedDefaultWords
+         * sets up badPhrases
          */
-        private void loadAndInitBadWords(HashSet<String> badWords, HashSet<String> removedDefaultWords, String file)
+        private void loadAndInitBadWords(HashSet<String> badWords, HashSet<String> badPhrases, String file)
         {
             try
             {
@@ -64,8 +64,8 @@ namespace SelvaZo
                     {
                         badWords.Add(wordLowCase);
 
-                        if (removedDefaultWords != null && word.Contains(" "))
-                            removedDefaultWords.Add(wordLowCase);
+                        if (badPhrases != null && word.Contains(" "))
+                            badPhrases.Add(wordLowCase);
                     }
                 }
             }
@@ -80,7 +80,7 @@ namespace SelvaZo
          */
         public void init()
         {
-            loadAndInitBadWords(allBadWords, this.removedDefaultWords, this.badwordsFile);
+            loadAndInitBadWords(allBadWords, this.badPhrases, this.badwordsFile);
             loadAndInitBadWords(allBadWordsJP, null, this.badwordsJPFile);
         }
 
@@ -95,18 +95,18 @@ namespace SelvaZo
             this.badWordsCustomized.setWords = new HashSet<String>(this.badWordsCustomized.setWords.Select(w => w.ToLower()));
             this.goodWordsCustomized.setWords = new HashSet<String>(this.goodWordsCustomized.setWords.Select(w => w.ToLower()));
             // the phrases start again from the built-in ones, so a custom phrase removed since leaves them
-            this.removedDefaultWords = new HashSet<String>(this.allBadWords.Where(w => w.Contains(" ")));
+            this.badPhrases = new HashSet<String>(this.allBadWords.Where(w => w.Contains(" ")));
 
             foreach (String word in badWordsCustomized.setWords)
             {
-                if (word.Contains(" ") && removedDefaultWords.Contains(word) == false)
-                    removedDefaultWords.Add(word);
+                if (word.Contains(" ") && badPhrases.Contains(word) == false)
+                    badPhrases.Add(word);
             }
 
             foreach (String word in goodWordsCustomized.setWords)
             {
-                if (word.Contains(" ") && removedDefaultWords.Contains(word))
-                    removedDefaultWords.Remove(word);
+                if (word.Contains(" ") && badPhrases.Contains(word))
+                    badPhrases.Remove(word);
             }
         }
 
@@ -158,7 +158,7 @@ namespace SelvaZo
                 return true;
             }
 
-            foreach (String badWord in this.removedDefaultWords)
+            foreach (String badWord in this.badPhrases)
             {
                 if (potentialBadString.Contains(badWord))
                 {
@@ -188,9 +188,7 @@ namespace SelvaZo
                 }
             }
 
-            String longText = potentialBadString;
-
-            foreach (String potentialBadWord in longText.Split(new string[] { " ", ".", ",", ":", "!", "?", "\"", "\t", "\r", "\n", "+", "-", ";", "(", ")" },
+            foreach (String potentialBadWord in potentialBadString.Split(new string[] { " ", ".", ",", ":", "!", "?", "\"", "\t", "\r", "\n", "+", "-", ";", "(", ")" },
                         StringSplitOptions.RemoveEmptyEntries))
             {
                 String trimmedWord = potentialBadWord.Trim();
