@@ -28,9 +28,7 @@ namespace SelvaZo
 			this.progressBar.Visible = false;
 			this.pbLoader.Visible = false;
 			Screen screen = System.Windows.Forms.Screen.FromPoint(System.Windows.Forms.Cursor.Position);
-			int taskbarHeight;
-			Rectangle rectangle = screen.Bounds;
-			taskbarHeight = rectangle.Height - screen.WorkingArea.Height;
+			int taskbarHeight = screen.Bounds.Height - screen.WorkingArea.Height;
 			// Docks the form's bottom-right corner just above the taskbar. With 1080 px bounds and
 			// a 1040 px working area, the taskbar is 40 px and the bottom edge sits 40 px above
 			// the screen's bottom.
@@ -72,18 +70,16 @@ namespace SelvaZo
 		}
 		public void updateLocation(Point location)
 		{
-			int left = location.X - base.Width;
-			base.Left = left;
+			base.Left = location.X - base.Width;
 			Screen screen = System.Windows.Forms.Screen.FromPoint(System.Windows.Forms.Cursor.Position);
-			int num = screen.Bounds.Height - screen.WorkingArea.Height;
-			Rectangle workingArea = screen.WorkingArea;
-			int workingAreaBottom = workingArea.Top + screen.WorkingArea.Height;
+			int taskbarHeight = screen.Bounds.Height - screen.WorkingArea.Height;
+			int workingAreaBottom = screen.WorkingArea.Top + screen.WorkingArea.Height;
 			base.Top = workingAreaBottom - base.Height;
 			// Zero means the working area fills the screen, so no taskbar height is available. The
 			// form is raised one caption-plus-border row, plus one row per such height between the
 			// cursor and the bottom. With 27 px rows and the cursor 54 px above the bottom, that
 			// is 3 rows, or 81 px.
-			if (num == 0)
+			if (taskbarHeight == 0)
 			{
 				int rowHeight = System.Windows.Forms.SystemInformation.CaptionHeight + System.Windows.Forms.SystemInformation.FrameBorderSize.Height;
 				int rows = 1;
@@ -103,7 +99,7 @@ namespace SelvaZo
 			{
 				this.txtStatus.Text = text;
 			}
-			bool flag = false;
+			bool isAutoHideText = false;
 			// Stays on any of these texts for more than 3 seconds hide the popup. The first tick
 			// only records the start time.
 			if (text != null && (text == "Logging in." || text == "Retrieving news and profile data." || text.StartsWith("Finished with errors.")))
@@ -117,14 +113,14 @@ namespace SelvaZo
 					this.btnClose_Click(null, null);
 					this.autoHideStart = DateTime.MinValue;
 				}
-				flag = true;
+				isAutoHideText = true;
 			}
 			else
 			{
 				// Any other text restarts the auto-hide timer.
 				this.autoHideStart = DateTime.MinValue;
 			}
-			if (progressInfo != null || flag)
+			if (progressInfo != null || isAutoHideText)
 			{
 				this.pbLoader.Visible = false;
 			}
@@ -132,16 +128,7 @@ namespace SelvaZo
 			if (progressInfo != null && progressInfo.progress > 0 && progressInfo.channelId < progressInfo.downloads)
 			{
 				this.lblAddInfo.Visible = !string.IsNullOrEmpty(progressInfo.currentDownload);
-				Label label = this.lblAddInfo;
-				string[] parts = new string[7];
-				parts[0] = "Analyzing group ";
-				parts[1] = progressInfo.progress.ToString();
-				parts[2] = " of ";
-				parts[3] = progressInfo.downloads.ToString();
-				parts[4] = " (";
-				parts[5] = progressInfo.currentDownload;
-				parts[6] = ")...";
-				label.Text = string.Concat(parts);
+				this.lblAddInfo.Text = "Analyzing group " + progressInfo.progress.ToString() + " of " + progressInfo.downloads.ToString() + " (" + progressInfo.currentDownload + ")...";
 				this.progressBar.Style = ProgressBarStyle.Continuous;
 				// Maximum is set before Value because ProgressBar rejects a Value above its
 				// current Maximum.
