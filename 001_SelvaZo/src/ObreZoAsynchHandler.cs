@@ -17,7 +17,7 @@ namespace SelvaZo
         /// <summary>
         /// Receives the response body as read, including the body of an error response.
         /// </summary>
-        public abstract bool ProcessResponse(string repsonseBody);
+        public abstract bool ProcessResponse(string responseBody);
 
         protected ObreZoAsynchHandler() { }
         
