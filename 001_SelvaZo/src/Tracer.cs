@@ -11,7 +11,7 @@ namespace SelvaZo
 	public class Tracer
 	{
 		public static bool isAborted = false;
-		static string _trace_folder;
+		static string traceFilePath;
 		static Mutex traceMutex = new Mutex();
 		static StreamWriter sw = null;
         
@@ -20,24 +20,24 @@ namespace SelvaZo
 		}		
 		public static void Init(string folderPath)
 		{			
-			_trace_folder = folderPath + @"\Tracer.log";
+			traceFilePath = folderPath + @"\Tracer.log";
 			InitTracer();
 		}
         private static void InitTracer()
         {
 			try
 			{
-				if (File.Exists(_trace_folder))
+				if (File.Exists(traceFilePath))
 				{
-					FileInfo fileInfo = new FileInfo(_trace_folder);
+					FileInfo fileInfo = new FileInfo(traceFilePath);
 					// 0xA00000 is 10 MB; a larger log is deleted at start-up instead of being
 					// appended to.
 					if(fileInfo.Length > 0xA00000) // 10MB
 					{
-						File.Delete(_trace_folder);
+						File.Delete(traceFilePath);
 					}
 				}
-				sw = new StreamWriter(_trace_folder, true);
+				sw = new StreamWriter(traceFilePath, true);
 				sw.Write("\n\n\n-------------------------------\nTracer started on " + DateTime.Now.ToString() + "\n");
 				sw.Flush();
 			}
@@ -61,11 +61,11 @@ namespace SelvaZo
                 // The mutex serialises size checks, rotation and writes from different threads
                 // onto the single shared writer.
                 traceMutex.WaitOne();
-				FileInfo fileInfo = new FileInfo(_trace_folder);
+				FileInfo fileInfo = new FileInfo(traceFilePath);
 				if(fileInfo.Length > 0xA00000) // 10MB
 				{
 					sw.Close();
-					File.Delete(_trace_folder);
+					File.Delete(traceFilePath);
 					InitTracer();
 				}
 
@@ -73,7 +73,7 @@ namespace SelvaZo
 				// it is dropped.
 				if (sw == null || !sw.BaseStream.CanWrite)
 				{
-					File.Delete(_trace_folder);
+					File.Delete(traceFilePath);
 					InitTracer();
 					return;
 				}
