@@ -76,10 +76,10 @@ namespace SelvaZo
         public static void Init()
         {
             RegistryKey parent = Registry.CurrentUser;
-            RegistryKey foo = parent.OpenSubKey(sFtRegKeyName, true);
-            if (foo == null)
-                foo = Registry.CurrentUser.CreateSubKey(sFtRegKeyName);
-            foo.Close();
+            RegistryKey key = parent.OpenSubKey(sFtRegKeyName, true);
+            if (key == null)
+                key = Registry.CurrentUser.CreateSubKey(sFtRegKeyName);
+            key.Close();
         }
     }
 }
