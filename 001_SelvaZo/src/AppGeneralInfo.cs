@@ -97,7 +97,7 @@ namespace SelvaZo
 
         public static bool IsStaging()
         {
-            bool correct = false;
+            bool isStaging = false;
             try
             {
                 RegistryKey hkcu;
@@ -105,7 +105,7 @@ namespace SelvaZo
                 hkcu = Registry.CurrentUser.OpenSubKey(path);
                 if (hkcu.GetValue("Staging") != null)
                 {
-                    correct = true;
+                    isStaging = true;
                 }
                 hkcu.Close();
             }
@@ -113,7 +113,7 @@ namespace SelvaZo
             {
                 lastError = "base failure: " + e.Message;
             }
-            return correct;
+            return isStaging;
         }
     }
 }
