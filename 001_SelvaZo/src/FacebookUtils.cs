@@ -563,8 +563,8 @@ null, actionLinks, accountId.ToString(), accountId);
             {
                 XmlDocument xmldoc = new XmlDocument();
                 xmldoc.LoadXml(xmlResults);
-                XmlNodeList gidNodes = xmldoc.GetElementsByTagName(elementName);
-                foreach (XmlNode node in gidNodes)
+                XmlNodeList nodes = xmldoc.GetElementsByTagName(elementName);
+                foreach (XmlNode node in nodes)
                 {
                     Dictionary<string, string> resultedRow = new Dictionary<string, string>();
                     string keyValue = string.Empty;
@@ -608,8 +608,8 @@ null, actionLinks, accountId.ToString(), accountId);
             {
                 XmlDocument xmldoc = new XmlDocument();
                 xmldoc.LoadXml(xmlResults);
-                XmlNodeList gidNodes = xmldoc.GetElementsByTagName(elementName);
-                foreach (XmlNode node in gidNodes)
+                XmlNodeList nodes = xmldoc.GetElementsByTagName(elementName);
+                foreach (XmlNode node in nodes)
                 {
                     Dictionary<string, string> resultedRow = new Dictionary<string, string>();
                     foreach (XmlNode childNode in node.ChildNodes)
@@ -641,8 +641,8 @@ null, actionLinks, accountId.ToString(), accountId);
             {
                 XmlDocument xmldoc = new XmlDocument();
                 xmldoc.LoadXml(xmlResults);
-                XmlNodeList gidNodes = xmldoc.GetElementsByTagName(field);
-                foreach (XmlNode node in gidNodes)
+                XmlNodeList nodes = xmldoc.GetElementsByTagName(field);
+                foreach (XmlNode node in nodes)
                 {
                     listResults.Add(node.InnerText);
                 }
@@ -668,9 +668,9 @@ null, actionLinks, accountId.ToString(), accountId);
             dictProfileUpdateTime = new Dictionary<long, DateTime>();
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.LoadXml(xmlResults);
-            XmlNodeList gidNodes = xmldoc.GetElementsByTagName("user");
+            XmlNodeList nodes = xmldoc.GetElementsByTagName("user");
 
-            foreach (XmlNode node in gidNodes)
+            foreach (XmlNode node in nodes)
             {
                 long uid = 0;
                 // MaxValue marks "no valid time found", and such users are filtered out below.
