@@ -30,7 +30,7 @@ namespace SelvaZo
                 HashSet<string> relevantKeys = new HashSet<string>(new string[] { "app_id", "canvas_name", 
                     "display_name", "description", "iphone_icon", "logo_url", "monthly_active_users", "category",
                     "subcategory", "company_name"});
-                string queryPart1 = @"SELECT app_id, iphone_icon, canvas_name, display_name, description, company_name, " +
+                string query = @"SELECT app_id, iphone_icon, canvas_name, display_name, description, company_name, " +
                                     "monthly_active_users, category, subcategory, logo_url" + Environment.NewLine + " FROM application WHERE ";
 
                 string whereCondition = string.Empty;
@@ -54,13 +54,13 @@ namespace SelvaZo
                     }
                 }
 
-                queryPart1 += whereCondition;
+                query += whereCondition;
 
                 // loadResultsByKey below is given the raw result string, so the query is set to
                 // return XML rather than JSON.
                 api.Fql.UseJson = false;
 
-                string strResults = api.Fql.Query(queryPart1);
+                string strResults = api.Fql.Query(query);
 
                 Dictionary<string, Dictionary<string, string>> results;
 
