@@ -671,9 +671,7 @@ namespace SelvaZo
                 {
                     return false;
                 }
-				string scanningNow="Getting your profile...";
-				
-                facebookResults.setStatus(scanningNow);
+                facebookResults.setStatus("Getting your profile...");
 
                 facebookSession = new DesktopSession(SelvaZo.Properties.Settings.Default.APPID, SelvaZo.Properties.Settings.Default.APIKey, false);
                 facebookSession.IsOAuth2 = true;

@@ -755,8 +755,7 @@ null, actionLinks, accountId.ToString(), accountId);
 
                     }
                 }
-                string normalizedUrl = url.Substring(start);
-                return normalizedUrl;
+                return url.Substring(start);
 
             }
             return encodedUrl;
@@ -826,8 +825,7 @@ null, actionLinks, accountId.ToString(), accountId);
                     // from them still is.
                     if (!item.StartsWith("http://www.samplevendor.example"))
                     {
-                        string advUrl = UrlRepository.normalizeUrl(item);
-                        listUrls.Add(advUrl);
+                        listUrls.Add(UrlRepository.normalizeUrl(item));
                     }
                 }
             }
