@@ -124,10 +124,10 @@ namespace SelvaZo
                     if (client != null && client.Client != null)
                     {
                         client.Client.RemoteEndPoint.Serialize(); //may throw error 
-                        String str = client.Client.RemoteEndPoint.ToString();
-                        if (!str.StartsWith("127.0.0.1"))
+                        String remoteAddress = client.Client.RemoteEndPoint.ToString();
+                        if (!remoteAddress.StartsWith("127.0.0.1"))
                         {
-                            Tracer.Debug("Remote given, close connection, address = " + str);
+                            Tracer.Debug("Remote given, close connection, address = " + remoteAddress);
                             if(client.Connected)
                                 client.Close();
                             continue;
