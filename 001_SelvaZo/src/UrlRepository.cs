@@ -915,18 +915,18 @@ namespace SelvaZo
 
                 if (!urlContainer.isMalicious)
                 {
-                    bool bHasCatCategory = false;
+                    bool hasNonAcceptedCategory = false;
                     foreach (ObreZoCategory cat in urlContainer.categories.Values)
                     {
                         if ((cat.ePolicy != ObreZoCategory.eCatPolicy.ACCEPT) &&
                             (cat.ePolicy != ObreZoCategory.eCatPolicy.UNINITIALIZED))
                         {
-                            bHasCatCategory = true;
+                            hasNonAcceptedCategory = true;
                             break;
                         }
                     }
 
-                    if (!bHasCatCategory) { continue; }
+                    if (!hasNonAcceptedCategory) { continue; }
                 }
 
                 
