@@ -72,7 +72,7 @@ namespace LanneLorUpdater
         private int waitTimeForSGClose = 10;
 
         [DllImport("SGUtils.dll")]
-        static extern bool SGIsCorrectCert(string VolumeNameBuffer);
+        static extern bool SGIsCorrectCert(string fileName);
 
 
         public string UpdateVersion
@@ -109,16 +109,16 @@ namespace LanneLorUpdater
 
 
         //--------------------------private methods--------------------    
-        private bool IsCorrectCertificate(string File)
+        private bool IsCorrectCertificate(string fileName)
         {
-            if (File == "")
+            if (fileName == "")
             {
                 UpdTracer.Message("Empty argument in IsCorrectCertificate()");
                 return false;
             }
             try
             {
-                return SGIsCorrectCert(File);
+                return SGIsCorrectCert(fileName);
             }
             catch (Exception ex)
             {
