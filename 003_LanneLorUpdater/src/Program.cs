@@ -40,8 +40,8 @@ namespace LanneLorUpdater
                         // lines without '=' are skipped.
                         string[] s = line.Split('=');
                         if (s.Length < 2) { continue; }
-                        if (s[0] == "server") { server = s[1].ToString(); }
-                        if (s[0] == "path") { path = s[1].ToString(); }
+                        if (s[0] == "server") { server = s[1]; }
+                        if (s[0] == "path") { path = s[1]; }
                     }
                     sr.Close();
                     // Runs only when the whole file was read; an unknown or missing key leaves
@@ -86,7 +86,7 @@ namespace LanneLorUpdater
             string cmd = "check";
             // The command is matched case-insensitively; an unknown command leaves state empty, so
             // nothing is reported.
-            if (args.Length > 0) { cmd = args[0].ToString().ToLower(); }
+            if (args.Length > 0) { cmd = args[0].ToLower(); }
             
             if (cmd == "check")
             {

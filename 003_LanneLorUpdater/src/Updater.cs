@@ -202,10 +202,10 @@ namespace LanneLorUpdater
                 XmlNamedNodeMap Attr = node.Attributes;
                 foreach (XmlNode item in Attr)
                 {
-                    if (item.Name.ToString() == "version")
-                        CatalogInfo.installerVersion = item.Value.ToString();
-                    if (item.Name.ToString() == "name")
-                        CatalogInfo.installerFileName = item.Value.ToString();
+                    if (item.Name == "version")
+                        CatalogInfo.installerVersion = item.Value;
+                    if (item.Name == "name")
+                        CatalogInfo.installerFileName = item.Value;
                 };
             }
             else if (node.Name == "PatchInfo")
@@ -213,10 +213,10 @@ namespace LanneLorUpdater
                 XmlNamedNodeMap Attr = node.Attributes;
                 foreach (XmlNode item in Attr)
                 {
-                    if (item.Name.ToString() == "patchVersion")
-                        CatalogInfo.patchVersion = item.Value.ToString();
-                    if (item.Name.ToString() == "patchName")
-                        CatalogInfo.patchFileName = item.Value.ToString();
+                    if (item.Name == "patchVersion")
+                        CatalogInfo.patchVersion = item.Value;
+                    if (item.Name == "patchName")
+                        CatalogInfo.patchFileName = item.Value;
                 };
             }
         }
@@ -372,7 +372,7 @@ namespace LanneLorUpdater
             try
             {
                 RegistryKey GetAppData = Registry.LocalMachine.OpenSubKey(LanneLorUpdater.Properties.Resources.RegKeyAppData);
-                res = System.Convert.ToString(GetAppData.GetValue("Common AppData").ToString());
+                res = GetAppData.GetValue("Common AppData").ToString();
                 GetAppData.Close();
             }
             catch (Exception) {};
