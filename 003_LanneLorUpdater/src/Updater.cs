@@ -195,7 +195,7 @@ namespace LanneLorUpdater
             }
         }
 
-        private void FormatXml(XmlNode node)
+        private void ReadCatalogNode(XmlNode node)
         {
             if (node.Name == "UpdateInfo")
             {
@@ -224,7 +224,7 @@ namespace LanneLorUpdater
         private void ParseXml(XmlNode node)
         {
             if (node != null)
-                FormatXml(node);
+                ReadCatalogNode(node);
 
             if (node.HasChildNodes)
             {
