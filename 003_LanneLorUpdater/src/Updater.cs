@@ -350,14 +350,12 @@ namespace LanneLorUpdater
 
         private int getLocalFileSize(string _localFile)
         {
-            int res = 0;
             //Checking if target is a directory
             if (_localFile.EndsWith("\\"))
                 return 0;
 
             FileInfo locFile = new FileInfo(_localFile);
-            res = (int)locFile.Length;
-            return res;
+            return (int)locFile.Length;
         }
 
         private void GetFile_complete(object sender, AsyncCompletedEventArgs c)
@@ -371,9 +369,9 @@ namespace LanneLorUpdater
             
             try
             {
-                RegistryKey GetAppData = Registry.LocalMachine.OpenSubKey(LanneLorUpdater.Properties.Resources.RegKeyAppData);
-                res = GetAppData.GetValue("Common AppData").ToString();
-                GetAppData.Close();
+                RegistryKey appDataKey = Registry.LocalMachine.OpenSubKey(LanneLorUpdater.Properties.Resources.RegKeyAppData);
+                res = appDataKey.GetValue("Common AppData").ToString();
+                appDataKey.Close();
             }
             catch (Exception) {};
             return res;
@@ -386,7 +384,7 @@ namespace LanneLorUpdater
             try
             {
                 ZipFile target = new ZipFile(_targetArchive);
-                res = target.TestArchive(res);
+                res = target.TestArchive(false);
                 target.Close();
             }
             catch (Exception ex)
