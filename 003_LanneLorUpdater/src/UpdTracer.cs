@@ -41,9 +41,9 @@ namespace LanneLorUpdater
             }
         }
 
-        public static void Debug(string Text, Exception ex)
+        public static void Debug(string text, Exception ex)
         {
-            Message(Text);
+            Message(text);
             Debug(ex);
         }
 
@@ -67,21 +67,21 @@ namespace LanneLorUpdater
                     return;
                 }
 
-                string Message = ex.Message;
-                string StackTrace = ex.StackTrace;
+                string message = ex.Message;
+                string stackTrace = ex.StackTrace;
                 
-                if ((Message != null && Message.Length > 10000) || (StackTrace != null && StackTrace.Length > 50000))
+                if ((message != null && message.Length > 10000) || (stackTrace != null && stackTrace.Length > 50000))
                 {
-                    Message = Message.Substring(0, Math.Min(2000, Message.Length));
-                    StackTrace = StackTrace.Substring(0, Math.Min(5000, StackTrace.Length));
+                    message = message.Substring(0, Math.Min(2000, message.Length));
+                    stackTrace = stackTrace.Substring(0, Math.Min(5000, stackTrace.Length));
                 }
 
-                if (Message == "Thread was being aborted." && isAborted)
+                if (message == "Thread was being aborted." && isAborted)
                     return;
 
                 _writer.Write(DateTime.Now.ToString() + "\t_______________________________________________\r\n");
-                _writer.Write(DateTime.Now.ToString() + "\tException occured. Reason: " + Message + "\r\n\r\n");
-                _writer.Write("Stack Trace:\r\n" + StackTrace + "\r\n\r\n");
+                _writer.Write(DateTime.Now.ToString() + "\tException occured. Reason: " + message + "\r\n\r\n");
+                _writer.Write("Stack Trace:\r\n" + stackTrace + "\r\n\r\n");
                 _writer.Write(DateTime.Now.ToString() + "\t_______________________________________________\r\n");
          
                 _writer.Flush();
