@@ -72,7 +72,7 @@ namespace LanneLorUpdater
         private int waitTimeForSGClose = 10;
 
         [DllImport("SGUtils.dll")]
-        static extern bool SGIsCorrectCert(string VolumeNameBuffer);
+        static extern bool SGIsCorrectCert(string fileName);
 
 
         public string UpdateVersion
@@ -109,16 +109,16 @@ namespace LanneLorUpdater
 
 
         //--------------------------private methods--------------------    
-        private bool IsCorrectCertificate(string File)
+        private bool IsCorrectCertificate(string fileName)
         {
-            if (File == "")
+            if (fileName == "")
             {
                 UpdTracer.Message("Empty argument in IsCorrectCertificate()");
                 return false;
             }
             try
             {
-                return SGIsCorrectCert(File);
+                return SGIsCorrectCert(fileName);
             }
             catch (Exception ex)
             {
@@ -195,17 +195,17 @@ namespace LanneLorUpdater
             }
         }
 
-        private void FormatXml(XmlNode node)
+        private void ReadCatalogNode(XmlNode node)
         {
             if (node.Name == "UpdateInfo")
             {
                 XmlNamedNodeMap Attr = node.Attributes;
                 foreach (XmlNode item in Attr)
                 {
-                    if (item.Name.ToString() == "version")
-                        CatalogInfo.installerVersion = item.Value.ToString();
-                    if (item.Name.ToString() == "name")
-                        CatalogInfo.installerFileName = item.Value.ToString();
+                    if (item.Name == "version")
+                        CatalogInfo.installerVersion = item.Value;
+                    if (item.Name == "name")
+                        CatalogInfo.installerFileName = item.Value;
                 };
             }
             else if (node.Name == "PatchInfo")
@@ -213,10 +213,10 @@ namespace LanneLorUpdater
                 XmlNamedNodeMap Attr = node.Attributes;
                 foreach (XmlNode item in Attr)
                 {
-                    if (item.Name.ToString() == "patchVersion")
-                        CatalogInfo.patchVersion = item.Value.ToString();
-                    if (item.Name.ToString() == "patchName")
-                        CatalogInfo.patchFileName = item.Value.ToString();
+                    if (item.Name == "patchVersion")
+                        CatalogInfo.patchVersion = item.Value;
+                    if (item.Name == "patchName")
+                        CatalogInfo.patchFileName = item.Value;
                 };
             }
         }
@@ -224,7 +224,7 @@ namespace LanneLorUpdater
         private void ParseXml(XmlNode node)
         {
             if (node != null)
-                FormatXml(node);
+                ReadCatalogNode(node);
 
             if (node.HasChildNodes)
             {
@@ -350,14 +350,12 @@ namespace LanneLorUpdater
 
         private int getLocalFileSize(string _localFile)
         {
-            int res = 0;
             //Checking if target is a directory
             if (_localFile.EndsWith("\\"))
                 return 0;
 
             FileInfo locFile = new FileInfo(_localFile);
-            res = (int)locFile.Length;
-            return res;
+            return (int)locFile.Length;
         }
 
         private void GetFile_complete(object sender, AsyncCompletedEventArgs c)
@@ -371,9 +369,9 @@ namespace LanneLorUpdater
             
             try
             {
-                RegistryKey GetAppData = Registry.LocalMachine.OpenSubKey(LanneLorUpdater.Properties.Resources.RegKeyAppData);
-                res = System.Convert.ToString(GetAppData.GetValue("Common AppData").ToString());
-                GetAppData.Close();
+                RegistryKey appDataKey = Registry.LocalMachine.OpenSubKey(LanneLorUpdater.Properties.Resources.RegKeyAppData);
+                res = appDataKey.GetValue("Common AppData").ToString();
+                appDataKey.Close();
             }
             catch (Exception) {};
             return res;
@@ -386,7 +384,7 @@ namespace LanneLorUpdater
             try
             {
                 ZipFile target = new ZipFile(_targetArchive);
-                res = target.TestArchive(res);
+                res = target.TestArchive(false);
                 target.Close();
             }
             catch (Exception ex)
