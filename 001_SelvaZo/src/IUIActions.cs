@@ -18,7 +18,7 @@ namespace SelvaZo
         /// after the window closes.
         /// </summary>
         void ShowNotifier(string msg,
-            string bntYes,
+            string btnYes,
             string btnNo,
             MessageBoxButton buttons,
             MessageBoxResult defaultResult,
