@@ -34,7 +34,7 @@ namespace SelvaZo
         private BadWordsHandler m_badWordHandler;
 
         private bool m_shouldForwardEmail;
-        private string m_p;
+        private string m_password;
         private string m_directEmail;
         private bool m_shoudlForwardMobile = false;
         private bool m_shouldRestrictUIByPassword = false;
@@ -1174,15 +1174,15 @@ namespace SelvaZo
             }
         }
 
-        public string GetP()
+        public string GetPassword()
         {
             string retVal = string.Empty;
             try
             {
                 m_documentAccessLock.AcquireReaderLock(LockTimeout);
-                if (!string.IsNullOrEmpty(m_p))
+                if (!string.IsNullOrEmpty(m_password))
                 {
-                    retVal = string.Copy(m_p);
+                    retVal = string.Copy(m_password);
                 }
             }
             catch (Exception e)
@@ -1195,12 +1195,12 @@ namespace SelvaZo
             return retVal;
         }
 
-        public void SetP(string p)
+        public void SetPassword(string password)
         {
             try
             {
                 m_documentAccessLock.AcquireWriterLock(LockTimeout);
-                m_p = p;
+                m_password = password;
             }
             catch (Exception e)
             {
@@ -2095,7 +2095,7 @@ namespace SelvaZo
                 XmlAttribute parentNameAttr = policyNodes[0].Attributes[Tags.ParentName];
                 if (parentNameAttr != null)
                 {
-                    m_p = parentNameAttr.Value;
+                    m_password = parentNameAttr.Value;
                 }
             }
 
@@ -2300,9 +2300,9 @@ namespace SelvaZo
 
                 // info node
                 policyNode.SetAttribute(Tags.LastUpdateTimeTag, m_lastUpdateTime.ToString());
-                // The value of m_p is written under the parent-name attribute, which is the same
+                // The value of m_password is written under the parent-name attribute, which is the same
                 // attribute LoadDoc reads it back from.
-                policyNode.SetAttribute(Tags.ParentName, m_p);
+                policyNode.SetAttribute(Tags.ParentName, m_password);
 
                 // account policies
                 XmlNode accountPoliciesNode = null;

@@ -201,7 +201,7 @@ namespace MelteDex.SettingsGUI
                     if (passwordChanged)
                     {
                         passwordChecker.CreateStorage(Password.Password, Question.Text, Answer.Text);
-                        FacebookThread.policyManager.SetP(Password.Password);
+                        FacebookThread.policyManager.SetPassword(Password.Password);
                         FacebookThread.policyManager.SetShouldRestrictUIByPassword(true);
                     }
                 }
