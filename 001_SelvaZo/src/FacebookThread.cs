@@ -755,18 +755,18 @@ namespace SelvaZo
                     }
                     if (isRelogin)
                     {
-                        ObreZoMyUser fbZone = repository.GetMyUser(accountID);
-                        loginCaption = string.Format(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Caption, fbZone.name);
-                        switch (fbZone.gender)
+                        ObreZoMyUser myUser = repository.GetMyUser(accountID);
+                        loginCaption = string.Format(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Caption, myUser.name);
+                        switch (myUser.gender)
                         {
                             case eGender.FEMALE:
-                                instructions = TextUtils.AdaptString(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Instruction_Female, fbZone);
+                                instructions = TextUtils.AdaptString(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Instruction_Female, myUser);
                                 break;
                             case eGender.MALE:
-                                instructions = TextUtils.AdaptString(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Instruction_Male, fbZone);
+                                instructions = TextUtils.AdaptString(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Instruction_Male, myUser);
                                 break;
                             case eGender.UNKNOWN:
-                                instructions = TextUtils.AdaptString(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Instruction_GenderUnknown, fbZone);
+                                instructions = TextUtils.AdaptString(SelvaZo.Properties.Resources.UI_LoginScreen_Relogin_Instruction_GenderUnknown, myUser);
                                 break;
                         }
 						facebookSession.UserId = accountID;
