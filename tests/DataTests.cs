@@ -127,7 +127,7 @@ public class DataTests : IDisposable
     [Fact]
     public void The_demo_creates_the_sample_account_once_with_its_contacts_pictures_policy_and_link()
     {
-        const long sample = -2000;
+        long sample = ObreZoUser.SAMPLE_ACCOUNT_UID;
         try
         {
             FacebookThread.repository.DeleteAccount(sample);
